@@ -1,0 +1,10 @@
+namespace ElnoTix.Sections.EldenRing {
+    using UnityEngine;
+    /// <summary>
+    /// Holds only the display name used for the card.
+    /// </summary>
+    public class ElRivers : MonoBehaviour
+    {
+        internal const string CardName = "Rivers of Blood";
+    }
+}
