@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using HarmonyLib;
+using ElnoTix.Core;
 using ElnoTix.Util;
 
 namespace ElnoTix.Sections.Arsenal {

@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.Time: frame clock values, advanced only by EngineLoop.
+namespace UnityEngine;
+
+public static class Time
+{
+    public static float time { get; internal set; }
+    public static float deltaTime { get; internal set; }
+    public static float fixedTime { get; internal set; }
+    public static float fixedDeltaTime { get; internal set; } = 0.02f;
+    public static float unscaledTime { get; internal set; }
+    public static float unscaledDeltaTime { get; internal set; }
+    public static float realtimeSinceStartup { get; internal set; }
+    public static float timeSinceLevelLoad { get; internal set; }
+    public static float timeScale { get; set; } = 1f;
+    public static int frameCount { get; internal set; }
+}
