@@ -132,7 +132,7 @@ namespace ElnoTix.Core
 
         // Behind puts sr on the body's layer below the others there; otherwise on the topmost
         // layer above the others there.
-        internal static void SortWithBody(Player p, SpriteRenderer sr, bool behind)
+        internal static void SortWithBody(Player p, SpriteRenderer sr, bool behind = false)
         {
             if (p == null || sr == null) return;
             // Falls back to the player root when there is no "Art" child.
