@@ -27,6 +27,7 @@ namespace ElnoTix
         private static readonly List<Section> SectionList = new List<Section>
         {
             new Section { Name = Sections.ArsenalSection.Name, BindConfig = Sections.ArsenalSection.BindConfig, Build = Sections.ArsenalSection.Build, OnBattleStart = Sections.ArsenalSection.OnBattleStart, OnPointEnd = Sections.ArsenalSection.OnPointEnd },
+            new Section { Name = Sections.DoomSection.Name, BindConfig = Sections.DoomSection.BindConfig, Build = Sections.DoomSection.Build, OnBattleStart = Sections.DoomSection.OnBattleStart, OnPointEnd = Sections.DoomSection.OnPointEnd },
         };
 
         private void Awake()

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ElnoTix.Core;
 using ElnoTix.Util;
+using UnboundLib;
 using UnityEngine;
 
 namespace ElnoTix.Sections.Doom

@@ -57,6 +57,14 @@ namespace ElnoTix.Sections.Doom
         }
     }
 
+    public interface IDmGauge
+    {
+        int GaugeOrder { get; }
+        int GaugeCount { get; }
+        int GaugeLit { get; }
+        Color GaugeColor { get; }
+    }
+
     /// <summary>
     /// One-per-player gauge row over the head: a dot per gauge slot, lit ones in the gauge's colour,
     /// unlit ones dim, all hidden when the body is hidden. Counted by asking every IDmGauge on the

@@ -2,6 +2,7 @@
 // GunAmmo (magazine, reloads, ammo regen) and WeaponHandler (fires the gun on input).
 using System;
 using System.Collections;
+using Photon.Pun;
 using UnityEngine;
 
 public class Gun : MonoBehaviour
@@ -84,6 +85,7 @@ public class Gun : MonoBehaviour
         bullet.layer = LayerMask.NameToLayer("Projectile");
         bullet.transform.position = player.transform.position + dir * 0.75f;
         bullet.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg);
+        bullet.AddComponent<PhotonView>();
         bullet.AddComponent<MoveTransform>().localForce = dir;
         bullet.AddComponent<ProjectileHit>();
         bullet.AddComponent<RayCastTrail>();
