@@ -122,11 +122,10 @@ namespace ElnoTix.Sections.Doom
             {
                 return;
             }
-            DmBfgEffect b = p.GetComponent<DmBfgEffect>();
-            if (b != null)
+            // Every client sets the cooldown of every copy, so the gauge matches on all screens
+            // and the copies share it. On the shooter this repeats the value already set.
+            foreach (DmBfgEffect b in p.GetComponents<DmBfgEffect>())
             {
-                // Every client sets the cooldown so the gauge matches on all screens. On the
-                // shooter this repeats the value already set.
                 b.readyAt = Time.time + Cooldown(p);
             }
             Vector2 aim = new Vector2(dx, dy);
