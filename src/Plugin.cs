@@ -27,6 +27,7 @@ namespace ElnoTix
         private static readonly List<Section> SectionList = new List<Section>
         {
             new Section { Name = Sections.ArsenalSection.Name, BindConfig = Sections.ArsenalSection.BindConfig, Build = Sections.ArsenalSection.Build, OnBattleStart = Sections.ArsenalSection.OnBattleStart, OnPointEnd = Sections.ArsenalSection.OnPointEnd },
+            new Section { Name = Sections.Blasphemous2Section.Name, BindConfig = Sections.Blasphemous2Section.BindConfig, Build = Sections.Blasphemous2Section.Build, OnBattleStart = Sections.Blasphemous2Section.OnBattleStart, OnPointEnd = Sections.Blasphemous2Section.OnPointEnd },
         };
 
         private void Awake()

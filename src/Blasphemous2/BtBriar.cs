@@ -83,7 +83,7 @@ namespace ElnoTix.Sections.Blasphemous2
             try
             {
                 Sfx.Play("bt_thunder", 0.8f, UnityEngine.Random.Range(0.92f, 1.08f));
-                BtFx.SkyBolt(pos, BtColors.Thunder, new Color(0.5f, 0.7f, 1f, 1f), strong: true);
+                BtFx.SkyBolt(pos, BtColors.Thunder, new Color(0.5f, 0.7f, 1f, 1f), thorns: true);
                 Fx.Shake(Vector2.down * 0.7f);
             }
             catch (Exception e) { BtLog.WarnOnce("boltfx", "Bolt visual: " + e.Message); }

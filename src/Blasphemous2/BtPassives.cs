@@ -196,7 +196,7 @@ namespace ElnoTix.Sections.Blasphemous2
             gl.color = c;
             gl.size = size;
             gl.Crit = crit;
-            gl.glow = BtFx.Make("BulletGlow", Visuals.GlowSprite, c, parent: bullet.transform);
+            gl.glow = BtFx.Make("BulletGlow", Visuals.GlowSprite, c, 15, parent: bullet.transform);
             gl.glow.transform.localPosition = Vector3.zero;
         }
 

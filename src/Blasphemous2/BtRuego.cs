@@ -256,7 +256,7 @@ namespace ElnoTix.Sections.Blasphemous2
 
         internal void Init()
         {
-            glow = BtFx.Make("RiposteGlow", Visuals.GlowSprite, BtColors.A(BtColors.Crimson, 0.9f), parent: transform);
+            glow = BtFx.Make("RiposteGlow", Visuals.GlowSprite, BtColors.A(BtColors.Crimson, 0.9f), 15, parent: transform);
             glow.transform.localPosition = Vector3.zero;
         }
 
