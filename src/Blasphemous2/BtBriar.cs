@@ -91,9 +91,9 @@ namespace ElnoTix.Sections.Blasphemous2
 
         private void Update()
         {
-            // The ready sigil orbits the body, and stays down while Forge and Thunder is active
+            // The first copy's ready sigil orbits the body, and stays down while Forge and Thunder is active
             // so it can never read as the forge's own readiness tell.
-            bool showReady = IsLocal && Alive && Time.time >= readyAt && !BtForgeMarker.Active(player) && BodyVisibility.Visible(player);
+            bool showReady = IsLocal && Alive && GetComponent<BtBriar>() == this && Time.time >= readyAt && !BtForgeMarker.Active(player) && BodyVisibility.Visible(player);
             if (!showReady)
             {
                 if (readyMark != null) readyMark.enabled = false;

@@ -30,6 +30,8 @@ namespace ElnoTix.Sections.Blasphemous2
 
         private void Update()
         {
+            // One aura per player: the first copy draws and deals it, sized by the copy count.
+            if (GetComponent<BtMiasma>() != this) return;
             // The aura is drawn on every client, but only the local owner deals damage.
             bool on = Alive && BodyVisibility.Visible(player);
             DrawAura(on);

@@ -1,0 +1,210 @@
+using System.Linq;
+using ElnoTix.Core;
+using ElnoTix.Example;
+using ElnoTix.Sections;
+using ElnoTix.Sections.Blasphemous2;
+using UnityEngine;
+using Xunit;
+
+namespace ElnoTix.Tests
+{
+    public class Blasphemous2Tests
+    {
+        private const float Bullet = 55f;
+
+        private static void Block(Player p, Player at = null)
+        {
+            if (at != null) Host.Aim(p, at);
+            p.data.input.shieldWasPressed = true;
+            EngineLoop.Run(0.02f);
+            p.data.input.shieldWasPressed = false;
+        }
+
+        private static void Place(Player p, float x) { p.transform.position = new Vector2(x, -5.5f); }
+
+        private static float R(float v) { return Mathf.Round(v * 100f) / 100f; }
+
+        [Fact]
+        public void RuegoSlashesAndAParryArmsARiposte()
+        {
+            Game.Point(new[] { "Ruego al Alba" });
+            Place(Game.P2, -5f);
+            var hits = Game.Hits(Game.P2);
+            Block(Game.P1, Game.P2);
+            Place(Game.P2, 8f);
+            EngineLoop.Run(4f);
+            Game.Fire(Game.P2, 0.02f);
+            EngineLoop.Run(0.3f);
+            Block(Game.P1);
+            EngineLoop.Run(0.3f);
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { 42f, Bullet * 2f }, hits);
+        }
+
+        [Fact]
+        public void VeredictoSmashesAndBurns()
+        {
+            Game.Point(new[] { "Veredicto" });
+            Place(Game.P2, -5f);
+            var hits = Game.Hits(Game.P2);
+            Block(Game.P1);
+            EngineLoop.Run(2.5f);
+            Assert.Equal(36f, hits[0]);
+            Assert.True(hits.Count > 2);
+            Assert.Equal(18f, hits.Skip(1).Sum(), 2);
+        }
+
+        [Fact]
+        public void SarmientoBuildsDestrezaAndLungesThroughFoes()
+        {
+            Game.Point(new[] { "Sarmiento & Centella" });
+            var hits = Game.Hits(Game.P2);
+            for (int i = 0; i < 3; i++)
+            {
+                Game.Fire(Game.P1, 0.02f);
+                EngineLoop.Run(0.5f);
+            }
+            Place(Game.P1, 3f);
+            Block(Game.P1, Game.P2);
+            EngineLoop.Run(0.3f);
+            Assert.Equal(new[] { Bullet, R(Bullet * 1.08f), R(Bullet * 1.16f), 26f + 7f * 3f }, hits);
+            Assert.True(Game.P1.transform.position.x > 9f);
+        }
+
+        [Fact]
+        public void AltarpieceRaisesDamageAmmoAndReload()
+        {
+            Game.Point(new[] { "Altarpiece of Favours" });
+            var hits = Game.Hits(Game.P2);
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { R(Bullet * 1.15f) }, hits);
+            Assert.Equal(5, Game.Ammo(Game.P1).maxAmmo);
+            Assert.Equal(0.85f, Game.Gun(Game.P1).reloadTime, 3);
+        }
+
+        [Fact]
+        public void LivingBriarCallsABoltOnACooldown()
+        {
+            Game.Point(new[] { "Living Briar" });
+            var hits = Game.Hits(Game.P2);
+            Game.Fire(Game.P1, 0.5f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { Bullet, 28f, Bullet }, hits);
+        }
+
+        [Fact]
+        public void MarksOfMartyrdomHitHarderAndFireFaster()
+        {
+            Game.Point(new[] { "Marks of Martyrdom" });
+            var hits = Game.Hits(Game.P2);
+            Game.Fire(Game.P2, 0.02f);
+            EngineLoop.Run(1f);
+            int shots = 0;
+            Game.Gun(Game.P1).ShootPojectileAction += b => shots++;
+            Game.Fire(Game.P1, 0.58f);
+            EngineLoop.Run(1f);
+            Assert.Equal(R(Bullet * 1.1f), hits[0]);
+            Assert.Equal(3, shots);
+        }
+
+        [Fact]
+        public void PollutedHeartHurtsFoesInsideTheAura()
+        {
+            Game.Point(new[] { "Polluted Heart" });
+            Place(Game.P2, -5f);
+            var hits = Game.Hits(Game.P2);
+            EngineLoop.Run(0.9f);
+            Assert.Equal(new[] { 7f, 7f }, hits);
+        }
+
+        [Fact]
+        public void TheUnwaveringOneCrits()
+        {
+            float chance = BtConfig.UnChance.Value, max = BtConfig.UnChanceMax.Value;
+            BtConfig.UnChance.Value = BtConfig.UnChanceMax.Value = 1f;
+            try
+            {
+                Game.Point(new[] { "The Unwavering One" });
+                var hits = Game.Hits(Game.P2);
+                Game.Fire(Game.P1, 0.02f);
+                EngineLoop.Run(1f);
+                Assert.Equal(new[] { R(Bullet * 1.1f * 1.9f) }, hits);
+            }
+            finally
+            {
+                BtConfig.UnChance.Value = chance;
+                BtConfig.UnChanceMax.Value = max;
+            }
+        }
+
+        [Fact]
+        public void TheSistersHitHarderFromMidAir()
+        {
+            Game.Point(new[] { "The Sisters" });
+            var hits = Game.Hits(Game.P2);
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(1f);
+            Game.P1.data.input.jumpWasPressed = true;
+            EngineLoop.Run(0.02f);
+            Game.P1.data.input.jumpWasPressed = false;
+            EngineLoop.Run(0.2f);
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { Bullet, R(Bullet * 1.3f) }, hits);
+            Assert.Equal(1.15f, Game.Gun(Game.P1).projectileSpeed, 3);
+        }
+
+        [Fact]
+        public void CrimsonGlaiveFliesPastTheSlash()
+        {
+            Game.Point(new[] { "Ruego al Alba", "Crimson Glaive" });
+            Place(Game.P2, 2f);
+            var hits = Game.Hits(Game.P2);
+            Block(Game.P1, Game.P2);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { 24f }, hits);
+        }
+
+        [Fact]
+        public void SilverStormEndsTheLungeInThrusts()
+        {
+            Game.Point(new[] { "Sarmiento & Centella", "Silver Storm" });
+            Place(Game.P2, -3f);
+            var hits = Game.Hits(Game.P2);
+            Block(Game.P1, Game.P2);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { 26f, 9f, 9f, 9f, 9f, 9f }, hits);
+        }
+
+        [Fact]
+        public void ForgeAndThunderThrowsACenserThenChargesBolts()
+        {
+            Game.Point(new[] { "Veredicto", "Living Briar", "Forge and Thunder" });
+            Place(Game.P2, -2f);
+            var hits = Game.Hits(Game.P2);
+            Block(Game.P1, Game.P2);
+            EngineLoop.Run(2.4f);
+            Assert.Contains(50f, hits);
+            hits.Clear();
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(0.3f);
+            Assert.Equal(new[] { Bullet, 28f }, hits);
+        }
+
+        [Fact]
+        public void BloodPactSlashCostsHealthCarvesAMarkAndArmsTheRiposte()
+        {
+            Game.Point(new[] { "Ruego al Alba", "Marks of Martyrdom", "Blood Pact" });
+            var own = Game.Hits(Game.P1);
+            var hits = Game.Hits(Game.P2);
+            Block(Game.P1);
+            EngineLoop.Run(0.5f);
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { 60f }, own);
+            Assert.Equal(new[] { R(Bullet * 1.1f * 2.15f) }, hits);
+        }
+    }
+}
