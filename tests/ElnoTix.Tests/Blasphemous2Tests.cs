@@ -206,5 +206,69 @@ namespace ElnoTix.Tests
             Assert.Equal(new[] { 60f }, own);
             Assert.Equal(new[] { R(Bullet * 1.1f * 2.15f) }, hits);
         }
+
+        [Fact]
+        public void GatesFollowTheBaseCards()
+        {
+            Game.Point(new string[0]);
+            string[] gated = { "Crimson Glaive", "Silver Storm", "The Unwavering One", "The Sisters", "Forge and Thunder", "Blood Pact" };
+            Assert.DoesNotContain(gated, t => CardGate.Allowed(Game.P1, t));
+            Host.Give(Game.P1, "Ruego al Alba", "Veredicto");
+            Assert.True(CardGate.Allowed(Game.P1, "Crimson Glaive"));
+            Assert.False(CardGate.Allowed(Game.P1, "Blood Pact"));
+            Assert.False(CardGate.Allowed(Game.P1, "Forge and Thunder"));
+            Host.Give(Game.P1, "Marks of Martyrdom", "Living Briar", "Sarmiento & Centella", "Altarpiece of Favours");
+            Assert.All(gated, t => Assert.True(CardGate.Allowed(Game.P1, t)));
+        }
+
+        [Fact]
+        public void PollutedHeartCopiesGrowOneAura()
+        {
+            Game.Point(new[] { "Polluted Heart", "Polluted Heart" });
+            Place(Game.P2, -5f);
+            var hits = Game.Hits(Game.P2);
+            EngineLoop.Run(0.9f);
+            Assert.Equal(new[] { 9.5f, 9.5f }, hits);
+        }
+
+        [Fact]
+        public void DestrezaCapsDropsWhenHitAndFades()
+        {
+            Game.Point(new[] { "Sarmiento & Centella", "Silver Storm" });
+            var sarmiento = Game.P1.GetComponent<BtSarmiento>();
+            for (int i = 0; i < 8; i++)
+            {
+                Game.Fire(Game.P1, 0.02f);
+                EngineLoop.Run(i % 3 == 2 ? 1.5f : 0.5f);
+            }
+            Assert.Equal(7, sarmiento.Stacks);
+            Game.Fire(Game.P2, 0.02f);
+            EngineLoop.Run(1f);
+            Assert.Equal(5, sarmiento.Stacks);
+            EngineLoop.Run(5f);
+            Assert.Equal(0, sarmiento.Stacks);
+        }
+
+        [Fact]
+        public void PointEndClearsMarksStacksAndRiposte()
+        {
+            Game.Point(new[] { "Ruego al Alba", "Sarmiento & Centella", "Marks of Martyrdom" });
+            Game.Fire(Game.P2, 0.02f);
+            EngineLoop.Run(1f);
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(1f);
+            Game.Fire(Game.P2, 0.02f);
+            EngineLoop.Run(0.3f);
+            Block(Game.P1);
+            EngineLoop.Run(0.3f);
+            var ruego = Game.P1.GetComponent<BtRuego>();
+            var sarmiento = Game.P1.GetComponent<BtSarmiento>();
+            var marks = Game.P1.GetComponent<BtMarks>();
+            Assert.True(ruego.Armed && sarmiento.Stacks == 1 && marks.Count == 1);
+            Host.PointEnd();
+            Assert.False(ruego.Armed);
+            Assert.Equal(0, sarmiento.Stacks);
+            Assert.Equal(0, marks.Count);
+        }
     }
 }
