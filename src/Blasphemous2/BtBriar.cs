@@ -83,7 +83,7 @@ namespace ElnoTix.Sections.Blasphemous2
             try
             {
                 Sfx.Play("bt_thunder", 0.8f, UnityEngine.Random.Range(0.92f, 1.08f));
-                BtFx.SkyBolt(pos, BtColors.Thunder, new Color(0.5f, 0.7f, 1f, 1f), strong: true);
+                BtFx.SkyBolt(pos, BtColors.Thunder, new Color(0.5f, 0.7f, 1f, 1f), thorns: true);
                 Fx.Shake(Vector2.down * 0.7f);
             }
             catch (Exception e) { BtLog.WarnOnce("boltfx", "Bolt visual: " + e.Message); }
@@ -91,9 +91,9 @@ namespace ElnoTix.Sections.Blasphemous2
 
         private void Update()
         {
-            // The ready sigil orbits the body, and stays down while Forge and Thunder is active
+            // The first copy's ready sigil orbits the body, and stays down while Forge and Thunder is active
             // so it can never read as the forge's own readiness tell.
-            bool showReady = IsLocal && Alive && Time.time >= readyAt && !BtForgeMarker.Active(player) && BodyVisibility.Visible(player);
+            bool showReady = IsLocal && Alive && GetComponent<BtBriar>() == this && Time.time >= readyAt && !BtForgeMarker.Active(player) && BodyVisibility.Visible(player);
             if (!showReady)
             {
                 if (readyMark != null) readyMark.enabled = false;
