@@ -27,6 +27,7 @@ namespace ElnoTix
         private static readonly List<Section> SectionList = new List<Section>
         {
             new Section { Name = Sections.ArsenalSection.Name, BindConfig = Sections.ArsenalSection.BindConfig, Build = Sections.ArsenalSection.Build, OnBattleStart = Sections.ArsenalSection.OnBattleStart, OnPointEnd = Sections.ArsenalSection.OnPointEnd },
+            new Section { Name = Sections.DarkSoulsSection.Name, BindConfig = Sections.DarkSoulsSection.BindConfig, Build = Sections.DarkSoulsSection.Build, OnBattleStart = Sections.DarkSoulsSection.OnBattleStart, OnPointEnd = Sections.DarkSoulsSection.OnPointEnd },
         };
 
         private void Awake()

@@ -109,7 +109,8 @@ public class Gun : MonoBehaviour
         move.localForce = move.localForce.normalized * BulletSpeed * projectileSpeed;
         move.gravity = BulletGravity * gravity;
         obj.GetComponent<RayHitReflect>().reflects = reflects;
-        obj.GetComponent<RayCastTrail>().ignoreWalls = ignoreWalls;
+        var trail = obj.GetComponent<RayCastTrail>();
+        if (ignoreWalls) trail.mask = trail.ignoreWallsMask;
     }
 }
 

@@ -39,7 +39,9 @@ public class MoveTransform : MonoBehaviour
 
 public class RayCastTrail : MonoBehaviour
 {
-    public bool ignoreWalls;
+    // What the trail's ray meets; ignoreWallsMask leaves the walls (the Default layer) out.
+    public LayerMask mask = Physics2D.DefaultRaycastLayers;
+    public LayerMask ignoreWallsMask = Physics2D.DefaultRaycastLayers & ~(1 << 0);
     public float life = 6f;
     private Vector2 lastPos;
     private ProjectileHit hit;
@@ -62,14 +64,14 @@ public class RayCastTrail : MonoBehaviour
         Vector2 d = to - from;
         float dist = d.magnitude;
         if (dist < 0.0001f) return;
-        RaycastHit2D[] hits = Physics2D.RaycastAll(from, d / dist, dist);
+        RaycastHit2D[] hits = Physics2D.RaycastAll(from, d / dist, dist, mask);
         Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
         foreach (RaycastHit2D h in hits)
         {
             if (h.collider == null || h.collider.isTrigger) continue;
             Player target = h.collider.GetComponent<Player>();
             if (target != null && target == hit.ownPlayer) continue;
-            if (target == null && (ignoreWalls || h.collider.gameObject.layer != LayerMask.NameToLayer("Default"))) continue;
+            if (target == null && h.collider.gameObject.layer != LayerMask.NameToLayer("Default")) continue;
             var info = new HitInfo { point = h.point, normal = h.normal, collider = h.collider, transform = h.transform };
             if (target == null && reflect != null && reflect.DoHitEffect(info) == HasToReturn.hasToReturn)
             {
