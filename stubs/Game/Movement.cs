@@ -115,7 +115,7 @@ public class PlayerJump : MonoBehaviour
 
     public void Jump(bool forceJump = false, float multiplier = 1f)
     {
-        if (!data.isGrounded) data.currentJumps--;
+        data.currentJumps--;
         data.isGrounded = false;
         data.sinceJump = 0f;
         Vector2 v = data.playerVel.velocity;

@@ -125,21 +125,17 @@ public class ProjectileHit : MonoBehaviour
     {
         Player target = hit.transform != null ? hit.transform.GetComponent<Player>() : null;
         Vector2 vel = GetComponent<MoveTransform>().velocity;
-        if (target != null && target.data.block.IsBlocking())
-        {
-            target.data.block.Blocked(gameObject, vel, hit.point);
-            Destroy(gameObject);
-            return;
-        }
+        bool wasBlocked = target != null && target.data.block.IsBlocking();
         int viewID = target != null ? target.data.view.ViewID : -1;
-        RPCA_DoHit(hit.point, hit.normal, vel, viewID, -1, false);
+        RPCA_DoHit(hit.point, hit.normal, vel, viewID, -1, wasBlocked);
     }
 
     public void RPCA_DoHit(Vector2 hitPoint, Vector2 hitNormal, Vector2 vel, int viewID = -1, int colliderID = -1, bool wasBlocked = false)
     {
         PhotonView view = viewID >= 0 ? PhotonView.Find(viewID) : null;
         Player target = view != null ? view.GetComponent<Player>() : null;
-        if (target != null && hasControl && !target.data.dead)
+        if (target != null && wasBlocked) target.data.block.Blocked(gameObject, vel, hitPoint);
+        else if (target != null && hasControl && !target.data.dead)
         {
             Vector2 dir = vel.sqrMagnitude > 0.0001f ? vel.normalized : Vector2.up;
             float amount = damage * dealDamageMultiplierr + target.data.maxHealth * percentageDamage;
