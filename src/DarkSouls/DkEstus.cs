@@ -39,6 +39,8 @@ namespace ElnoTix.Sections.DarkSouls
         }
         private void Update()
         {
+            // One flask per player: extra copies only add swigs through MaxCharges.
+            if (GetComponent<DkEstus>() != this) return;
             // Only the owning client counts stillness and drinks; the other clients see the heal
             // through the RPC alone.
             if (!IsLocal) { ShowMeter(0f); return; }

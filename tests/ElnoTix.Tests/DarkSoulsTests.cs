@@ -47,7 +47,9 @@ namespace ElnoTix.Tests
             Assert.True(Game.P2.data.isStunned);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1f);
-            Assert.Equal(new[] { Bullet * 2.5f }, hits);
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { Bullet * 2.5f, Bullet }, hits);
         }
 
         [Fact]
@@ -159,6 +161,59 @@ namespace ElnoTix.Tests
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1f);
             Assert.Equal(new[] { Bullet * 3f * 1.4f, 30f * 1.4f }, hits);
+        }
+
+        [Fact]
+        public void GatesWaitForTheCardsTheyName()
+        {
+            Game.Point(new[] { "Power Within" });
+            Assert.True(CardGate.Allowed(Game.P1, "Chaos Storm"));
+            Assert.False(CardGate.Allowed(Game.P1, "Crystal Soul Spear"));
+            Assert.False(CardGate.Allowed(Game.P1, "Chaos Blade"));
+            Host.Give(Game.P1, "Parry Riposte", "Soul Arrow", "Crystal Soul Spear");
+            Assert.True(CardGate.Allowed(Game.P1, "Chaos Blade"));
+            Assert.False(CardGate.Allowed(Game.P1, "Darkmoon Greatsword"));
+            Host.Give(Game.P1, "Sunlight Spear");
+            Assert.True(CardGate.Allowed(Game.P1, "Darkmoon Greatsword"));
+        }
+
+        [Fact]
+        public void ExtraEstusCopiesAddSwigs()
+        {
+            float heal = DkConfig.EstusHeal.Value;
+            DkConfig.EstusHeal.Value = 0.1f;
+            try
+            {
+                Game.Point(new[] { "Estus Flask", "Estus Flask" });
+                Game.P1.data.health = 100f;
+                EngineLoop.Run(3f);
+            }
+            finally { DkConfig.EstusHeal.Value = heal; }
+            Assert.Equal(400f, Game.P1.data.health, 2);
+        }
+
+        [Fact]
+        public void PointEndRefillsTheFlaskAndDropsTheRiposte()
+        {
+            Game.Point(new[] { "Estus Flask", "Parry Riposte" });
+            Parry();
+            Game.P1.data.health = 100f;
+            EngineLoop.Run(2f);
+            Assert.Equal(700f, Game.P1.data.health, 2);
+            Assert.True(DkShots.RiposteArmed(Game.P1));
+            Host.PointEnd();
+            Assert.False(DkShots.RiposteArmed(Game.P1));
+            EngineLoop.Run(0.6f);
+            Assert.Equal(1000f, Game.P1.data.health, 2);
+        }
+
+        [Fact]
+        public void ShotFlagsRideOnlyOnTheirOwnCarrier()
+        {
+            for (int flags = 1; flags <= 7; flags++) Assert.Equal(flags, DkShots.Decode(DkShots.Encode(flags)));
+            Assert.Equal(0, DkShots.Decode(1f));
+            Assert.Equal(0, DkShots.Decode(1.004f));
+            Assert.Equal(0, DkShots.Decode(1.5f));
         }
     }
 }
