@@ -39,7 +39,9 @@ public class MoveTransform : MonoBehaviour
 
 public class RayCastTrail : MonoBehaviour
 {
-    public bool ignoreWalls;
+    // What the trail's ray meets; ignoreWallsMask leaves the walls (the Default layer) out.
+    public LayerMask mask = Physics2D.DefaultRaycastLayers;
+    public LayerMask ignoreWallsMask = Physics2D.DefaultRaycastLayers & ~(1 << 0);
     public float life = 6f;
     private Vector2 lastPos;
     private ProjectileHit hit;
@@ -62,14 +64,14 @@ public class RayCastTrail : MonoBehaviour
         Vector2 d = to - from;
         float dist = d.magnitude;
         if (dist < 0.0001f) return;
-        RaycastHit2D[] hits = Physics2D.RaycastAll(from, d / dist, dist);
+        RaycastHit2D[] hits = Physics2D.RaycastAll(from, d / dist, dist, mask);
         Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
         foreach (RaycastHit2D h in hits)
         {
             if (h.collider == null || h.collider.isTrigger) continue;
             Player target = h.collider.GetComponent<Player>();
             if (target != null && target == hit.ownPlayer) continue;
-            if (target == null && (ignoreWalls || h.collider.gameObject.layer != LayerMask.NameToLayer("Default"))) continue;
+            if (target == null && h.collider.gameObject.layer != LayerMask.NameToLayer("Default")) continue;
             var info = new HitInfo { point = h.point, normal = h.normal, collider = h.collider, transform = h.transform };
             if (target == null && reflect != null && reflect.DoHitEffect(info) == HasToReturn.hasToReturn)
             {
@@ -126,21 +128,17 @@ public class ProjectileHit : MonoBehaviour
     {
         Player target = hit.transform != null ? hit.transform.GetComponent<Player>() : null;
         Vector2 vel = GetComponent<MoveTransform>().velocity;
-        if (target != null && target.data.block.IsBlocking())
-        {
-            target.data.block.Blocked(gameObject, vel, hit.point);
-            Destroy(gameObject);
-            return;
-        }
+        bool wasBlocked = target != null && target.data.block.IsBlocking();
         int viewID = target != null ? target.data.view.ViewID : -1;
-        RPCA_DoHit(hit.point, hit.normal, vel, viewID, -1, false);
+        RPCA_DoHit(hit.point, hit.normal, vel, viewID, -1, wasBlocked);
     }
 
     public void RPCA_DoHit(Vector2 hitPoint, Vector2 hitNormal, Vector2 vel, int viewID = -1, int colliderID = -1, bool wasBlocked = false)
     {
         PhotonView view = viewID >= 0 ? PhotonView.Find(viewID) : null;
         Player target = view != null ? view.GetComponent<Player>() : null;
-        if (target != null && hasControl && !target.data.dead)
+        if (target != null && wasBlocked) target.data.block.Blocked(gameObject, vel, hitPoint);
+        else if (target != null && hasControl && !target.data.dead)
         {
             Vector2 dir = vel.sqrMagnitude > 0.0001f ? vel.normalized : Vector2.up;
             float amount = damage * dealDamageMultiplierr + target.data.maxHealth * percentageDamage;
