@@ -27,6 +27,7 @@ namespace ElnoTix
         private static readonly List<Section> SectionList = new List<Section>
         {
             new Section { Name = Sections.ArsenalSection.Name, BindConfig = Sections.ArsenalSection.BindConfig, Build = Sections.ArsenalSection.Build, OnBattleStart = Sections.ArsenalSection.OnBattleStart, OnPointEnd = Sections.ArsenalSection.OnPointEnd },
+            new Section { Name = Sections.TennoSection.Name, BindConfig = Sections.TennoSection.BindConfig, Build = Sections.TennoSection.Build, OnBattleStart = Sections.TennoSection.OnBattleStart, OnPointEnd = Sections.TennoSection.OnPointEnd },
         };
 
         private void Awake()

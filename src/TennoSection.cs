@@ -62,6 +62,17 @@ namespace ElnoTix.Sections
         /// </summary>
         internal static void OnPointEnd() => Clear();
 
+        private static void Clear()
+        {
+            Try(TnDash.ClearAll);
+            Try(TnFlight.ClearAll);
+            Try(TnSpirit.ClearAll);
+            Try(TnShell.ClearAll);
+            Try(TnFireRate.ClearAll);
+            Try(TnStatus.ClearAll);
+            Try(TnVoidBlast.Pending.Clear);
+        }
+
         private static void Try(System.Action a)
         {
             try { a(); }

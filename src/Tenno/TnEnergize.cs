@@ -6,7 +6,6 @@ using ElnoTix.Cards;
 using UnboundLib;
 using UnboundLib.Networking;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Technique = ElnoTix.Core.Technique;
 using Fx = ElnoTix.Core.Fx;
 using Visuals = ElnoTix.Util.Visuals;

@@ -117,6 +117,7 @@ public class GunAmmo : MonoBehaviour
 {
     public int maxAmmo = 3;
     public float reloadTime = 1.5f;
+    public float reloadTimeMultiplier = 1f;
     private int currentAmmo;
     private Gun gun;
     private float reloadCounter;
@@ -135,7 +136,7 @@ public class GunAmmo : MonoBehaviour
         SetActiveBullets();
         if (currentAmmo > 0) return;
         gun.isReloading = true;
-        reloadCounter = reloadTime * gun.reloadTime;
+        reloadCounter = reloadTime * reloadTimeMultiplier * gun.reloadTime;
         gun.player.data.stats.OutOfAmmpAction?.Invoke(currentAmmo);
     }
 

@@ -115,7 +115,10 @@ public class ProjectileHit : MonoBehaviour
     public float dealDamageMultiplierr = 1f;
     public Player ownPlayer;
     public GameObject ownWeapon;
+    public PhotonView view;
     private bool hasControl;
+
+    private void Awake() { view = GetComponent<PhotonView>(); }
 
     internal void SetControl(bool control) { hasControl = control; }
 
