@@ -28,10 +28,9 @@ namespace ElnoTix.Sections.Tenno
             Vector2 aim = AimOwner();
             float dist = Mathf.Max(1f, TnConfig.DashDistance.Value), spd = Mathf.Max(5f, TnConfig.DashSpeed.Value);
             float dmg = Mathf.Max(0f, TnConfig.DashDamage.Value), kb = Mathf.Max(0f, TnConfig.DashKnockback.Value);
-            float rad = Mathf.Max(0f, TnConfig.DashHitRadius.Value);
+            float rad = Mathf.Max(0f, TnConfig.DashHitRadius.Value), wake = Mathf.Max(0f, TnConfig.DashWakeRadius.Value);
             var hit = new HashSet<int>();
             Vector2 from = transform.position;
-            float wake = Mathf.Max(0f, TnConfig.DashWakeRadius.Value);
             if (!TnDash.Begin(player, aim, dist, spd, 0.25f, "Void Dash", (a, b) =>
             {
                 SliceAlong(player, a, b, aim, hit, dmg, kb, rad);

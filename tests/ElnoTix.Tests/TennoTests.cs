@@ -185,6 +185,33 @@ namespace ElnoTix.Tests
         }
 
         [Fact]
+        public void VoidSlingBelowTheThresholdHealsAndRechargesOncePerTransference()
+        {
+            Host.Start();
+            float cooldown = TnConfig.SlCooldown.Value;
+            TnConfig.SlCooldown.Value = 10f;
+            try
+            {
+                Game.Point(new[] { "Void Sling", "Transference" }, health: 100f);
+                var moved = new List<float>();
+                var health = new List<float>();
+                for (int i = 0; i < 3; i++)
+                {
+                    Place(Game.P1, -10f);
+                    Game.P1.data.health = 20f;
+                    Block(Game.P1, Vector2.right);
+                    EngineLoop.Run(0.3f);
+                    moved.Add(Game.P1.transform.position.x + 10f);
+                    health.Add(Game.P1.data.health);
+                    EngineLoop.Run(4f);
+                }
+                Assert.Equal(new[] { true, true, false }, moved.Select(d => d > 10f));
+                Assert.Equal(new[] { 35f, 20f, 20f }, health);
+            }
+            finally { TnConfig.SlCooldown.Value = cooldown; }
+        }
+
+        [Fact]
         public void GatesFollowTheBuiltCombos()
         {
             Game.Point(new string[0]);
