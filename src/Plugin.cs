@@ -27,6 +27,7 @@ namespace ElnoTix
         private static readonly List<Section> SectionList = new List<Section>
         {
             new Section { Name = Sections.ArsenalSection.Name, BindConfig = Sections.ArsenalSection.BindConfig, Build = Sections.ArsenalSection.Build, OnBattleStart = Sections.ArsenalSection.OnBattleStart, OnPointEnd = Sections.ArsenalSection.OnPointEnd },
+            new Section { Name = Sections.UltrakillSection.Name, BindConfig = Sections.UltrakillSection.BindConfig, Build = Sections.UltrakillSection.Build, OnBattleStart = Sections.UltrakillSection.OnBattleStart, OnPointEnd = Sections.UltrakillSection.OnPointEnd },
         };
 
         private void Awake()

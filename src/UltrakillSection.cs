@@ -43,8 +43,6 @@ namespace ElnoTix.Sections
 
         internal static void OnBattleStart()
         {
-            // Clear sits outside Try, so an exception in it escapes OnBattleStart and no rearm
-            // below runs.
             Clear();
             Try(UkMarksman.RearmAll);
             Try(UkRailcannon.RearmAll);
@@ -58,6 +56,17 @@ namespace ElnoTix.Sections
         internal static void OnPointEnd()
         {
             Clear();
+        }
+
+        // Drops what nothing else clears; each step has its own guard, so Clear never throws.
+        private static void Clear()
+        {
+            Try(UkCoins.ClearAll);
+            Try(UkCore.ClearAll);
+            Try(UkHook.ClearAll);
+            Try(UkBolt.ClearAll);
+            Try(UkFeedbacker.ClearAll);
+            Try(UkMover.StopAll);
         }
 
         /// <summary>

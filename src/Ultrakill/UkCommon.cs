@@ -6,11 +6,9 @@ using ElnoTix.Core;
 using static ElnoTix.Core.Bullets;
 using ElnoTix.Util;
 using HarmonyLib;
-using Sirenix.Serialization;
 using UnityEngine;
 using UnboundLib;
 using UnboundLib.Networking;
-using UnboundLib.Utils;
 
 namespace ElnoTix.Sections.Ultrakill
 {

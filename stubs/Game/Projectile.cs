@@ -113,6 +113,7 @@ public class ProjectileHit : MonoBehaviour
     public float force;
     public float percentageDamage;
     public float dealDamageMultiplierr = 1f;
+    public bool unblockable;
     public Player ownPlayer;
     public GameObject ownWeapon;
     private bool hasControl;
@@ -123,7 +124,7 @@ public class ProjectileHit : MonoBehaviour
     {
         Player target = hit.transform != null ? hit.transform.GetComponent<Player>() : null;
         Vector2 vel = GetComponent<MoveTransform>().velocity;
-        if (target != null && target.data.block.IsBlocking())
+        if (target != null && !unblockable && target.data.block.IsBlocking())
         {
             target.data.block.Blocked(gameObject, vel, hit.point);
             Destroy(gameObject);
