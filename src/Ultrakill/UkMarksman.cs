@@ -24,7 +24,8 @@ namespace ElnoTix.Sections.Ultrakill
 
         private void Bind()
         {
-            var gun = Gun;
+            // Only the first copy's component binds; further copies scale it through UkStack.
+            var gun = GetComponent<UkMarksman>() == this ? Gun : null;
             // Rebinding to the same gun is skipped so OnShoot is never subscribed twice.
             if (gun == boundGun) return;
             Unbind();

@@ -241,7 +241,8 @@ namespace ElnoTix.Sections.Ultrakill
 
         private void Bind()
         {
-            Gun g = Gun;
+            // Only the first copy's component binds; further copies scale it through UkStack.
+            Gun g = GetComponent<UkRailcannon>() == this ? Gun : null;
             if (g == boundGun) return;
             Unbind();
             boundGun = g;
@@ -483,7 +484,8 @@ namespace ElnoTix.Sections.Ultrakill
 
         private void Bind()
         {
-            CharacterStatModifiers s = data != null ? data.stats : null;
+            // Only the first copy's component binds; further copies scale it through UkStack.
+            CharacterStatModifiers s = data != null && GetComponent<UkCoreEject>() == this ? data.stats : null;
             if (s == boundStats) return;
             Unbind();
             boundStats = s;

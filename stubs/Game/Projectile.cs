@@ -124,7 +124,7 @@ public class ProjectileHit : MonoBehaviour
     {
         Player target = hit.transform != null ? hit.transform.GetComponent<Player>() : null;
         Vector2 vel = GetComponent<MoveTransform>().velocity;
-        if (target != null && !unblockable && target.data.block.IsBlocking())
+        if (target != null && target.data.block.IsBlocking())
         {
             target.data.block.Blocked(gameObject, vel, hit.point);
             Destroy(gameObject);
