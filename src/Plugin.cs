@@ -31,6 +31,7 @@ namespace ElnoTix
             new Section { Name = Sections.DarkSoulsSection.Name, BindConfig = Sections.DarkSoulsSection.BindConfig, Build = Sections.DarkSoulsSection.Build, OnBattleStart = Sections.DarkSoulsSection.OnBattleStart, OnPointEnd = Sections.DarkSoulsSection.OnPointEnd },
             new Section { Name = Sections.TennoSection.Name, BindConfig = Sections.TennoSection.BindConfig, Build = Sections.TennoSection.Build, OnBattleStart = Sections.TennoSection.OnBattleStart, OnPointEnd = Sections.TennoSection.OnPointEnd },
             new Section { Name = Sections.Blasphemous2Section.Name, BindConfig = Sections.Blasphemous2Section.BindConfig, Build = Sections.Blasphemous2Section.Build, OnBattleStart = Sections.Blasphemous2Section.OnBattleStart, OnPointEnd = Sections.Blasphemous2Section.OnPointEnd },
+            new Section { Name = Sections.UltrakillSection.Name, BindConfig = Sections.UltrakillSection.BindConfig, Build = Sections.UltrakillSection.Build, OnBattleStart = Sections.UltrakillSection.OnBattleStart, OnPointEnd = Sections.UltrakillSection.OnPointEnd },
         };
 
         private void Awake()

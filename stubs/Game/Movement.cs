@@ -109,7 +109,7 @@ public class PlayerJump : MonoBehaviour
     private void Update()
     {
         if (data.dead || !data.isPlaying || data.isStunned || !data.input.jumpWasPressed) return;
-        if (!data.isGrounded && data.currentJumps <= 0) return;
+        if (data.currentJumps <= 0) return;
         Jump();
     }
 

@@ -115,6 +115,7 @@ public class ProjectileHit : MonoBehaviour
     public float force;
     public float percentageDamage;
     public float dealDamageMultiplierr = 1f;
+    public bool unblockable;
     public Player ownPlayer;
     public GameObject ownWeapon;
     public PhotonView view;
