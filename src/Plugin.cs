@@ -27,6 +27,7 @@ namespace ElnoTix
         private static readonly List<Section> SectionList = new List<Section>
         {
             new Section { Name = Sections.ArsenalSection.Name, BindConfig = Sections.ArsenalSection.BindConfig, Build = Sections.ArsenalSection.Build, OnBattleStart = Sections.ArsenalSection.OnBattleStart, OnPointEnd = Sections.ArsenalSection.OnPointEnd },
+            new Section { Name = Sections.WarframeSection.Name, BindConfig = Sections.WarframeSection.BindConfig, Build = Sections.WarframeSection.Build, OnBattleStart = Sections.WarframeSection.OnBattleStart, OnPointEnd = Sections.WarframeSection.OnPointEnd },
         };
 
         private void Awake()

@@ -5,8 +5,6 @@ using ElnoTix.Core;
 using ElnoTix.Util;
 using HarmonyLib;
 using Photon.Pun;
-using Sonigon;
-using Sonigon.Internal;
 using UnboundLib;
 using UnboundLib.Networking;
 using UnityEngine;

@@ -173,4 +173,7 @@ namespace ElnoTix.Sections.Warframe
             }
         }
     }
+
+    // Marks the effects that draw on the energy pool.
+    public interface IWaUser { }
 }

@@ -35,7 +35,7 @@ namespace ElnoTix.Sections.Warframe
             return m.Owner == owner.playerID && Time.time < m.Until ? m.Count : 0;
         }
 
-        internal static void OwnerAdd(Player owner, Player target, int n)
+        internal static void OwnerAdd(Player owner, Player target, int n = 1)
         {
             if (owner == null || target == null || n <= 0)
                 return;

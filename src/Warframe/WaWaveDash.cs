@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ElnoTix.Cards;
 using ElnoTix.Core;
 using ElnoTix.Util;
+using ElnoTix.Weapons;
 using HarmonyLib;
 using UnboundLib;
 using UnboundLib.Networking;

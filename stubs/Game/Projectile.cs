@@ -19,6 +19,7 @@ public class MoveTransform : MonoBehaviour
 {
     public Vector3 velocity;
     public Vector3 localForce;
+    public Vector3 worldForce;
     public float gravity = Gun.BulletGravity;
     public float drag;
     public float distanceTravelled;
@@ -29,7 +30,7 @@ public class MoveTransform : MonoBehaviour
     private void Update()
     {
         float dt = TimeHandler.deltaTime * multiplier;
-        velocity += Vector3.down * gravity * dt;
+        velocity += (Vector3.down * gravity + worldForce) * dt;
         velocity *= Mathf.Max(0f, 1f - drag * dt);
         Vector3 step = velocity * dt;
         transform.position += step;
@@ -41,6 +42,9 @@ public class RayCastTrail : MonoBehaviour
 {
     public bool ignoreWalls;
     public float life = 6f;
+    public float size;
+    public LayerMask mask = LayerMask.GetMask("Default", "Player");
+    public LayerMask ignoreWallsMask = LayerMask.GetMask("Player");
     private Vector2 lastPos;
     private ProjectileHit hit;
     private RayHitReflect reflect;
@@ -62,7 +66,7 @@ public class RayCastTrail : MonoBehaviour
         Vector2 d = to - from;
         float dist = d.magnitude;
         if (dist < 0.0001f) return;
-        RaycastHit2D[] hits = Physics2D.RaycastAll(from, d / dist, dist);
+        RaycastHit2D[] hits = Physics2D.CircleCastAll(from, size, d / dist, dist, ignoreWalls ? ignoreWallsMask : mask);
         Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
         foreach (RaycastHit2D h in hits)
         {
