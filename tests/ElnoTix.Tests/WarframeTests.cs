@@ -252,5 +252,84 @@ namespace ElnoTix.Tests
             Assert.Equal(Bullet, hits[0]);
             Assert.InRange(hits.Skip(1).Sum(), 19.2f, 19.3f);
         }
+
+        private static bool Offered(string title)
+        {
+            for (int i = 0; i < 80; i++)
+                if (Host.Hand(Game.P1).Any(c => c.cardName == title)) return true;
+            return false;
+        }
+
+        [Fact]
+        public void GatesFollowTheSectionsRules()
+        {
+            Game.Point(new[] { "Bladestorm" });
+            Assert.True(Offered("Seeking Shuriken"));
+            Assert.False(Offered("Fatal Teleport"));
+            Host.Give(Game.P1, "Switch Teleport");
+            Assert.True(Offered("Fatal Teleport"));
+            Assert.True(Offered("Exalted Blade"));
+            var meaCulpa = Game.P1.gameObject.AddComponent<CardInfo>();
+            meaCulpa.cardName = "Mea Culpa";
+            Game.P1.data.currentCards.Add(meaCulpa);
+            Assert.False(Offered("Exalted Blade"));
+        }
+
+        [Fact]
+        public void BladeHoldsTheTriggerOnlyWhileItIsHeld()
+        {
+            Game.Point(new[] { "Exalted Blade" });
+            int shots = 0;
+            Game.Gun(Game.P1).ShootPojectileAction += b => shots++;
+            Energy(Game.P1, 0f);
+            Game.Fire(Game.P1, 0.5f);
+            Assert.Equal(0, shots);
+            Object.Destroy(Game.P1.GetComponent<WaExaltedBladeEffect>());
+            EngineLoop.Step();
+            Game.Fire(Game.P1, 0.1f);
+            Assert.Equal(1, shots);
+        }
+
+        [Fact]
+        public void EnergyCarriesPastPointEndAndRefillsAtBattleStart()
+        {
+            Game.Point(new[] { "Switch Teleport" });
+            Block(Game.P1);
+            Block(Game.P1);
+            float left = WaEnergy.Of(Game.P1).Value;
+            Assert.True(left < 30f);
+            Host.PointEnd();
+            Assert.Equal(left, WaEnergy.Of(Game.P1).Value);
+            Host.BattleStart();
+            Assert.Equal(50f, WaEnergy.Of(Game.P1).Value);
+            Block(Game.P1);
+            Block(Game.P1);
+            Assert.Equal(-8f, Game.P1.transform.position.x, 1);
+        }
+
+        [Fact]
+        public void ExtraCopiesThickenTheIronSkin()
+        {
+            Game.Point(new[] { "Iron Skin", "Iron Skin" });
+            Game.P1.data.health = 400f;
+            EngineLoop.Step();
+            var hits = Game.Hits(Game.P1);
+            Game.Fire(Game.P2, 0.4f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { 0f, Bullet * 2f - 90f }, hits);
+        }
+
+        [Fact]
+        public void ShotFlagsStackOnOneShotAndAreSpentByIt()
+        {
+            Game.Point(new[] { "Peacemaker", "Switch Teleport" });
+            Block(Game.P1);
+            Block(Game.P1);
+            Energy(Game.P1, 100f);
+            var hits = Game.Hits(Game.P2);
+            Game.Fire(Game.P1, 0.3f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { Bullet * 1.2f * 1.5f, Bullet * 1.2f }, hits);
+        }
     }
 }
