@@ -27,6 +27,7 @@ namespace ElnoTix
         private static readonly List<Section> SectionList = new List<Section>
         {
             new Section { Name = Sections.ArsenalSection.Name, BindConfig = Sections.ArsenalSection.BindConfig, Build = Sections.ArsenalSection.Build, OnBattleStart = Sections.ArsenalSection.OnBattleStart, OnPointEnd = Sections.ArsenalSection.OnPointEnd },
+            new Section { Name = Sections.EldenRingSection.Name, BindConfig = Sections.EldenRingSection.BindConfig, Build = Sections.EldenRingSection.Build, OnBattleStart = Sections.EldenRingSection.OnBattleStart, OnPointEnd = Sections.EldenRingSection.OnPointEnd },
         };
 
         private void Awake()

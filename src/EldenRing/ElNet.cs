@@ -209,7 +209,7 @@ namespace ElnoTix.Sections.EldenRing
         /// </summary>
         private static string Key(int playerID, string source) => playerID + "|" + source;
 
-        internal static void Set(int playerID, string source, float seconds, float damage, float taken)
+        internal static void Set(int playerID, string source, float seconds, float damage, float taken = 1f)
         {
             // Setting the same owner and source again replaces the old window instead of stacking
             // it. Negative inputs are clamped to zero.

@@ -92,7 +92,7 @@ namespace ElnoTix.Sections.EldenRing
                 Vector2 dir = new Vector2(Mathf.Cos(a), Mathf.Sin(a));
                 Fx.Beam(c + dir * 0.6f, c + dir * 2.6f, 0.14f, ElColors.A(ElColors.Grace, 0.8f));
             }
-            ElFx.Motes(c, 1.4f, 14, ElColors.A(ElColors.Grace, 0.95f));
+            ElFx.Motes(c, 1.4f, 14, ElColors.A(ElColors.Grace, 0.95f), 0.8f);
         }
     }
 
