@@ -109,13 +109,13 @@ public class PlayerJump : MonoBehaviour
     private void Update()
     {
         if (data.dead || !data.isPlaying || data.isStunned || !data.input.jumpWasPressed) return;
-        if (!data.isGrounded && data.currentJumps <= 0) return;
+        if (data.currentJumps <= 0) return;
         Jump();
     }
 
     public void Jump(bool forceJump = false, float multiplier = 1f)
     {
-        if (!data.isGrounded) data.currentJumps--;
+        data.currentJumps--;
         data.isGrounded = false;
         data.sinceJump = 0f;
         Vector2 v = data.playerVel.velocity;
