@@ -469,3 +469,4 @@ namespace ElnoTix.Sections.EldenRing
         }
     }
 }
+

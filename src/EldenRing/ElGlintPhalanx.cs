@@ -58,7 +58,7 @@ namespace ElnoTix.Sections.EldenRing
                 return;
             }
             float hitDmg = Mathf.Max(0f, ElConfig.GlintDamage.Value) * ElNet.Power(this.player);
-            int baseId = ElNet.NextId(this.player);
+            int baseId = ElNet.NextId(this.player, n);
             // Runs the RPC body locally first, so the shooter and the other clients take the same
             // path.
             ElGlintPhalanx.ElRpcGlintLaunch(this.player.playerID, baseId, n, aim.x, aim.y, hitDmg);

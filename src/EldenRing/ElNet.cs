@@ -25,10 +25,15 @@ namespace ElnoTix.Sections.EldenRing
         /// <summary>
         /// Ids are the owner's playerID times a million plus a counter that wraps at a million, so
         /// ids from different owners never collide. Example: player 3, counter 42 gives 3000042. A
-        /// null owner falls into the player-0 block.
+        /// null owner falls into the player-0 block. A volley of count bolts takes count ids in a
+        /// row (baseId + i), so the next id starts past them.
         /// </summary>
-        internal static int NextId(Player owner) =>
-            (owner != null ? owner.playerID : 0) * 1000000 + (++idCounter % 1000000);
+        internal static int NextId(Player owner, int count = 1)
+        {
+            int first = idCounter + 1;
+            idCounter += Mathf.Max(1, count);
+            return (owner != null ? owner.playerID : 0) * 1000000 + first % 1000000;
+        }
 
         // ---------------------------------------------------------------
         // Knockback

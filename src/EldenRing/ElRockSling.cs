@@ -45,7 +45,7 @@ namespace ElnoTix.Sections.EldenRing
             Vector2 origin = Technique.Ahead(this.transform.position, aim, Players.Radius(this.player) + 0.5f);
             int n = ElRockSling.Count(this.player);
             float dmg = Mathf.Max(0f, ElConfig.RockDamage.Value) * ElNet.Power(this.player);
-            int baseId = ElNet.NextId(this.player);
+            int baseId = ElNet.NextId(this.player, n);
             ElRockSling.ElRpcRockSling(this.player.playerID, baseId, n, origin.x, origin.y, aim.x, aim.y, dmg);
             if (Players.Networked)
             {
