@@ -112,7 +112,9 @@ namespace ElnoTix.Sections.EldenRing
         protected override void Update()
         {
             base.Update();
-            if (this.Alive)
+            // Only the first component holds blades (the launch RPC draws them from it); the
+            // other copies only raise Max.
+            if (this.Alive && this.player.GetComponent<ElGlintPhalanx>() == this)
             {
                 // Gains one blade per GlintRegen seconds, with a floor of 0.1s so a zero or
                 // negative setting cannot divide by zero.
