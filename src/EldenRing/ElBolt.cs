@@ -469,4 +469,3 @@ namespace ElnoTix.Sections.EldenRing
         }
     }
 }
-
