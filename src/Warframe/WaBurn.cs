@@ -137,6 +137,8 @@ namespace ElnoTix.Sections.Warframe
 
         private void Update()
         {
+            // One fire per player: extra copies scale its fireballs.
+            if (GetComponent<WaWorldOnFireEffect>() != this) return;
             Embers();
             if (!IsLocal || !Alive || Merged || Time.time < nextAt)
             {

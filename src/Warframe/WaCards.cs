@@ -279,7 +279,8 @@ namespace ElnoTix.Sections.Warframe
 
         private void Bind()
         {
-            Gun g = Gun;
+            // Only the first copy's component binds; further copies raise its count.
+            Gun g = GetComponent<WaShurikenEffect>() == this ? Gun : null;
             if (g == boundGun) return;
             Unbind();
             boundGun = g;

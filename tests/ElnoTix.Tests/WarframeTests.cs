@@ -243,6 +243,17 @@ namespace ElnoTix.Tests
         }
 
         [Fact]
+        public void ExtraWorldOnFireCopiesScaleOneFire()
+        {
+            Game.Point(new[] { "World on Fire", "World on Fire" });
+            Place(Game.P2, 0f);
+            var hits = Game.Hits(Game.P2);
+            EngineLoop.Run(2f);
+            Assert.Equal(2, hits.Count);
+            Assert.True(hits[0] > 14f);
+        }
+
+        [Fact]
         public void FireballFrenzyBurnsWhatYouHit()
         {
             Game.Point(new[] { "Fireball Frenzy" });
