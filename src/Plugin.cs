@@ -30,6 +30,13 @@ namespace ElnoTix
             new Section { Name = Sections.DoomSection.Name, BindConfig = Sections.DoomSection.BindConfig, Build = Sections.DoomSection.Build, OnBattleStart = Sections.DoomSection.OnBattleStart, OnPointEnd = Sections.DoomSection.OnPointEnd },
             new Section { Name = Sections.WarframeSection.Name, BindConfig = Sections.WarframeSection.BindConfig, Build = Sections.WarframeSection.Build, OnBattleStart = Sections.WarframeSection.OnBattleStart, OnPointEnd = Sections.WarframeSection.OnPointEnd },
             new Section { Name = Sections.Blasphemous2Section.Name, BindConfig = Sections.Blasphemous2Section.BindConfig, Build = Sections.Blasphemous2Section.Build, OnBattleStart = Sections.Blasphemous2Section.OnBattleStart, OnPointEnd = Sections.Blasphemous2Section.OnPointEnd },
+            new Section { Name = Sections.AshSection.Name, BindConfig = Sections.AshSection.BindConfig, Build = Sections.AshSection.Build, OnBattleStart = Sections.AshSection.OnBattleStart, OnPointEnd = Sections.AshSection.OnPointEnd },
+            new Section { Name = Sections.AtlasSection.Name, BindConfig = Sections.AtlasSection.BindConfig, Build = Sections.AtlasSection.Build, OnBattleStart = Sections.AtlasSection.OnBattleStart, OnPointEnd = Sections.AtlasSection.OnPointEnd },
+            new Section { Name = Sections.GrendelSection.Name, BindConfig = Sections.GrendelSection.BindConfig, Build = Sections.GrendelSection.Build, OnBattleStart = Sections.GrendelSection.OnBattleStart, OnPointEnd = Sections.GrendelSection.OnPointEnd },
+            new Section { Name = Sections.MesaSection.Name, BindConfig = Sections.MesaSection.BindConfig, Build = Sections.MesaSection.Build, OnBattleStart = Sections.MesaSection.OnBattleStart, OnPointEnd = Sections.MesaSection.OnPointEnd },
+            new Section { Name = Sections.RevenantSection.Name, BindConfig = Sections.RevenantSection.BindConfig, Build = Sections.RevenantSection.Build, OnBattleStart = Sections.RevenantSection.OnBattleStart, OnPointEnd = Sections.RevenantSection.OnPointEnd },
+            new Section { Name = Sections.RhinoSection.Name, BindConfig = Sections.RhinoSection.BindConfig, Build = Sections.RhinoSection.Build, OnBattleStart = Sections.RhinoSection.OnBattleStart, OnPointEnd = Sections.RhinoSection.OnPointEnd },
+            new Section { Name = Sections.StyanaxSection.Name, BindConfig = Sections.StyanaxSection.BindConfig, Build = Sections.StyanaxSection.Build, OnBattleStart = Sections.StyanaxSection.OnBattleStart, OnPointEnd = Sections.StyanaxSection.OnPointEnd },
         };
 
         private void Awake()

@@ -57,7 +57,7 @@ namespace ElnoTix.Sections.Frames
         /// Applied locally first, then sent to the others; each receiver only acts on the player it
         /// controls, so the velocity change happens once, on the owning client.
         /// </summary>
-        internal static void Launch(Player target, Vector2 velocity, float flying)
+        internal static void Launch(Player target, Vector2 velocity, float flying = 0f)
         {
             if (target == null || velocity.sqrMagnitude < 0.01f) { return; }
             FrLaunch(target.playerID, velocity.x, velocity.y, flying);

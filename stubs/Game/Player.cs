@@ -1,5 +1,6 @@
 // Stand-in for the game's players: Player, CharacterData, PlayerManager (which spawns players
-// the way the game's assigner does) and TimeHandler. Plain data and wiring, no networking.
+// the way the game's assigner does), TimeHandler and Unparent (a part detached from the body that
+// keeps a reference to it). Plain data and wiring, no networking.
 using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
@@ -126,4 +127,9 @@ public static class GamefeelManager
     public static Vector2 LastShake;
 
     public static void GameFeel(Vector2 push) { LastShake = push; }
+}
+
+public class Unparent : MonoBehaviour
+{
+    public Transform parent;
 }

@@ -33,6 +33,7 @@ public class Component : Object
     public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
     public T[] GetComponents<T>() => go.GetComponents<T>();
     public Component[] GetComponents(Type type) => go.GetComponents(type);
+    public void GetComponents<T>(System.Collections.Generic.List<T> results) => go.GetComponents(results);
     public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
     public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
     public Component GetComponentInChildren(Type type, bool includeInactive = false) => go.GetComponentInChildren(type, includeInactive);

@@ -161,6 +161,12 @@ public sealed class GameObject : Object
 
     public Component[] GetComponents(Type type) => Collect(type, false, false).ToArray();
 
+    public void GetComponents<T>(List<T> results)
+    {
+        results.Clear();
+        results.AddRange(GetComponents<T>());
+    }
+
     public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
     public T GetComponentInChildren<T>(bool includeInactive)

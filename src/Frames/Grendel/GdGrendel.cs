@@ -282,7 +282,7 @@ namespace ElnoTix.Sections.Frames.Grendel
         private void Nourish()
         {
             float secs = Mathf.Clamp(GdCfg.NrSeconds.Value, 0.5f, 8f);
-            FrStatus.Apply(player, FrStatus.Viral, Mathf.Clamp(GdCfg.NrBuff.Value, 0f, 2f), secs);
+            FrStatus.Apply(player, FrStatus.Buff, Mathf.Clamp(GdCfg.NrBuff.Value, 0f, 2f), secs);
             // Healing counts Bites after this feast's morsels were added, so a bigger belly heals
             // more: 12 + 3 × 4 bites = 24.
             FrNet.Heal(player, Mathf.Max(0f, GdCfg.NrHeal.Value) + Mathf.Max(0f, GdCfg.NrHealPer.Value) * Bites);

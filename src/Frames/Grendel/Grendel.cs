@@ -99,7 +99,7 @@ namespace ElnoTix.Sections.Frames.Grendel
                 if (!FrNet.Damage(foe, owner, to, Mathf.Max(0f, GdCfg.RgDamage.Value) * gunScale * mult))
                     continue;
                 FrStatus.Apply(foe, FrStatus.Slow, Mathf.Clamp01(GdCfg.RgSlow.Value), 2f);
-                FrStatus.Apply(foe, FrStatus.Weaken, Mathf.Clamp(GdCfg.RgStrip.Value, 0f, 2f), 3f);
+                FrStatus.Apply(foe, FrStatus.Vuln, Mathf.Clamp(GdCfg.RgStrip.Value, 0f, 2f), 3f);
                 // The poison is scaled by gun damage but not by the glob multiplier.
                 FrNet.Dot(foe, owner, Mathf.Max(0f, GdCfg.RgToxin.Value) * gunScale, 2f, GdColors.Toxin);
             }
@@ -213,7 +213,7 @@ namespace ElnoTix.Sections.Frames.Grendel
                     player.playerID, seconds);
 
             // Unarmed for exactly the roll length, so the gun returns when the ball ends.
-            FrStatus.Apply(player, FrStatus.Unarmed, 1f, seconds);
+            FrStatus.Apply(player, FrStatus.Jam, 1f, seconds);
             // The mover is only installed on the caster's client.
             if (data.playerVel != null) FrMove.Movers[data.playerVel] = Tick;
             FrRunner.Ensure();
@@ -322,7 +322,7 @@ namespace ElnoTix.Sections.Frames.Grendel
                              : vel.sqrMagnitude > 0.1f ? vel.normalized : Vector2.right;
                 if (FrNet.Damage(foe, player, push, Dmg(GdCfg.PvRam.Value)))
                 {
-                    FrStatus.Apply(foe, FrStatus.Weaken, Mathf.Clamp(GdCfg.PvStrip.Value, 0f, 2f), 3f);
+                    FrStatus.Apply(foe, FrStatus.Vuln, Mathf.Clamp(GdCfg.PvStrip.Value, 0f, 2f), 3f);
                     // pinball, no Slow
                     FrNet.Launch(foe, (push + Vector2.up * 0.5f).normalized * Mathf.Max(0f, GdCfg.PvLaunch.Value), 0.45f);
                 }

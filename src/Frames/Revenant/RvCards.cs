@@ -165,7 +165,7 @@ namespace ElnoTix.Sections.Frames.Revenant
             // Ghost and wall last the travel time plus 0.12 s. For example, 8 / 40 + 0.12 = 0.32
             // s.
             float seconds = dist / speed + 0.12f;
-            FrStatus.Apply(player, FrStatus.Ghost, 1f, seconds);
+            FrStatus.Apply(player, FrStatus.Intangible, 1f, seconds);
             RvReave(player.playerID, aim.x, aim.y, seconds);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(RvMesmerReave), nameof(RvReave), player.playerID, aim.x, aim.y, seconds);
             FrLog.Once("REVENANT", "reave", "Reave: mist-wall dash.");
@@ -335,9 +335,9 @@ namespace ElnoTix.Sections.Frames.Revenant
             float seconds = Mathf.Clamp(RvCfg.DmSeconds.Value, 0.5f, 5f);
             RvDanseOn(player.playerID, seconds);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(RvDanse), nameof(RvDanseOn), player.playerID, seconds);
-            FrStatus.Apply(player, FrStatus.Rooted, 1f, seconds);
-            FrStatus.Apply(player, FrStatus.Shielded, Mathf.Clamp01(RvCfg.DmReduce.Value), seconds);
-            FrStatus.Apply(player, FrStatus.Slowed, Mathf.Clamp01(RvCfg.DmSlow.Value), seconds);
+            FrStatus.Apply(player, FrStatus.Hold, 1f, seconds);
+            FrStatus.Apply(player, FrStatus.Reduce, Mathf.Clamp01(RvCfg.DmReduce.Value), seconds);
+            FrStatus.Apply(player, FrStatus.Slow, Mathf.Clamp01(RvCfg.DmSlow.Value), seconds);
             // Per-enemy tick timers are cleared so the new cast can hit right away.
             nextTick.Clear();
             FrLog.Once("REVENANT", "danse", "Danse Macabre: " + seconds.ToString("0.0") + "s of spinning beams.");

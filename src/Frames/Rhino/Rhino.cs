@@ -452,45 +452,4 @@ namespace ElnoTix.Sections.Frames.Rhino
             if (glow != null) glow.enabled = false;
         }
     }
-
-    public class RhStomp : FrAbility
-    {
-        internal override FrSlot Slot => FrSlot.Fire;
-        // PreBlockable: fire held + block = Rhino Stomp (canon trigger), not a plain shot
-        internal override bool PreBlockable => true;
-        protected override float Cooldown => RhCfg.StCooldown.Value;
-        internal override Color PipColor => RhColors.Bronze;
-
-        protected override bool Cast()
-        {
-            Vector2 c = transform.position;
-            float r = Mathf.Max(0.5f, RhCfg.StRadius.Value);
-            foreach (var e in FrAim.Enemies(player))
-            {
-                var d = (Vector2)e.transform.position - c;
-                // As with landing, the foe's radius widens the catch area.
-                if (d.magnitude > r + Players.Radius(e)) continue;
-                if (!FrNet.Damage(e, player, d.normalized, Dmg(RhCfg.StDamage.Value))) continue;
-                FrNet.Launch(e, Vector2.up * Mathf.Max(0f, RhCfg.StLift.Value), 0.35f);
-                // Slow is capped below 1 so floating foes never freeze completely, and drift is
-                // capped at 1.
-                FrFloat.Apply(e, 0f, Mathf.Min(1f, RhCfg.StDrift.Value), Mathf.Min(0.98f, RhCfg.StSlow.Value),
-                    Mathf.Max(0.5f, RhCfg.StSeconds.Value), RhColors.Time);
-            }
-            RhStompFx(c.x, c.y, r);
-            if (Players.Networked) NetworkingManager.RPC_Others(typeof(RhStomp), nameof(RhStompFx), c.x, c.y, r);
-            FrLog.Once("RHINO", "stomp", "Rhino Stomp: the ground heaves.");
-            return true;
-        }
-
-        [UnboundRPC]
-        public static void RhStompFx(float x, float y, float r)
-        {
-            Vector2 c = new Vector2(x, y - 0.5f);
-            FrFx.Quake(c, r, RhColors.Bronze, RhColors.Iron);
-            FrFx.Shock(c, r, RhColors.Steel, RhColors.Iron, 0.35f);
-            Fx.Shake(Vector2.down * 0.8f);
-            Sfx.Play("fr_rh_stomp", 0.75f, 1.15f);
-        }
-    }
 }
