@@ -136,9 +136,10 @@ namespace ElnoTix.Tests
             Tap(Game.P1);
             Assert.True(GdBelly.IsInside(Game.P2));
             Assert.Equal(1, GdGrendel.Of(Game.P1).morsels);
-            EngineLoop.Run(GdCfg.Swallow.Value + 0.2f);
+            EngineLoop.Run(GdCfg.Swallow.Value + 0.5f);
             Assert.False(GdBelly.IsInside(Game.P2));
-            Assert.NotEmpty(hits);
+            Assert.True(hits.Count >= 4);
+            Assert.All(hits, h => Assert.Equal(GdCfg.Digest.Value * (1f + GdCfg.NrBuff.Value), h, 2));
         }
 
         [Fact]
@@ -220,7 +221,7 @@ namespace ElnoTix.Tests
             Assert.Empty(taken);
             Double(Game.P1);
             EngineLoop.Run(0.5f);
-            Assert.NotEmpty(hits);
+            Assert.Equal(new[] { RvCfg.RvDamage.Value + 1000f * RvCfg.RvDrain.Value }, hits);
         }
 
         [Fact]
