@@ -296,5 +296,68 @@ namespace ElnoTix.Tests
             EngineLoop.Run(1.6f);
             Assert.Contains(SxCfg.FsDamage.Value, hits);
         }
+
+        // ---- rules
+
+        [Fact]
+        public void OneFramePerPlayerAndAbilitiesOnlyForTheirFramesHolder()
+        {
+            string[] frames = { "Ash", "Atlas", "Grendel", "Mesa", "Revenant", "Rhino", "Styanax" };
+            Game.Point(new[] { "Rhino" }, new[] { "Exalted Blade" });
+            Assert.All(frames.Where(f => f != "Rhino"), f => Assert.False(CardGate.Allowed(Game.P1, f)));
+            Assert.True(CardGate.Allowed(Game.P1, "Iron Skin & Roar"));
+            Assert.True(CardGate.Allowed(Game.P1, "Rhino Stomp"));
+            Assert.False(CardGate.Allowed(Game.P1, "Smoke & Teleport"));
+            Assert.False(CardGate.Allowed(Game.P2, "Rhino Stomp"));
+            Assert.True(CardGate.Allowed(Game.P2, "Rhino"));
+            Assert.False(CardGate.Allowed(Game.P2, "Atlas"));
+            Assert.DoesNotContain(Example.Host.Hand(Game.P1), c => frames.Contains(c.cardName) && c.cardName != "Rhino");
+        }
+
+        [Fact]
+        public void BlockCastsTapDoubleUltAndAMidAirJumpCastsAirJump()
+        {
+            var hits = Near(new[] { "Ash", "Smoke & Teleport", "Shadow Blade Storm" }, 12f);
+            Tap(Game.P1);
+            Assert.False(Game.P1.GetComponent<AhAsh>().Ready);
+            Assert.True(Game.P1.GetComponent<AhSmoke>().Ready);
+            EngineLoop.Run(0.1f);
+            Tap(Game.P1);
+            Assert.False(Game.P1.GetComponent<AhSmoke>().Ready);
+            Assert.True(Game.P1.GetComponent<AhBladeStorm>().Ready);
+            EngineLoop.Run(0.5f);
+            Ult(Game.P1);
+            Assert.False(Game.P1.GetComponent<AhBladeStorm>().Ready);
+            EngineLoop.Run(2f);
+            Assert.True(Game.P1.GetComponent<AhTeleport>().Ready);
+            AirJump(Game.P1);
+            Assert.False(Game.P1.GetComponent<AhTeleport>().Ready);
+            Assert.True(Vector2.Distance(Game.P1.transform.position, Game.P2.transform.position) < 3f);
+        }
+
+        [Fact]
+        public void CooldownsShowAsPipsAndRearmOnlyAtBattleStart()
+        {
+            var hits = Near(new[] { "Styanax" }, 8f);
+            EngineLoop.Step();
+            SpriteRenderer pip = Object.FindObjectsOfType<SpriteRenderer>().Single(r => r.name == "GV_FrPipFill");
+            Assert.Equal(1f, pip.color.a);
+            Tap(Game.P1);
+            EngineLoop.Run(0.5f);
+            Tap(Game.P1);
+            EngineLoop.Run(0.5f);
+            Assert.Single(hits, SxCfg.JvDamage.Value);
+            Assert.True(pip.color.a < 1f);
+            EngineLoop.Run(SxCfg.JvCooldown.Value);
+            Assert.Equal(1f, pip.color.a);
+            Tap(Game.P1);
+            var javelin = Game.P1.GetComponent<SxStyanax>();
+            Assert.False(javelin.Ready);
+            Example.Host.PointEnd();
+            Assert.False(javelin.Ready);
+            Assert.Empty(FrProj.Live);
+            Example.Host.BattleStart();
+            Assert.True(javelin.Ready);
+        }
     }
 }
