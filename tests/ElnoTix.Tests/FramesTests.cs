@@ -188,6 +188,9 @@ namespace ElnoTix.Tests
             Assert.Equal(Bullet * (1f - MsCfg.ShReduce.Value), taken[0], 2);
             Double(Game.P1);
             Assert.True(FrStatus.Has(Game.P2, FrStatus.Jam));
+            Game.Fire(Game.P2, 1f);
+            EngineLoop.Run(0.5f);
+            Assert.Single(taken);
         }
 
         [Fact]
