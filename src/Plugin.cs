@@ -27,6 +27,7 @@ namespace ElnoTix
         private static readonly List<Section> SectionList = new List<Section>
         {
             new Section { Name = Sections.ArsenalSection.Name, BindConfig = Sections.ArsenalSection.BindConfig, Build = Sections.ArsenalSection.Build, OnBattleStart = Sections.ArsenalSection.OnBattleStart, OnPointEnd = Sections.ArsenalSection.OnPointEnd },
+            new Section { Name = Sections.TheFinalsSection.Name, BindConfig = Sections.TheFinalsSection.BindConfig, Build = Sections.TheFinalsSection.Build, OnBattleStart = Sections.TheFinalsSection.OnBattleStart, OnPointEnd = Sections.TheFinalsSection.OnPointEnd },
         };
 
         private void Awake()

@@ -1,6 +1,5 @@
 using ElnoTix.Cards;
 using ElnoTix.Core;
-using ElnoTix.Core.Networking;
 using ElnoTix.Util;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using ElnoTix.Cards;
 using ElnoTix.Core;
-using ElnoTix.Core.Networking;
 using ElnoTix.Util;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using ElnoTix.Core;
 using ElnoTix.Util;
 using HarmonyLib;
-using Sonigon;
 using UnboundLib;
 using UnboundLib.Networking;
 using UnityEngine;

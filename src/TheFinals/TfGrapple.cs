@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using InControl;
-using Sirenix.Serialization;
 using UnboundLib;
 using UnboundLib.Networking;
 using UnityEngine;
@@ -700,7 +698,7 @@ namespace ElnoTix.Sections.TheFinals
                 // never pulls back a later local value.
                 beam.readyAt = Mathf.Max(beam.readyAt, Time.time + Mathf.Max(0.5f, TfConfig.HbCooldown.Value) - 0.1f);
             }
-            TfHealing.Begin(p, seconds, hps, reject: true);
+            TfHealing.Begin(p, seconds, hps, beam: true);
             Sfx.Play("tf_heal", 0.8f);
         }
     }

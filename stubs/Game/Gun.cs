@@ -185,3 +185,15 @@ public class WeaponHandler : MonoBehaviour
 
     private void Attack() { gun.Attack(0f); }
 }
+
+// A part that leaves its body's hierarchy on start and remembers the body it came from.
+public class Unparent : MonoBehaviour
+{
+    public Transform parent;
+
+    private void Start()
+    {
+        parent = transform.root;
+        transform.SetParent(null, true);
+    }
+}

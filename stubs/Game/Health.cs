@@ -8,6 +8,7 @@ using UnityEngine;
 public class HealthHandler : MonoBehaviour
 {
     public float flyingFor;
+    public bool isRespawning;
     public Action<Player> reviveAction;
     private CharacterData data;
 

@@ -23,6 +23,12 @@ public class GeneralInput : MonoBehaviour
     }
 }
 
+// The player's bound controls; the host holds a key by setting its IsPressed.
+public class PlayerActions : InControl.PlayerActionSet
+{
+    public InControl.PlayerAction Block = new InControl.PlayerAction();
+}
+
 public class PlayerVelocity : MonoBehaviour
 {
     public float mass = 1f;

@@ -16,6 +16,7 @@ public class CharacterData : MonoBehaviour
     public Player player;
     public PhotonView view;
     public GeneralInput input;
+    public PlayerActions playerActions;
     public PlayerVelocity playerVel;
     public PlayerJump jump;
     public HealthHandler healthHandler;
@@ -83,6 +84,7 @@ public class PlayerManager : MonoBehaviour
         data.player = player;
         data.view = view;
         data.input = go.AddComponent<GeneralInput>();
+        data.playerActions = new PlayerActions();
         data.stats = go.AddComponent<CharacterStatModifiers>();
         data.playerVel = go.AddComponent<PlayerVelocity>();
         go.AddComponent<Gravity>();

@@ -10,7 +10,7 @@ namespace ElnoTix.Core
             get
             {
                 var b = new Bounds(Vector3.zero, Vector3.zero);
-                GameObject map = MapManager.instance != null ? MapManager.instance.currentMap : null;
+                GameObject map = MapManager.instance != null && MapManager.instance.currentMap != null ? MapManager.instance.currentMap.Map.gameObject : null;
                 if (map == null) return b;
                 bool first = true;
                 foreach (Collider2D c in map.GetComponentsInChildren<Collider2D>())
