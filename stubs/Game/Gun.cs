@@ -1,5 +1,6 @@
 // Stand-in for the game's weapon: Gun (cooldown, bursts, projectiles, the stats a bullet takes),
-// GunAmmo (magazine, reloads, ammo regen) and WeaponHandler (fires the gun on input).
+// GunAmmo (magazine, reloads, ammo regen), WeaponHandler (fires the gun on input) and Unparent
+// (a part that leaves its body's hierarchy).
 using System;
 using System.Collections;
 using UnityEngine;

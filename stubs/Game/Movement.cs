@@ -1,6 +1,7 @@
-// Stand-in for the game's body and controls: GeneralInput (what the host presses), PlayerVelocity
-// (moves the body and keeps it out of terrain), Gravity, PlayerMovement, PlayerJump (ground and
-// air jumps) and Block (block on input, cooldown, blocked bullets).
+// Stand-in for the game's body and controls: GeneralInput (what the host presses), PlayerActions
+// (which bound keys are held), PlayerVelocity (moves the body and keeps it out of terrain),
+// Gravity, PlayerMovement, PlayerJump (ground and air jumps) and Block (block on input, cooldown,
+// blocked bullets).
 using System;
 using UnityEngine;
 
@@ -24,7 +25,7 @@ public class GeneralInput : MonoBehaviour
 }
 
 // The player's bound controls; the host holds a key by setting its IsPressed.
-public class PlayerActions : InControl.PlayerActionSet
+public class PlayerActions
 {
     public InControl.PlayerAction Block = new InControl.PlayerAction();
 }

@@ -1,9 +1,5 @@
-// Stand-in for InControl, the game's input library: an action set and its actions, each held or not.
+// Stand-in for InControl, the game's input library: a bound action, held or not.
 namespace InControl;
-
-public abstract class PlayerActionSet
-{
-}
 
 public class PlayerAction
 {

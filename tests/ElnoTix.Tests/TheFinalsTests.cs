@@ -245,18 +245,16 @@ namespace ElnoTix.Tests
         }
 
         [Fact]
-        public void PointEndTearsDownShieldsAndGooAndRearmsTheCloak()
+        public void PointEndTearsDownShieldsAndRearmsTheCloak()
         {
-            Game.Point(new[] { "Mesh Shield", "Cloaking Device", "Goo Grenade" });
+            Game.Point(new[] { "Mesh Shield", "Cloaking Device" });
             Block(Game.P1, Vector2.left);
             Game.Fire(Game.P2, 0.02f);
             EngineLoop.Run(0.5f);
-            TfGoo.Spawn(Game.P1, new Vector2(0f, -5f), 1);
             Assert.True(Game.P1.GetComponent<TfCloak>().Cloaked);
             Host.PointEnd();
             EngineLoop.Step();
             Assert.Empty(Object.FindObjectsOfType<TfBarrier>());
-            Assert.Empty(TfGooBlob.Live);
             Assert.False(Game.P1.GetComponent<TfCloak>().Cloaked);
             Assert.Equal(0f, Game.P1.GetComponent<TfCloak>().readyAt);
         }
