@@ -1,5 +1,5 @@
 // Stand-in for the game's map: a plain arena, a floor, two walls and a ceiling as terrain
-// colliders on the Default layer.
+// colliders on the Default layer. currentMap wraps the loaded Map, as the game's MapWrapper does.
 using UnityEngine;
 
 public class MapManager : MonoBehaviour

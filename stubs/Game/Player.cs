@@ -17,6 +17,7 @@ public class CharacterData : MonoBehaviour
     public Player player;
     public PhotonView view;
     public GeneralInput input;
+    public PlayerActions playerActions;
     public PlayerVelocity playerVel;
     public PlayerJump jump;
     public HealthHandler healthHandler;
@@ -84,6 +85,7 @@ public class PlayerManager : MonoBehaviour
         data.player = player;
         data.view = view;
         data.input = go.AddComponent<GeneralInput>();
+        data.playerActions = new PlayerActions();
         data.stats = go.AddComponent<CharacterStatModifiers>();
         data.playerVel = go.AddComponent<PlayerVelocity>();
         go.AddComponent<Gravity>();
