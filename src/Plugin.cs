@@ -29,6 +29,7 @@ namespace ElnoTix
             new Section { Name = Sections.ArsenalSection.Name, BindConfig = Sections.ArsenalSection.BindConfig, Build = Sections.ArsenalSection.Build, OnBattleStart = Sections.ArsenalSection.OnBattleStart, OnPointEnd = Sections.ArsenalSection.OnPointEnd },
             new Section { Name = Sections.DoomSection.Name, BindConfig = Sections.DoomSection.BindConfig, Build = Sections.DoomSection.Build, OnBattleStart = Sections.DoomSection.OnBattleStart, OnPointEnd = Sections.DoomSection.OnPointEnd },
             new Section { Name = Sections.WarframeSection.Name, BindConfig = Sections.WarframeSection.BindConfig, Build = Sections.WarframeSection.Build, OnBattleStart = Sections.WarframeSection.OnBattleStart, OnPointEnd = Sections.WarframeSection.OnPointEnd },
+            new Section { Name = Sections.BlasphemousSection.Name, BindConfig = Sections.BlasphemousSection.BindConfig, Build = Sections.BlasphemousSection.Build, OnBattleStart = Sections.BlasphemousSection.OnBattleStart, OnPointEnd = Sections.BlasphemousSection.OnPointEnd },
             new Section { Name = Sections.Blasphemous2Section.Name, BindConfig = Sections.Blasphemous2Section.BindConfig, Build = Sections.Blasphemous2Section.Build, OnBattleStart = Sections.Blasphemous2Section.OnBattleStart, OnPointEnd = Sections.Blasphemous2Section.OnPointEnd },
         };
 

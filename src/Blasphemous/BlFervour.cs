@@ -130,7 +130,7 @@ namespace ElnoTix.Sections.Blasphemous
                 NetworkingManager.RPC_Others(typeof(BlFervour), nameof(BlRpcFervour), id, v);
         }
 
-        [Networking.UnboundRPC]
+        [UnboundLib.Networking.UnboundRPC]
         public static void BlRpcFervour(int playerID, float value)
         {
             Player p = Players.ById(playerID);

@@ -123,7 +123,7 @@ namespace ElnoTix.Sections.Blasphemous
                 if (Bullets.DistanceToSegment(epos, a, b) > pad + Players.Radius(enemy) + reach) continue;
                 lungeHits.Add(enemy.playerID);
                 // A spark is shown only when BlNet.Deal reports the hit landed.
-                if (BlNet.Deal(player, enemy, lungeDir, dmg, 10f))
+                if (BlNet.Deal(player, enemy, lungeDir, dmg, 10f, false))
                 {
                     BlRpcHitSpark(epos.x, epos.y, lungeDir.x, lungeDir.y);
                     if (Players.Networked) NetworkingManager.RPC_Others(typeof(BlMeaCulpa), nameof(BlRpcHitSpark), epos.x, epos.y, lungeDir.x, lungeDir.y);
