@@ -66,6 +66,8 @@ namespace ElnoTix.Sections.Blasphemous
 
         private void Update()
         {
+            // One orbit per player: the first copy draws and launches it, sized by the copy count.
+            if (GetComponent<BlCante>() != this) return;
             angle += OrbitSpeed * Time.deltaTime;
             int slots = Slots;
             bool vis = player != null && BodyVisibility.Visible(player);

@@ -61,9 +61,9 @@ namespace ElnoTix.Sections.Blasphemous
         /// the broadcast.
         void Update()
         {
-            // Only the owning peer decides to drink, so charges and cooldown are counted once and
-            // never double-spent across peers.
-            if (!IsLocal || !Alive || charges <= 0 || Time.time < readyAt) return;
+            // Only the owning peer's first copy decides to drink, so charges and cooldown are
+            // counted once and never double-spent across peers or copies.
+            if (!IsLocal || !Alive || GetComponent<BlFlask>() != this || charges <= 0 || Time.time < readyAt) return;
             // A max of at least 1 keeps the threshold and heal above zero even when max health
             // reads zero.
             float max = Mathf.Max(1f, data.maxHealth);

@@ -32,9 +32,9 @@ namespace ElnoTix.Sections.Blasphemous
 
         void Update()
         {
-            // Only the holder's own client decides volleys; the bolts then reach every client
-            // through BlStrikes.
-            if (!IsLocal || !Alive) return;
+            // Only the holder's own client decides volleys, and only its first copy (copies add
+            // bolts); the bolts then reach every client through BlStrikes.
+            if (!IsLocal || !Alive || GetComponent<BlTaranto>() != this) return;
 
             // in the middle of a volley: cast the next bolt when its beat comes
             if (boltsLeft > 0)

@@ -159,5 +159,82 @@ namespace ElnoTix.Tests
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { 60f, 50f }, hits);
         }
+
+        [Fact]
+        public void CopiesAddBoltsThornsAndFlasksOnce()
+        {
+            Game.Point(new[] { "Taranto to My Sister", "Taranto to My Sister" });
+            var hits = Game.Hits(Game.P2);
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(0.6f);
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(2f);
+            Assert.Equal(4, hits.Count(h => h == 24f));
+
+            Game.Point(new[] { "Cante Jondo", "Cante Jondo" });
+            Place(Game.P2, -4f);
+            EngineLoop.Run(1f);
+            Assert.Equal(40f - 4 * 8f, BlFervour.Get(Game.P1), 2);
+
+            Game.Point(new[] { "Bile Flask", "Bile Flask" }, null, 100f);
+            int drinks = 0;
+            for (int i = 0; i < 4; i++)
+            {
+                Game.P1.data.health = 30f;
+                EngineLoop.Run(2f);
+                if (Game.P1.data.health > 30f) drinks++;
+            }
+            Assert.Equal(2, drinks);
+        }
+
+        [Fact]
+        public void GatesFollowTheBaseCardsAndOneWeapon()
+        {
+            Game.Point(new string[0], new[] { "Exalted Blade" });
+            string[] gated = { "Mea Culpa Lunge", "Mea Culpa Throw", "Empty Bile Vessel", "Cante Jondo", "Saeta Dolorosa", "Apodictic Heart" };
+            Assert.DoesNotContain(gated, t => CardGate.Allowed(Game.P1, t));
+            Assert.False(CardGate.Allowed(Game.P2, "Mea Culpa"));
+            Host.Give(Game.P1, "Mea Culpa", "Taranto to My Sister");
+            Assert.True(CardGate.Allowed(Game.P1, "Mea Culpa Lunge") && CardGate.Allowed(Game.P1, "Cante Jondo"));
+            Assert.False(CardGate.Allowed(Game.P1, "Saeta Dolorosa") || CardGate.Allowed(Game.P1, "Apodictic Heart"));
+            Host.Give(Game.P1, "Debla of the Lights", "Guardian's Aubade", "Bile Flask");
+            Assert.All(gated, t => Assert.True(CardGate.Allowed(Game.P1, t)));
+        }
+
+        [Fact]
+        public void LancesKeepTheirIntervalAndForcedShotsStayPlain()
+        {
+            Game.Point(new[] { "Debla of the Lights" });
+            var hits = Game.Hits(Game.P2);
+            Game.Fire(Game.P1, 0.7f);
+            EngineLoop.Run(1f);
+            float fervour = BlFervour.Get(Game.P1);
+            Game.Gun(Game.P1).Attack(0f, true);
+            Assert.Equal(fervour, BlFervour.Get(Game.P1));
+            EngineLoop.Run(1f);
+            float lance = R(Bullet * 1.375f);
+            Assert.Equal(new[] { lance, Bullet, lance, Bullet }, hits);
+        }
+
+        [Fact]
+        public void PointEndDropsThePrimeAndANewPointRefillsFervourAndFlasks()
+        {
+            Game.Point(new[] { "Mea Culpa", "Mea Culpa Throw", "Bile Flask", "Cante Jondo" }, null, 100f);
+            Block(Game.P1);
+            Game.P1.data.health = 30f;
+            Place(Game.P2, -4f);
+            EngineLoop.Run(1f);
+            Assert.True(BlShots.IsPrimed(Game.P1));
+            Assert.Equal(70f, Game.P1.data.health, 2);
+            float fervour = BlFervour.Get(Game.P1);
+            Host.PointEnd();
+            Assert.False(BlShots.IsPrimed(Game.P1));
+            Assert.Equal(fervour, BlFervour.Get(Game.P1));
+            Host.BattleStart();
+            Assert.Equal(40f, BlFervour.Get(Game.P1));
+            Game.P1.data.health = 30f;
+            EngineLoop.Run(0.1f);
+            Assert.Equal(70f, Game.P1.data.health, 2);
+        }
     }
 }
