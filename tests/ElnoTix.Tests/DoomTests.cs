@@ -200,12 +200,6 @@ namespace ElnoTix.Tests
             Assert.Equal(new[] { 40f }, hits);
         }
 
-        private static bool Offered(string title)
-        {
-            for (int i = 0; i < 80; i++)
-                if (Host.Hand(Game.P1).Any(c => c.cardName == title)) return true;
-            return false;
-        }
 
         private static int Orbs() { return Object.FindObjectsOfType<DmBfgOrb>().Length; }
 
@@ -213,16 +207,16 @@ namespace ElnoTix.Tests
         public void FinishersWaitForTheirCombos()
         {
             Game.Point(new string[0]);
-            Assert.False(Offered("Glory Kill"));
-            Assert.False(Offered("Blood Punch"));
+            Assert.False(Game.Offered("Glory Kill"));
+            Assert.False(Game.Offered("Blood Punch"));
             Host.Give(Game.P1, "Berserk", "Meat Hook", "Shield Saw");
-            Assert.True(Offered("Glory Kill"));
-            Assert.True(Offered("Blood Punch"));
-            Assert.False(Offered("Flaming Hook"));
-            Assert.False(Offered("Shield Rush"));
+            Assert.True(Game.Offered("Glory Kill"));
+            Assert.True(Game.Offered("Blood Punch"));
+            Assert.False(Game.Offered("Flaming Hook"));
+            Assert.False(Game.Offered("Shield Rush"));
             Host.Give(Game.P1, "Flame Belch", "Slayer Dash");
-            Assert.True(Offered("Flaming Hook"));
-            Assert.True(Offered("Shield Rush"));
+            Assert.True(Game.Offered("Flaming Hook"));
+            Assert.True(Game.Offered("Shield Rush"));
         }
 
         [Fact]

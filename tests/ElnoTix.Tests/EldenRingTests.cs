@@ -25,12 +25,6 @@ namespace ElnoTix.Tests
             p.data.input.jumpWasPressed = false;
         }
 
-        private static bool Offered(string title)
-        {
-            for (int i = 0; i < 80; i++)
-                if (Host.Hand(Game.P1).Any(c => c.cardName == title)) return true;
-            return false;
-        }
 
         [Fact]
         public void BloodhoundStepDashesAndLetsBulletsThrough()
@@ -221,16 +215,16 @@ namespace ElnoTix.Tests
         public void GatesOfferTheUnlocksAndCombosOnlyWithTheirCards()
         {
             Game.Point(new string[0]);
-            Assert.False(Offered("Night Comet"));
-            Assert.False(Offered("Mohg's Great Rune"));
+            Assert.False(Game.Offered("Night Comet"));
+            Assert.False(Game.Offered("Mohg's Great Rune"));
             Host.Give(Game.P1, "Rock Sling", "Rivers of Blood", "Moonveil");
-            Assert.True(Offered("Night Comet"));
-            Assert.True(Offered("Mohg's Great Rune"));
-            Assert.False(Offered("Bloodflame Blade"));
-            Assert.False(Offered("Transient Moonlight"));
+            Assert.True(Game.Offered("Night Comet"));
+            Assert.True(Game.Offered("Mohg's Great Rune"));
+            Assert.False(Game.Offered("Bloodflame Blade"));
+            Assert.False(Game.Offered("Transient Moonlight"));
             Host.Give(Game.P1, "Black Flame", "Bloodhound Step");
-            Assert.True(Offered("Bloodflame Blade"));
-            Assert.True(Offered("Transient Moonlight"));
+            Assert.True(Game.Offered("Bloodflame Blade"));
+            Assert.True(Game.Offered("Transient Moonlight"));
         }
 
         [Fact]

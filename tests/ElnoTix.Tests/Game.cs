@@ -42,6 +42,20 @@ namespace ElnoTix.Tests
             p.data.input.shootIsPressed = false;
         }
 
+        // Deals player 1 a hand from a pool of this card alone: the card the game's offer lets
+        // through, or null when it holds the card back.
+        internal static GameObject Offer(string title)
+        {
+            CardChoice choice = CardChoice.instance;
+            CardInfo[] all = choice.cards;
+            choice.cards = new[] { Host.Card(title) };
+            try { choice.StartPick(1, P1.playerID); }
+            finally { choice.cards = all; }
+            return choice.spawnedCards.Count > 0 ? choice.spawnedCards[0] : null;
+        }
+
+        internal static bool Offered(string title) { return Offer(title) != null; }
+
         internal static Gun Gun(Player p) { return p.data.weaponHandler.gun; }
 
         internal static GunAmmo Ammo(Player p) { return Gun(p).GetComponentInChildren<GunAmmo>(); }

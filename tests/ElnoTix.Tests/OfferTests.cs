@@ -38,73 +38,57 @@ namespace ElnoTix.Tests
             CustomCard.BuildCard<RuleCard>();
         }
 
-        private static bool Offered(string title)
-        {
-            for (int i = 0; i < 80; i++)
-                if (Host.Hand(Game.P1).Any(c => c.cardName == title)) return true;
-            return false;
-        }
 
         [Fact]
         public void RequireAnyWaitsForOneOfItsCards()
         {
             Start(new[] { "Hollow Point" });
-            Assert.False(Offered("Phase Rounds"));
+            Assert.False(Game.Offered("Phase Rounds"));
             Host.Give(Game.P1, "Tungsten Core");
-            Assert.True(Offered("Phase Rounds"));
+            Assert.True(Game.Offered("Phase Rounds"));
         }
 
         [Fact]
         public void RequireEachWaitsForEveryGroup()
         {
             Start(new[] { "Last Round" });
-            Assert.False(Offered("Hot Swap"));
+            Assert.False(Game.Offered("Hot Swap"));
             Host.Give(Game.P1, "Reload Volley");
-            Assert.True(Offered("Hot Swap"));
+            Assert.True(Game.Offered("Hot Swap"));
         }
 
         [Fact]
         public void ExclusiveOffersOneOfTheSet()
         {
             Start(new string[0]);
-            Assert.True(Offered("Gate Right"));
+            Assert.True(Game.Offered("Gate Right"));
             Host.Give(Game.P1, "Gate Left");
-            Assert.False(Offered("Gate Right"));
+            Assert.False(Game.Offered("Gate Right"));
         }
 
         [Fact]
         public void RuleDecidesPerPlayer()
         {
             Start(new string[0]);
-            Assert.True(Offered("Gate Rule"));
+            Assert.True(Game.Offered("Gate Rule"));
             Game.P1.data.health = 10f;
-            Assert.False(Offered("Gate Rule"));
+            Assert.False(Game.Offered("Gate Rule"));
         }
 
         [Fact]
         public void CardHeldWithoutCopiesIsNotOfferedAgain()
         {
             Start(new[] { "Last Round", "Reload Volley", "Hot Swap" });
-            Assert.False(Offered("Hot Swap"));
+            Assert.False(Game.Offered("Hot Swap"));
         }
 
         [Fact]
         public void LongTitleShrinksToFitItsCard()
         {
             Start(new string[0]);
-            for (int i = 0; i < 80; i++)
-            {
-                Host.Hand(Game.P1);
-                foreach (var card in CardChoice.instance.spawnedCards)
-                {
-                    TextMeshProUGUI title = card.GetComponentInChildren<CardInfoDisplayer>().nameText;
-                    if (title.text != "POINT BLANK CHOKE") continue;
-                    Assert.True(title.fontSize < 30f);
-                    Assert.True(title.GetPreferredValues(title.text, float.PositiveInfinity, float.PositiveInfinity).x <= 200f);
-                    return;
-                }
-            }
-            Assert.Fail("Point Blank Choke was never offered.");
+            TextMeshProUGUI title = Game.Offer("Point Blank Choke").GetComponentInChildren<CardInfoDisplayer>().nameText;
+            Assert.True(title.fontSize < 30f);
+            Assert.True(title.GetPreferredValues(title.text, float.PositiveInfinity, float.PositiveInfinity).x <= 200f);
         }
     }
 }

@@ -196,9 +196,9 @@ namespace ElnoTix.Tests
             foreach (var (unlock, needs) in new[] { ("Winch Claw", "Charge N Slam"), ("Dome Shield", "Mesh Shield") })
             {
                 Game.Point(new string[0]);
-                Assert.DoesNotContain(Enumerable.Range(0, 60).SelectMany(_ => Host.Hand(Game.P1)), c => c.cardName == unlock);
+                Assert.False(Game.Offered(unlock));
                 Host.Give(Game.P1, needs);
-                Assert.Contains(Enumerable.Range(0, 60).SelectMany(_ => Host.Hand(Game.P1)), c => c.cardName == unlock);
+                Assert.True(Game.Offered(unlock));
             }
         }
 

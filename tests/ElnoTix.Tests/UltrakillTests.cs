@@ -18,12 +18,6 @@ namespace ElnoTix.Tests
             button = false;
         }
 
-        private static bool Offered(string title)
-        {
-            for (int i = 0; i < 80; i++)
-                if (Host.Hand(Game.P1).Any(c => c.cardName == title)) return true;
-            return false;
-        }
 
         [Fact]
         public void MarksmanCoinRicochetsAShotIntoTheFoe()
@@ -173,12 +167,12 @@ namespace ElnoTix.Tests
         public void GatesFollowTheCardsHeld()
         {
             Game.Point(new[] { "Marksman Coin" });
-            Assert.False(Offered("Ricoshot"));
-            Assert.False(Offered("Blood Is Fuel"));
-            Assert.True(Offered("Style Meter"));
+            Assert.False(Game.Offered("Ricoshot"));
+            Assert.False(Game.Offered("Blood Is Fuel"));
+            Assert.True(Game.Offered("Style Meter"));
             Host.Give(Game.P1, "Electric Railcannon", "Whiplash");
-            Assert.True(Offered("Ricoshot"));
-            Assert.True(Offered("Blood Is Fuel"));
+            Assert.True(Game.Offered("Ricoshot"));
+            Assert.True(Game.Offered("Blood Is Fuel"));
         }
 
         [Fact]

@@ -264,26 +264,20 @@ namespace ElnoTix.Tests
             Assert.InRange(hits.Skip(1).Sum(), 19.2f, 19.3f);
         }
 
-        private static bool Offered(string title)
-        {
-            for (int i = 0; i < 80; i++)
-                if (Host.Hand(Game.P1).Any(c => c.cardName == title)) return true;
-            return false;
-        }
 
         [Fact]
         public void GatesFollowTheSectionsRules()
         {
             Game.Point(new[] { "Bladestorm" });
-            Assert.True(Offered("Seeking Shuriken"));
-            Assert.False(Offered("Fatal Teleport"));
+            Assert.True(Game.Offered("Seeking Shuriken"));
+            Assert.False(Game.Offered("Fatal Teleport"));
             Host.Give(Game.P1, "Switch Teleport");
-            Assert.True(Offered("Fatal Teleport"));
-            Assert.True(Offered("Exalted Blade"));
+            Assert.True(Game.Offered("Fatal Teleport"));
+            Assert.True(Game.Offered("Exalted Blade"));
             var meaCulpa = Game.P1.gameObject.AddComponent<CardInfo>();
             meaCulpa.cardName = "Mea Culpa";
             Game.P1.data.currentCards.Add(meaCulpa);
-            Assert.False(Offered("Exalted Blade"));
+            Assert.False(Game.Offered("Exalted Blade"));
         }
 
         [Fact]
