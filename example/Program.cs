@@ -23,6 +23,8 @@ namespace ElnoTix.Example
 
             // A long point: both start with 500 health, so the whole script plays out.
             Host.NewPoint(500f);
+            Host.P1.transform.position = new Vector2(-3f, -5.5f);
+            Host.P2.transform.position = new Vector2(3f, -5.5f);
             Player p1 = Host.P1, p2 = Host.P2;
             try
             {
@@ -57,9 +59,10 @@ namespace ElnoTix.Example
             return p.data.currentCards.Count == 0 ? "no cards" : string.Join(", ", p.data.currentCards.Select(c => c.cardName));
         }
 
-        // The fixed input of the point: both fire at each other, player 2 strafing; player 1 blocks now and then,
-        // double-taps block once, jumps and jumps again in mid-air, holds fire with block once,
-        // stands still a while, then empties the magazine.
+        // The fixed input of the point: both fire at each other, player 2 strafing; player 1 walks,
+        // blocks now and then, double-taps a direction and block once each, jumps and jumps again
+        // in mid-air (holding jump), holds fire with block once, stands still a while, empties the
+        // magazine and presses down-forward once.
         private static void Script(Player p1, Player p2)
         {
             float t = Time.time - start;
@@ -69,8 +72,11 @@ namespace ElnoTix.Example
             a.shootIsPressed = t < 4.5f || t >= 6f;
             a.shieldWasPressed = At(t, 1f) || At(t, 3f) || At(t, 3.16f) || At(t, 4f);
             a.jumpWasPressed = At(t, 2f) || At(t, 2.3f);
-            a.direction = t < 1.5f ? Vector3.right * 0.5f : Vector3.zero;
-            b.direction = t % 2f < 1f ? Vector3.right : Vector3.left;
+            a.jumpIsPressed = t >= 2f && t < 2.8f;
+            a.direction = t < 1f ? Vector3.right * 0.5f
+                : At(t, 1.6f) || At(t, 1.64f) ? Vector3.left
+                : At(t, 6.5f) ? new Vector3(1f, -1f, 0f) : Vector3.zero;
+            b.direction = t % 2f < 1f ? Vector3.right * 0.5f : Vector3.left * 0.5f;
         }
 
         private static float start;
