@@ -43,6 +43,7 @@ namespace ElnoTix
             new Section { Name = Sections.RevenantSection.Name, BindConfig = Sections.RevenantSection.BindConfig, Build = Sections.RevenantSection.Build, OnBattleStart = Sections.RevenantSection.OnBattleStart, OnPointEnd = Sections.RevenantSection.OnPointEnd },
             new Section { Name = Sections.RhinoSection.Name, BindConfig = Sections.RhinoSection.BindConfig, Build = Sections.RhinoSection.Build, OnBattleStart = Sections.RhinoSection.OnBattleStart, OnPointEnd = Sections.RhinoSection.OnPointEnd },
             new Section { Name = Sections.StyanaxSection.Name, BindConfig = Sections.StyanaxSection.BindConfig, Build = Sections.StyanaxSection.Build, OnBattleStart = Sections.StyanaxSection.OnBattleStart, OnPointEnd = Sections.StyanaxSection.OnPointEnd },
+            new Section { Name = Sections.CrossplaySection.Name, BindConfig = Sections.CrossplaySection.BindConfig, Build = Sections.CrossplaySection.Build, OnBattleStart = Sections.CrossplaySection.OnBattleStart, OnPointEnd = Sections.CrossplaySection.OnPointEnd },
         };
 
         private void Awake()

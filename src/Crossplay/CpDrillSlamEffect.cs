@@ -170,7 +170,7 @@ namespace ElnoTix.Sections.Crossplay
         public static void CpRpcDrillFx(float x, float y, float dx, float dy)
         {
             Vector2 at = new Vector2(x, y);
-            Sprite bit = CpFx.Sprite("cp_drillbit");
+            Sprite bit = CpFx.Sprite("cp_drillbit", null);
             if (bit != null) Fx.Spinner(bit, at, 2.4f, Color.white, 0.40f, 900f, 18);
             for (int i = 0; i < 8; i++)
             {

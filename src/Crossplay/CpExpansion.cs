@@ -3,7 +3,6 @@ using HarmonyLib;
 using UnityEngine;
 using UnboundLib;
 using UnboundLib.Networking;
-using Sirenix.Serialization;
 using ElnoTix.Core;
 using ElnoTix.Util;
 using ElnoTix.Sections.Blasphemous;

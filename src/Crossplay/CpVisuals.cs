@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ElnoTix.Core;
-using ElnoTix.Sections.Combat;
 using ElnoTix.Sections.Doom;
 using ElnoTix.Util;
 using HarmonyLib;

@@ -1,11 +1,16 @@
-// Stand-in for the game's damage and stat model: HealthHandler (damage, heals, knockback,
+// Stand-in for the game's damage and stat model: Damagable and HealthHandler (damage, heals, knockback,
 // damage over time, death), CharacterStatModifiers with the damage and ammo events, and the stun
 // and silence handlers.
 using System;
 using System.Collections;
 using UnityEngine;
 
-public class HealthHandler : MonoBehaviour
+public abstract class Damagable : MonoBehaviour
+{
+    public abstract void CallTakeDamage(Vector2 damage, Vector2 position, GameObject damagingWeapon = null, Player damagingPlayer = null, bool lethal = true);
+}
+
+public class HealthHandler : Damagable
 {
     public float flyingFor;
     public bool isRespawning;
@@ -16,7 +21,7 @@ public class HealthHandler : MonoBehaviour
 
     private void Update() { flyingFor -= TimeHandler.deltaTime; }
 
-    public void CallTakeDamage(Vector2 damage, Vector2 position, GameObject damagingWeapon = null, Player damagingPlayer = null, bool lethal = true)
+    public override void CallTakeDamage(Vector2 damage, Vector2 position, GameObject damagingWeapon = null, Player damagingPlayer = null, bool lethal = true)
     {
         if (damage == Vector2.zero) return;
         DoDamage(damage, position, Color.white, damagingWeapon, damagingPlayer, false, lethal, false);
