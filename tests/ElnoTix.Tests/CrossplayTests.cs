@@ -205,5 +205,43 @@ namespace ElnoTix.Tests
             EngineLoop.Run(1.5f);
             Assert.Equal(new[] { 56.92f }, hits);
         }
+    
+
+        [Fact]
+        public void FusionsNeedACardFromEachListAndComeOnce()
+        {
+            Game.Point(new string[0]);
+            Host.Give(Game.P1, "Mea Culpa", "Bile Flask");
+            Assert.False(Game.Offered("Shrine of Penitence"));
+            Assert.False(Game.Offered("Ashen Bile Flask"));
+            Host.Give(Game.P1, "Estus Flask");
+            Assert.True(Game.Offered("Ashen Bile Flask"));
+            Host.Give(Game.P1, "Ashen Bile Flask");
+            Assert.False(Game.Offered("Ashen Bile Flask"));
+        }
+
+        [Fact]
+        public void WindowShotsAreMarkedAndThePointEndClearsWindowsAndFreezes()
+        {
+            Game.Point(new[] { "Exalted Blade", "Exalted Excalibur" });
+            CpShotMark mark = null;
+            Game.Gun(Game.P1).ShootPojectileAction += b => mark = b.GetComponent<CpShotMark>();
+            Block(Game.P1, Game.P2);
+            Game.Fire(Game.P1, 0.02f);
+            Assert.True(mark.Has(CpShots.Excalibur));
+            Assert.False(mark.Has(CpShots.Shrine));
+            Host.PointEnd();
+            Assert.False(CpShots.Active(Game.P1, CpShots.Excalibur));
+
+            Game.Point(new[] { "BFG 9000", "Unlimited BFG" });
+            Game.Fire(Game.P1, 0.02f);
+            for (int i = 0; i < 150 && !Game.P2.data.input.stunnedInput; i++) EngineLoop.Step();
+            Assert.True(Game.P2.data.input.stunnedInput);
+            Assert.NotEmpty(Object.FindObjectsOfType<CpVoidSphere>());
+            Host.PointEnd();
+            Assert.False(Game.P2.data.input.stunnedInput);
+            EngineLoop.Step();
+            Assert.Empty(Object.FindObjectsOfType<CpVoidSphere>());
+        }
     }
 }
