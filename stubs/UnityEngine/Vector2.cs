@@ -38,8 +38,6 @@ public struct Vector2 : IEquatable<Vector2>
     public static Vector2 down => new Vector2(0f, -1f);
     public static Vector2 left => new Vector2(-1f, 0f);
     public static Vector2 right => new Vector2(1f, 0f);
-    public static Vector2 positiveInfinity => new Vector2(float.PositiveInfinity, float.PositiveInfinity);
-    public static Vector2 negativeInfinity => new Vector2(float.NegativeInfinity, float.NegativeInfinity);
 
     public float sqrMagnitude => x * x + y * y;
     public float magnitude => (float)Math.Sqrt(x * x + y * y);
@@ -60,18 +58,6 @@ public struct Vector2 : IEquatable<Vector2>
         this = m > kEpsilon ? this / m : zero;
     }
 
-    public void Set(float newX, float newY)
-    {
-        x = newX;
-        y = newY;
-    }
-
-    public void Scale(Vector2 scale)
-    {
-        x *= scale.x;
-        y *= scale.y;
-    }
-
     public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
     public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
     public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
@@ -79,7 +65,6 @@ public struct Vector2 : IEquatable<Vector2>
     public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
     public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
     public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
-    public static Vector2 Perpendicular(Vector2 v) => new Vector2(-v.y, v.x);
     public static Vector2 Reflect(Vector2 direction, Vector2 normal) => direction - 2f * Dot(normal, direction) * normal;
 
     public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
@@ -106,20 +91,6 @@ public struct Vector2 : IEquatable<Vector2>
         return Angle(from, to) * (sign == 0f ? 1f : sign);
     }
 
-    public static Vector2 ClampMagnitude(Vector2 v, float maxLength)
-    {
-        float sq = v.sqrMagnitude;
-        if (sq > maxLength * maxLength)
-            return v / (float)Math.Sqrt(sq) * maxLength;
-        return v;
-    }
-
-    public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime)
-        => SmoothDamp(current, target, ref currentVelocity, smoothTime, float.PositiveInfinity, Time.deltaTime);
-
-    public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed)
-        => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-
     public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
     {
         float vx = currentVelocity.x;
@@ -133,8 +104,6 @@ public struct Vector2 : IEquatable<Vector2>
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-    public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-    public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
     public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
     public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
     public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
@@ -153,43 +122,4 @@ public struct Vector2 : IEquatable<Vector2>
 
     public string ToString(string format)
         => "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) + ")";
-}
-
-public struct Vector2Int : IEquatable<Vector2Int>
-{
-    public int x;
-    public int y;
-
-    public Vector2Int(int x, int y)
-    {
-        this.x = x;
-        this.y = y;
-    }
-
-    public static Vector2Int zero => new Vector2Int(0, 0);
-    public static Vector2Int one => new Vector2Int(1, 1);
-    public static Vector2Int up => new Vector2Int(0, 1);
-    public static Vector2Int down => new Vector2Int(0, -1);
-    public static Vector2Int left => new Vector2Int(-1, 0);
-    public static Vector2Int right => new Vector2Int(1, 0);
-
-    public float magnitude => (float)Math.Sqrt(x * x + y * y);
-    public int sqrMagnitude => x * x + y * y;
-
-    public static float Distance(Vector2Int a, Vector2Int b) => (a - b).magnitude;
-    public static Vector2Int RoundToInt(Vector2 v) => new Vector2Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y));
-    public static Vector2Int FloorToInt(Vector2 v) => new Vector2Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y));
-    public static Vector2Int CeilToInt(Vector2 v) => new Vector2Int(Mathf.CeilToInt(v.x), Mathf.CeilToInt(v.y));
-
-    public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
-    public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
-    public static Vector2Int operator *(Vector2Int a, int d) => new Vector2Int(a.x * d, a.y * d);
-    public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
-    public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
-    public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
-
-    public bool Equals(Vector2Int other) => this == other;
-    public override bool Equals(object other) => other is Vector2Int v && this == v;
-    public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
-    public override string ToString() => "(" + x + ", " + y + ")";
 }
