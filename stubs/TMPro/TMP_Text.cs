@@ -18,54 +18,6 @@ public enum TextOverflowModes
     Linked = 6
 }
 
-public enum TextAlignmentOptions
-{
-    TopLeft = 257,
-    Top = 258,
-    TopRight = 260,
-    TopJustified = 264,
-    TopFlush = 272,
-    TopGeoAligned = 288,
-    Left = 513,
-    Center = 514,
-    Right = 516,
-    Justified = 520,
-    Flush = 528,
-    CenterGeoAligned = 544,
-    BottomLeft = 1025,
-    Bottom = 1026,
-    BottomRight = 1028,
-    BottomJustified = 1032,
-    BottomFlush = 1040,
-    BottomGeoAligned = 1056,
-    BaselineLeft = 2049,
-    Baseline = 2050,
-    BaselineRight = 2052,
-    MidlineLeft = 4097,
-    Midline = 4098,
-    MidlineRight = 4100,
-    CaplineLeft = 8193,
-    Capline = 8194,
-    CaplineRight = 8196,
-    Converted = 65535
-}
-
-[Flags]
-public enum FontStyles
-{
-    Normal = 0,
-    Bold = 1,
-    Italic = 2,
-    Underline = 4,
-    LowerCase = 8,
-    UpperCase = 16,
-    SmallCaps = 32,
-    Strikethrough = 64,
-    Superscript = 128,
-    Subscript = 256,
-    Highlight = 512
-}
-
 public abstract class TMP_Text : MaskableGraphic
 {
     // Measuring model: every visible character is this many font sizes wide; a line is LineHeight font sizes tall.
@@ -80,27 +32,7 @@ public abstract class TMP_Text : MaskableGraphic
     public bool enableWordWrapping { get; set; } = true;
     public TextOverflowModes overflowMode { get; set; }
     public Vector4 margin { get; set; }
-    public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-    public FontStyles fontStyle { get; set; }
     public bool richText { get; set; } = true;
-    public float characterSpacing { get; set; }
-    public float lineSpacing { get; set; }
-    public int maxVisibleCharacters { get; set; } = 99999;
-
-    public float preferredWidth => GetPreferredValues(text, float.PositiveInfinity, float.PositiveInfinity).x;
-    public float preferredHeight => GetPreferredValues(text, rectTransform != null ? rectTransform.rect.width : float.PositiveInfinity, float.PositiveInfinity).y;
-
-    public void SetText(string sourceText) => text = sourceText;
-
-    public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
-    {
-    }
-
-    public Vector2 GetPreferredValues() => GetPreferredValues(text, float.PositiveInfinity, float.PositiveInfinity);
-
-    public Vector2 GetPreferredValues(string text) => GetPreferredValues(text, float.PositiveInfinity, float.PositiveInfinity);
-
-    public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues(text, width, height);
 
     // Rich-text tags are dropped; lines break at '\n' and, when wrapping with a finite width, between words.
     public Vector2 GetPreferredValues(string text, float width, float height)
@@ -178,10 +110,4 @@ public abstract class TMP_Text : MaskableGraphic
 
 public class TextMeshProUGUI : TMP_Text
 {
-}
-
-public class TextMeshPro : TMP_Text
-{
-    public int sortingOrder { get; set; }
-    public int sortingLayerID { get; set; }
 }

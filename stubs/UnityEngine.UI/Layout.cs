@@ -5,19 +5,13 @@ namespace UnityEngine.UI;
 public abstract class LayoutGroup : MonoBehaviour
 {
     public RectOffset padding { get; set; } = new RectOffset();
-    public TextAnchor childAlignment { get; set; }
 }
 
 public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 {
     public float spacing { get; set; }
-    public bool childForceExpandWidth { get; set; } = true;
-    public bool childForceExpandHeight { get; set; } = true;
     public bool childControlWidth { get; set; } = true;
     public bool childControlHeight { get; set; } = true;
-    public bool childScaleWidth { get; set; }
-    public bool childScaleHeight { get; set; }
-    public bool reverseArrangement { get; set; }
 }
 
 public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
@@ -30,33 +24,7 @@ public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
 
 public class GridLayoutGroup : LayoutGroup
 {
-    public enum Corner
-    {
-        UpperLeft = 0,
-        UpperRight = 1,
-        LowerLeft = 2,
-        LowerRight = 3
-    }
-
-    public enum Axis
-    {
-        Horizontal = 0,
-        Vertical = 1
-    }
-
-    public enum Constraint
-    {
-        Flexible = 0,
-        FixedColumnCount = 1,
-        FixedRowCount = 2
-    }
-
     public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
-    public Vector2 spacing { get; set; }
-    public Corner startCorner { get; set; }
-    public Axis startAxis { get; set; }
-    public Constraint constraint { get; set; }
-    public int constraintCount { get; set; } = 2;
 }
 
 [RequireComponent(typeof(RectTransform))]
@@ -71,17 +39,4 @@ public class ContentSizeFitter : MonoBehaviour
 
     public FitMode horizontalFit { get; set; }
     public FitMode verticalFit { get; set; }
-}
-
-[RequireComponent(typeof(RectTransform))]
-public class LayoutElement : MonoBehaviour
-{
-    public bool ignoreLayout { get; set; }
-    public float minWidth { get; set; } = -1f;
-    public float minHeight { get; set; } = -1f;
-    public float preferredWidth { get; set; } = -1f;
-    public float preferredHeight { get; set; } = -1f;
-    public float flexibleWidth { get; set; } = -1f;
-    public float flexibleHeight { get; set; } = -1f;
-    public int layoutPriority { get; set; } = 1;
 }

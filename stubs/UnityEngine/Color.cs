@@ -25,123 +25,14 @@ public struct Color : IEquatable<Color>
     }
 
     public static Color white => new Color(1f, 1f, 1f, 1f);
-    public static Color black => new Color(0f, 0f, 0f, 1f);
-    public static Color red => new Color(1f, 0f, 0f, 1f);
-    public static Color green => new Color(0f, 1f, 0f, 1f);
-    public static Color blue => new Color(0f, 0f, 1f, 1f);
-    public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
-    public static Color cyan => new Color(0f, 1f, 1f, 1f);
-    public static Color magenta => new Color(1f, 0f, 1f, 1f);
-    public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
-    public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
     public static Color clear => new Color(0f, 0f, 0f, 0f);
-
-    public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-    public float maxColorComponent => Math.Max(Math.Max(r, g), b);
-
-    public float this[int index]
-    {
-        get => index switch
-        {
-            0 => r,
-            1 => g,
-            2 => b,
-            3 => a,
-            _ => throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!")
-        };
-        set
-        {
-            switch (index)
-            {
-                case 0:
-                    r = value;
-                    break;
-                case 1:
-                    g = value;
-                    break;
-                case 2:
-                    b = value;
-                    break;
-                case 3:
-                    a = value;
-                    break;
-                default:
-                    throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-            }
-        }
-    }
 
     public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 
     public static Color LerpUnclamped(Color a, Color b, float t)
         => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 
-    public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-
-    public static Color HSVToRGB(float H, float S, float V, bool hdr)
-    {
-        if (S == 0f)
-            return new Color(V, V, V);
-        float h = (H - (float)Math.Floor(H)) * 6f;
-        int sector = (int)Math.Floor(h);
-        float f = h - sector;
-        float p = V * (1f - S);
-        float q = V * (1f - S * f);
-        float t = V * (1f - S * (1f - f));
-        Color c = sector switch
-        {
-            0 => new Color(V, t, p),
-            1 => new Color(q, V, p),
-            2 => new Color(p, V, t),
-            3 => new Color(p, q, V),
-            4 => new Color(t, p, V),
-            _ => new Color(V, p, q)
-        };
-        if (!hdr)
-        {
-            c.r = Mathf.Clamp01(c.r);
-            c.g = Mathf.Clamp01(c.g);
-            c.b = Mathf.Clamp01(c.b);
-        }
-        return c;
-    }
-
-    public static void RGBToHSV(Color rgb, out float H, out float S, out float V)
-    {
-        float max = Math.Max(rgb.r, Math.Max(rgb.g, rgb.b));
-        float min = Math.Min(rgb.r, Math.Min(rgb.g, rgb.b));
-        float delta = max - min;
-        V = max;
-        S = max > 0f ? delta / max : 0f;
-        if (delta <= 0f)
-        {
-            H = 0f;
-            return;
-        }
-        float h;
-        if (max == rgb.r)
-            h = (rgb.g - rgb.b) / delta;
-        else if (max == rgb.g)
-            h = 2f + (rgb.b - rgb.r) / delta;
-        else
-            h = 4f + (rgb.r - rgb.g) / delta;
-        h /= 6f;
-        if (h < 0f)
-            h += 1f;
-        H = h;
-    }
-
-    public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-    public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-    public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-    public static Color operator *(Color a, float f) => new Color(a.r * f, a.g * f, a.b * f, a.a * f);
-    public static Color operator *(float f, Color a) => a * f;
-    public static Color operator /(Color a, float f) => new Color(a.r / f, a.g / f, a.b / f, a.a / f);
-    public static bool operator ==(Color a, Color b) => (Vector4)a == (Vector4)b;
-    public static bool operator !=(Color a, Color b) => !(a == b);
-
     public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-    public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
 
     public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
     public override bool Equals(object other) => other is Color c && Equals(c);
@@ -168,17 +59,6 @@ public struct Color32 : IEquatable<Color32>
     }
 
     public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-
-    public static implicit operator Color32(Color c)
-        => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-
-    private static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-
-    public static Color32 Lerp(Color32 a, Color32 b, float t)
-    {
-        t = Mathf.Clamp01(t);
-        return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
-    }
 
     public bool Equals(Color32 other) => r == other.r && g == other.g && b == other.b && a == other.a;
     public override bool Equals(object other) => other is Color32 c && Equals(c);

@@ -59,7 +59,6 @@ public class Texture : Object
     public int height { get; internal set; }
     public TextureWrapMode wrapMode { get; set; }
     public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-    public int anisoLevel { get; set; } = 1;
 }
 
 public sealed class Texture2D : Texture
@@ -77,36 +76,14 @@ public sealed class Texture2D : Texture
         Resize(width, height);
     }
 
-    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
-        : this(width, height, textureFormat, mipChain)
-    {
-    }
-
     public TextureFormat format { get; private set; }
     public bool isReadable { get; private set; } = true;
-
-    public static Texture2D whiteTexture
-    {
-        get
-        {
-            var t = new Texture2D(4, 4) { name = "UnityWhite" };
-            for (int i = 0; i < t.pixels.Length; i++)
-                t.pixels[i] = Color.white;
-            return t;
-        }
-    }
 
     internal void Resize(int width, int height)
     {
         this.width = Math.Max(0, width);
         this.height = Math.Max(0, height);
         pixels = new Color[this.width * this.height];
-    }
-
-    public bool Reinitialize(int width, int height)
-    {
-        Resize(width, height);
-        return true;
     }
 
     private void CheckReadable()
@@ -122,40 +99,11 @@ public sealed class Texture2D : Texture
             pixels[y * width + x] = color;
     }
 
-    public Color GetPixel(int x, int y)
-    {
-        CheckReadable();
-        if (width == 0 || height == 0)
-            return Color.clear;
-        return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-    }
-
-    public void SetPixels(Color[] colors)
-    {
-        CheckReadable();
-        Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-    }
-
-    public Color[] GetPixels()
-    {
-        CheckReadable();
-        return (Color[])pixels.Clone();
-    }
-
     public void SetPixels32(Color32[] colors)
     {
         CheckReadable();
         for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++)
             pixels[i] = colors[i];
-    }
-
-    public Color32[] GetPixels32()
-    {
-        CheckReadable();
-        var result = new Color32[pixels.Length];
-        for (int i = 0; i < pixels.Length; i++)
-            result[i] = pixels[i];
-        return result;
     }
 
     public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
@@ -198,7 +146,6 @@ public sealed class Sprite : Object
 
     public Texture2D texture { get; private set; }
     public Rect rect { get; private set; }
-    public Rect textureRect => rect;
     public Vector2 pivot { get; private set; }
     public float pixelsPerUnit { get; private set; }
     public Vector4 border { get; private set; }

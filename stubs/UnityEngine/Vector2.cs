@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Vector2 and Vector2Int: 2D vector values and their maths.
+// Stand-in for UnityEngine.Vector2: 2D vector values and their maths.
 using System;
 using System.Globalization;
 
