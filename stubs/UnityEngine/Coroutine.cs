@@ -38,56 +38,6 @@ public abstract class CustomYieldInstruction : IEnumerator
     }
 }
 
-public sealed class WaitUntil : CustomYieldInstruction
-{
-    private readonly Func<bool> predicate;
-
-    public WaitUntil(Func<bool> predicate)
-    {
-        this.predicate = predicate;
-    }
-
-    public override bool keepWaiting => !predicate();
-}
-
-public sealed class WaitWhile : CustomYieldInstruction
-{
-    private readonly Func<bool> predicate;
-
-    public WaitWhile(Func<bool> predicate)
-    {
-        this.predicate = predicate;
-    }
-
-    public override bool keepWaiting => predicate();
-}
-
-public class WaitForSecondsRealtime : CustomYieldInstruction
-{
-    private float until = -1f;
-
-    public WaitForSecondsRealtime(float time)
-    {
-        waitTime = time;
-        until = Time.realtimeSinceStartup + time;
-    }
-
-    public float waitTime { get; set; }
-
-    public override bool keepWaiting
-    {
-        get
-        {
-            if (until < 0f)
-                until = Time.realtimeSinceStartup + waitTime;
-            if (Time.realtimeSinceStartup + EngineLoop.TimeSlack < until)
-                return true;
-            until = -1f;
-            return false;
-        }
-    }
-}
-
 // One running coroutine: a stack of enumerators (nested ones run to completion first) and what it waits on.
 public sealed class Coroutine : YieldInstruction
 {
@@ -106,8 +56,6 @@ public sealed class Coroutine : YieldInstruction
         root = routine;
         stack.Push(routine);
     }
-
-    internal bool Runs(IEnumerator routine) => root == routine || stack.Contains(routine);
 
     internal bool WaitsOn(Coroutine other) => !done && waitingOn == other;
 

@@ -20,33 +20,9 @@ public class MonoBehaviour : Behaviour
             routine.Stop();
     }
 
-    public void StopCoroutine(IEnumerator routine)
-    {
-        foreach (Coroutine c in EngineLoop.coroutines)
-            if (c.owner == this && c.Runs(routine))
-                c.Stop();
-    }
-
     public void StopAllCoroutines() => EngineLoop.StopCoroutines(this);
 
-    public void Invoke(string methodName, float time)
-    {
-        MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-        if (m == null)
-        {
-            Debug.LogError("Trying to Invoke method: " + GetType().Name + "." + methodName + " couldn't be called.");
-            return;
-        }
-        EngineLoop.invokes.Add(new EngineLoop.PendingInvoke { owner = this, method = m, due = Time.time + time });
-    }
-
-    public bool IsInvoking(string methodName) => EngineLoop.invokes.Exists(i => i.owner == this && i.method.Name == methodName);
-
     public void CancelInvoke() => EngineLoop.invokes.RemoveAll(i => i.owner == this);
-
-    public void CancelInvoke(string methodName) => EngineLoop.invokes.RemoveAll(i => i.owner == this && i.method.Name == methodName);
-
-    public static void print(object message) => Debug.Log(message);
 }
 
 // The Unity messages of one script type, looked up once (private and inherited methods included).
