@@ -14,16 +14,8 @@ public enum LogType
 
 public static class Debug
 {
-    public static void Log(object message) => Write(LogType.Log, message, null);
-    public static void Log(object message, Object context) => Write(LogType.Log, message, null);
-    public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args), null);
     public static void LogWarning(object message) => Write(LogType.Warning, message, null);
-    public static void LogWarning(object message, Object context) => Write(LogType.Warning, message, null);
-    public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), null);
     public static void LogError(object message) => Write(LogType.Error, message, null);
-    public static void LogError(object message, Object context) => Write(LogType.Error, message, null);
-    public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args), null);
-    public static void LogException(Exception exception) => LogException(exception, null);
 
     public static void LogException(Exception exception, Object context)
         => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
@@ -51,19 +43,5 @@ public static class Application
     // Every Debug log line is raised here too, as in Unity (hosts and tests can collect them).
     public static event LogCallback logMessageReceived;
 
-    public static bool isPlaying => true;
-    public static bool isEditor => false;
-    public static string dataPath => AppContext.BaseDirectory;
-    public static string persistentDataPath => AppContext.BaseDirectory;
-    public static string version => "1.0";
-    public static int targetFrameRate { get; set; } = -1;
-
     internal static void Raise(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
-}
-
-public static class Resources
-{
-    public static T Load<T>(string path) where T : Object => null;
-    public static Object Load(string path) => null;
-    public static T[] LoadAll<T>(string path) where T : Object => new T[0];
 }

@@ -15,19 +15,6 @@ public sealed class RequireComponent : Attribute
     {
         m_Type0 = requiredComponent;
     }
-
-    public RequireComponent(Type requiredComponent, Type requiredComponent2)
-    {
-        m_Type0 = requiredComponent;
-        m_Type1 = requiredComponent2;
-    }
-
-    public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-    {
-        m_Type0 = requiredComponent;
-        m_Type1 = requiredComponent2;
-        m_Type2 = requiredComponent3;
-    }
 }
 
 public sealed class GameObject : Object
@@ -57,13 +44,9 @@ public sealed class GameObject : Object
     }
 
     public Transform transform => tr;
-    public GameObject gameObject => this;
     public int layer { get; set; }
-    public string tag { get; set; } = "Untagged";
     public bool activeSelf => active;
     public bool activeInHierarchy => active && !destroyed && (tr.parent == null || tr.parent.gameObject.activeInHierarchy);
-
-    public bool CompareTag(string tag) => this.tag == tag;
 
     public void SetActive(bool value)
     {
@@ -144,12 +127,6 @@ public sealed class GameObject : Object
         return null;
     }
 
-    public bool TryGetComponent<T>(out T component)
-    {
-        component = GetComponent<T>();
-        return component != null;
-    }
-
     public T[] GetComponents<T>()
     {
         var list = new List<T>();
@@ -158,8 +135,6 @@ public sealed class GameObject : Object
                 list.Add(t);
         return list.ToArray();
     }
-
-    public Component[] GetComponents(Type type) => Collect(type, false, false).ToArray();
 
     public void GetComponents<T>(List<T> results)
     {
@@ -175,8 +150,6 @@ public sealed class GameObject : Object
         return c is T t ? t : default;
     }
 
-    public Component GetComponentInChildren(Type type, bool includeInactive = false) => FindInChildren(type, includeInactive);
-
     public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
     public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -189,8 +162,6 @@ public sealed class GameObject : Object
 
     public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Collect(type, true, includeInactive).ToArray();
 
-    public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
     public T GetComponentInParent<T>(bool includeInactive)
     {
         for (Transform t = tr; t != null; t = t.parent)
@@ -202,28 +173,6 @@ public sealed class GameObject : Object
                 return found;
         }
         return default;
-    }
-
-    public Component GetComponentInParent(Type type, bool includeInactive = false)
-    {
-        for (Transform t = tr; t != null; t = t.parent)
-        {
-            if (!includeInactive && !t.gameObject.activeInHierarchy)
-                continue;
-            Component found = t.gameObject.GetComponent(type);
-            if (found != null)
-                return found;
-        }
-        return null;
-    }
-
-    public T[] GetComponentsInParent<T>(bool includeInactive = false)
-    {
-        var list = new List<T>();
-        for (Transform t = tr; t != null; t = t.parent)
-            if (includeInactive || t.gameObject.activeInHierarchy)
-                list.AddRange(t.gameObject.GetComponents<T>());
-        return list.ToArray();
     }
 
     private Component FindInChildren(Type type, bool includeInactive)

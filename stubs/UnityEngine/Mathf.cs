@@ -9,24 +9,14 @@ public static class Mathf
     public const float Deg2Rad = PI / 180f;
     public const float Rad2Deg = 180f / PI;
     public const float Infinity = float.PositiveInfinity;
-    public const float NegativeInfinity = float.NegativeInfinity;
     public static readonly float Epsilon = float.Epsilon;
 
     public static float Sin(float f) => (float)Math.Sin(f);
     public static float Cos(float f) => (float)Math.Cos(f);
-    public static float Tan(float f) => (float)Math.Tan(f);
-    public static float Asin(float f) => (float)Math.Asin(f);
-    public static float Acos(float f) => (float)Math.Acos(f);
-    public static float Atan(float f) => (float)Math.Atan(f);
     public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
     public static float Sqrt(float f) => (float)Math.Sqrt(f);
     public static float Abs(float f) => Math.Abs(f);
-    public static int Abs(int value) => Math.Abs(value);
     public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-    public static float Exp(float power) => (float)Math.Exp(power);
-    public static float Log(float f) => (float)Math.Log(f);
-    public static float Log(float f, float p) => (float)Math.Log(f, p);
-    public static float Log10(float f) => (float)Math.Log10(f);
     public static float Sign(float f) => f >= 0f ? 1f : -1f;
     public static float Floor(float f) => (float)Math.Floor(f);
     public static float Ceil(float f) => (float)Math.Ceiling(f);
@@ -40,65 +30,14 @@ public static class Mathf
     public static float Max(float a, float b) => a > b ? a : b;
     public static int Max(int a, int b) => a > b ? a : b;
 
-    public static float Min(params float[] values)
-    {
-        if (values.Length == 0)
-            return 0f;
-        float m = values[0];
-        for (int i = 1; i < values.Length; i++)
-            if (values[i] < m)
-                m = values[i];
-        return m;
-    }
-
-    public static int Min(params int[] values)
-    {
-        if (values.Length == 0)
-            return 0;
-        int m = values[0];
-        for (int i = 1; i < values.Length; i++)
-            if (values[i] < m)
-                m = values[i];
-        return m;
-    }
-
-    public static float Max(params float[] values)
-    {
-        if (values.Length == 0)
-            return 0f;
-        float m = values[0];
-        for (int i = 1; i < values.Length; i++)
-            if (values[i] > m)
-                m = values[i];
-        return m;
-    }
-
-    public static int Max(params int[] values)
-    {
-        if (values.Length == 0)
-            return 0;
-        int m = values[0];
-        for (int i = 1; i < values.Length; i++)
-            if (values[i] > m)
-                m = values[i];
-        return m;
-    }
-
     public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
     public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
     public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
 
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-    public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
     public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
     public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-
-    public static float PingPong(float t, float length)
-    {
-        t = Repeat(t, length * 2f);
-        return length - Math.Abs(t - length);
-    }
 
     public static float DeltaAngle(float current, float target)
     {
@@ -107,8 +46,6 @@ public static class Mathf
             delta -= 360f;
         return delta;
     }
-
-    public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
 
     public static float MoveTowards(float current, float target, float maxDelta)
     {
@@ -124,19 +61,6 @@ public static class Mathf
             return target;
         return MoveTowards(current, current + delta, maxDelta);
     }
-
-    public static float SmoothStep(float from, float to, float t)
-    {
-        t = Clamp01(t);
-        t = -2f * t * t * t + 3f * t * t;
-        return to * t + from * (1f - t);
-    }
-
-    public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
-        => SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-
-    public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-        => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
 
     // Critically damped spring (the usual closed-form approximation).
     public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
@@ -163,31 +87,4 @@ public static class Mathf
 
     public static bool Approximately(float a, float b)
         => Math.Abs(b - a) < Max(1e-6f * Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-
-    public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
-
-    // Deterministic smooth value noise in [0, 1] (not Unity's exact gradient noise).
-    public static float PerlinNoise(float x, float y)
-    {
-        int x0 = FloorToInt(x);
-        int y0 = FloorToInt(y);
-        float fx = x - x0;
-        float fy = y - y0;
-        float sx = fx * fx * (3f - 2f * fx);
-        float sy = fy * fy * (3f - 2f * fy);
-        float top = LerpUnclamped(Hash(x0, y0), Hash(x0 + 1, y0), sx);
-        float bottom = LerpUnclamped(Hash(x0, y0 + 1), Hash(x0 + 1, y0 + 1), sx);
-        return LerpUnclamped(top, bottom, sy);
-    }
-
-    private static float Hash(int x, int y)
-    {
-        unchecked
-        {
-            uint h = (uint)x * 374761393u + (uint)y * 668265263u;
-            h = (h ^ (h >> 13)) * 1274126177u;
-            h ^= h >> 16;
-            return (h & 0xFFFFFF) / (float)0xFFFFFF;
-        }
-    }
 }

@@ -84,20 +84,6 @@ public class Object
         return found.ToArray();
     }
 
-    public static Object[] FindObjectsOfType(Type type) => FindAll(type).ToArray();
-
-    public static T FindObjectOfType<T>() where T : Object
-    {
-        List<Object> all = FindAll(typeof(T));
-        return all.Count > 0 ? (T)all[0] : null;
-    }
-
-    public static Object FindObjectOfType(Type type)
-    {
-        List<Object> all = FindAll(type);
-        return all.Count > 0 ? all[0] : null;
-    }
-
     private static List<Object> FindAll(Type type)
     {
         var found = new List<Object>();

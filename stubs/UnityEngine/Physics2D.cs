@@ -10,13 +10,6 @@ public enum ForceMode2D
     Impulse = 1
 }
 
-public enum RigidbodyType2D
-{
-    Dynamic = 0,
-    Kinematic = 1,
-    Static = 2
-}
-
 // Layer table (fixed): 0 Default, 1 TransparentFX, 2 Ignore Raycast, 4 Water, 5 UI, 8 Player, 9 Projectile,
 // 10 IgnorePlayer, 11 IgnoreMap, 12 BackgroundObject, 13 Map. Unknown names give -1, as in Unity.
 public struct LayerMask
@@ -40,18 +33,10 @@ public struct LayerMask
 
     private int mask;
 
-    public int value
-    {
-        get => mask;
-        set => mask = value;
-    }
-
     public static implicit operator int(LayerMask m) => m.mask;
     public static implicit operator LayerMask(int i) => new LayerMask { mask = i };
 
     public static int NameToLayer(string layerName) => Array.IndexOf(Names, layerName);
-
-    public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Names[layer] ?? "" : "";
 
     public static int GetMask(params string[] layerNames)
     {
@@ -70,7 +55,6 @@ public class Collider2D : Behaviour
 {
     public Vector2 offset { get; set; }
     public bool isTrigger { get; set; }
-    public Rigidbody2D attachedRigidbody => null;
 
     public Bounds bounds
     {
@@ -79,18 +63,6 @@ public class Collider2D : Behaviour
             Shape(out Vector2 c, out Vector2 half, out _);
             return new Bounds(c, new Vector3(half.x * 2f, half.y * 2f, 0f));
         }
-    }
-
-    public bool OverlapPoint(Vector2 point) => Contains(point);
-
-    public Vector2 ClosestPoint(Vector2 position)
-    {
-        Shape(out Vector2 c, out Vector2 half, out bool round);
-        if (Contains(position))
-            return position;
-        if (round)
-            return c + (position - c).normalized * half.x;
-        return new Vector2(Mathf.Clamp(position.x, c.x - half.x, c.x + half.x), Mathf.Clamp(position.y, c.y - half.y, c.y + half.y));
     }
 
     // World shape: centre, half extents (radius in x for circles), and whether it is a circle.
@@ -103,14 +75,6 @@ public class Collider2D : Behaviour
 
     internal Vector2 WorldCenter() => (Vector2)transform.position + Vector2.Scale(offset, transform.lossyScale);
 
-    internal bool Contains(Vector2 p)
-    {
-        Shape(out Vector2 c, out Vector2 half, out bool round);
-        if (round)
-            return (p - c).sqrMagnitude <= half.x * half.x;
-        return Math.Abs(p.x - c.x) <= half.x && Math.Abs(p.y - c.y) <= half.y;
-    }
-
     internal bool OverlapsCircle(Vector2 p, float r)
     {
         Shape(out Vector2 c, out Vector2 half, out bool round);
@@ -119,18 +83,6 @@ public class Collider2D : Behaviour
         float dx = Math.Max(Math.Abs(p.x - c.x) - half.x, 0f);
         float dy = Math.Max(Math.Abs(p.y - c.y) - half.y, 0f);
         return dx * dx + dy * dy <= r * r;
-    }
-
-    internal bool OverlapsBox(Vector2 p, Vector2 boxHalf)
-    {
-        Shape(out Vector2 c, out Vector2 half, out bool round);
-        if (round)
-        {
-            float dx = Math.Max(Math.Abs(c.x - p.x) - boxHalf.x, 0f);
-            float dy = Math.Max(Math.Abs(c.y - p.y) - boxHalf.y, 0f);
-            return dx * dx + dy * dy <= half.x * half.x;
-        }
-        return Math.Abs(p.x - c.x) <= half.x + boxHalf.x && Math.Abs(p.y - c.y) <= half.y + boxHalf.y;
     }
 
     // Ray (unit dir) against the shape grown by inflate. t is 0 when the origin is inside.
@@ -223,49 +175,12 @@ public class CircleCollider2D : Collider2D
 public sealed class Rigidbody2D : Component
 {
     public Vector2 velocity { get; set; }
-    public float angularVelocity { get; set; }
-    public RigidbodyType2D bodyType { get; set; }
-    public float gravityScale { get; set; } = 1f;
-    public float mass { get; set; } = 1f;
-    public float drag { get; set; }
-    public float angularDrag { get; set; } = 0.05f;
-    public bool simulated { get; set; } = true;
-    public bool freezeRotation { get; set; }
-
-    public bool isKinematic
-    {
-        get => bodyType == RigidbodyType2D.Kinematic;
-        set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic;
-    }
 
     public Vector2 position
     {
         get => transform.position;
         set => transform.position = new Vector3(value.x, value.y, transform.position.z);
     }
-
-    public float rotation
-    {
-        get => transform.eulerAngles.z;
-        set => transform.rotation = Quaternion.Euler(0f, 0f, value);
-    }
-
-    // Velocity changes as Unity would apply them; nothing integrates positions.
-    public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
-    {
-        float m = mass > 0f ? mass : 1f;
-        velocity += mode == ForceMode2D.Impulse ? force / m : force / m * Time.fixedDeltaTime;
-    }
-
-    public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
-    {
-        float m = mass > 0f ? mass : 1f;
-        angularVelocity += mode == ForceMode2D.Impulse ? torque / m : torque / m * Time.fixedDeltaTime;
-    }
-
-    public void MovePosition(Vector2 position) => this.position = position;
-
-    public void MoveRotation(float angle) => rotation = angle;
 }
 
 public struct RaycastHit2D
@@ -277,7 +192,6 @@ public struct RaycastHit2D
     public float fraction { get; set; }
     public Collider2D collider { get; set; }
     public Transform transform => collider != null ? collider.transform : null;
-    public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
 
     public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
 }
@@ -288,11 +202,9 @@ public static class Physics2D
 {
     public const int IgnoreRaycastLayer = 4;
     public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-    public const int AllLayers = ~0;
 
     public static bool queriesStartInColliders { get; set; } = true;
     public static bool queriesHitTriggers { get; set; }
-    public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 
     private static List<Collider2D> Candidates(int layerMask)
     {
@@ -343,16 +255,6 @@ public static class Physics2D
     public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         => Cast(origin, 0f, direction, distance, layerMask).ToArray();
 
-    public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers)
-        => First(Cast(start, 0f, end - start, (end - start).magnitude, layerMask));
-
-    public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers)
-        => Cast(start, 0f, end - start, (end - start).magnitude, layerMask).ToArray();
-
-    // Approximate: the shapes are grown by the radius (boxes stay boxes) and a ray is cast.
-    public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        => First(Cast(origin, radius, direction, distance, layerMask));
-
     public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         => Cast(origin, radius, direction, distance, layerMask).ToArray();
 
@@ -361,17 +263,4 @@ public static class Physics2D
 
     public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
         => Candidates(layerMask).Find(c => c.OverlapsCircle(point, radius));
-
-    public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
-        => Candidates(layerMask).FindAll(c => c.Contains(point)).ToArray();
-
-    public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        => Candidates(layerMask).Find(c => c.Contains(point));
-
-    // Boxes are axis-aligned: the angle is ignored.
-    public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
-        => Candidates(layerMask).FindAll(c => c.OverlapsBox(point, size * 0.5f)).ToArray();
-
-    public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
-        => Candidates(layerMask).Find(c => c.OverlapsBox(point, size * 0.5f));
 }

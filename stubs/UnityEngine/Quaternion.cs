@@ -88,64 +88,6 @@ public struct Quaternion : IEquatable<Quaternion>
         return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
     }
 
-    public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-
-    public static float Angle(Quaternion a, Quaternion b)
-    {
-        float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-        return dot > 0.999999f ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-    }
-
-    public static Quaternion FromToRotation(Vector3 from, Vector3 to)
-    {
-        Vector3 f = from.normalized;
-        Vector3 t = to.normalized;
-        float dot = Vector3.Dot(f, t);
-        if (dot < -0.999999f)
-        {
-            Vector3 axis = Vector3.Cross(Vector3.right, f);
-            if (axis.sqrMagnitude < 1e-6f)
-                axis = Vector3.Cross(Vector3.up, f);
-            return AngleAxis(180f, axis);
-        }
-        Vector3 c = Vector3.Cross(f, t);
-        return new Quaternion(c.x, c.y, c.z, 1f + dot).normalized;
-    }
-
-    public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-
-    public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-    {
-        if (Dot(a, b) < 0f)
-            b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-        return new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).normalized;
-    }
-
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-    public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-    {
-        float dot = Dot(a, b);
-        if (dot < 0f)
-        {
-            b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            dot = -dot;
-        }
-        if (dot > 0.9995f)
-            return LerpUnclamped(a, b, t);
-        double theta = Math.Acos(dot);
-        double sin = Math.Sin(theta);
-        float wa = (float)(Math.Sin((1 - t) * theta) / sin);
-        float wb = (float)(Math.Sin(t * theta) / sin);
-        return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-    }
-
-    public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-    {
-        float angle = Angle(from, to);
-        return angle == 0f ? to : SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-    }
-
     public static Quaternion operator *(Quaternion a, Quaternion b)
         => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
@@ -159,9 +101,6 @@ public struct Quaternion : IEquatable<Quaternion>
         Vector3 t = 2f * Vector3.Cross(u, v);
         return v + q.w * t + Vector3.Cross(u, t);
     }
-
-    public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-    public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
     public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
     public override bool Equals(object other) => other is Quaternion q && Equals(q);

@@ -40,12 +40,6 @@ public class Transform : Component, IEnumerable
         set => localScaleRaw = value;
     }
 
-    public Vector3 localEulerAngles
-    {
-        get => localRotationRaw.eulerAngles;
-        set => localRotationRaw = Quaternion.Euler(value);
-    }
-
     public Vector3 position
     {
         get => parentTr == null ? localPositionRaw : parentTr.TransformPoint(localPositionRaw);
@@ -66,34 +60,13 @@ public class Transform : Component, IEnumerable
 
     public Vector3 lossyScale => parentTr == null ? localScaleRaw : Vector3.Scale(parentTr.lossyScale, localScaleRaw);
 
-    public Vector3 right
-    {
-        get => rotation * Vector3.right;
-        set => rotation = Quaternion.FromToRotation(Vector3.right, value);
-    }
-
-    public Vector3 up
-    {
-        get => rotation * Vector3.up;
-        set => rotation = Quaternion.FromToRotation(Vector3.up, value);
-    }
-
-    public Vector3 forward
-    {
-        get => rotation * Vector3.forward;
-        set => rotation = Quaternion.FromToRotation(Vector3.forward, value);
-    }
-
     public Transform parent
     {
         get => parentTr;
         set => SetParent(value, true);
     }
 
-    public Transform root => parentTr == null ? this : parentTr.root;
     public int childCount => children.Count;
-
-    public void SetParent(Transform p) => SetParent(p, true);
 
     public void SetParent(Transform p, bool worldPositionStays)
     {
@@ -146,12 +119,6 @@ public class Transform : Component, IEnumerable
         return at;
     }
 
-    public void DetachChildren()
-    {
-        foreach (Transform c in children.ToArray())
-            c.SetParent(null, true);
-    }
-
     public bool IsChildOf(Transform p)
     {
         for (Transform t = this; t != null; t = t.parentTr)
@@ -160,44 +127,17 @@ public class Transform : Component, IEnumerable
         return false;
     }
 
-    public int GetSiblingIndex() => parentTr == null ? 0 : parentTr.children.IndexOf(this);
-
-    public void SetSiblingIndex(int index)
-    {
-        if (parentTr == null)
-            return;
-        parentTr.children.Remove(this);
-        parentTr.children.Insert(Mathf.Clamp(index, 0, parentTr.children.Count), this);
-    }
-
-    public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-    public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
     public Vector3 TransformPoint(Vector3 p)
     {
         Vector3 v = localPositionRaw + localRotationRaw * Vector3.Scale(localScaleRaw, p);
         return parentTr == null ? v : parentTr.TransformPoint(v);
     }
 
-    public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
-
     public Vector3 InverseTransformPoint(Vector3 p)
     {
         Vector3 inParent = parentTr == null ? p : parentTr.InverseTransformPoint(p);
         return Divide(Quaternion.Inverse(localRotationRaw) * (inParent - localPositionRaw), localScaleRaw);
     }
-
-    public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
-    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-    public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-    {
-        position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-    }
-
-    public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
 
     public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
     {
@@ -209,14 +149,6 @@ public class Transform : Component, IEnumerable
 
     public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
 
-    public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-    {
-        if (relativeTo == Space.Self)
-            localRotation = localRotationRaw * Quaternion.AngleAxis(angle, axis);
-        else
-            rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-    }
-
     public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
     private static Vector3 Divide(Vector3 a, Vector3 b)
@@ -225,12 +157,6 @@ public class Transform : Component, IEnumerable
 
 public sealed class RectTransform : Transform
 {
-    public enum Axis
-    {
-        Horizontal = 0,
-        Vertical = 1
-    }
-
     internal RectTransform()
     {
     }
@@ -239,12 +165,6 @@ public sealed class RectTransform : Transform
     public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
     public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
     public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-
-    public Vector2 anchoredPosition
-    {
-        get => localPositionRaw;
-        set => localPositionRaw = new Vector3(value.x, value.y, localPositionRaw.z);
-    }
 
     // Size is sizeDelta plus the parent's size times the anchor spread, as in Unity.
     public Rect rect
@@ -256,14 +176,5 @@ public sealed class RectTransform : Transform
                 size += Vector2.Scale(anchorMax - anchorMin, p.rect.size);
             return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
         }
-    }
-
-    public void SetSizeWithCurrentAnchors(Axis axis, float size)
-    {
-        Vector2 parentSize = parentTr is RectTransform p ? p.rect.size : Vector2.zero;
-        Vector2 delta = sizeDelta;
-        int i = (int)axis;
-        delta[i] = size - parentSize[i] * (anchorMax[i] - anchorMin[i]);
-        sizeDelta = delta;
     }
 }
