@@ -19,58 +19,7 @@ public struct Rect : IEquatable<Rect>
         this.height = height;
     }
 
-    public Rect(Vector2 position, Vector2 size)
-        : this(position.x, position.y, size.x, size.y)
-    {
-    }
-
-    public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
     public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-
-    public float xMin
-    {
-        get => Math.Min(x, x + width);
-        set
-        {
-            float oldMax = xMax;
-            x = value;
-            width = oldMax - x;
-        }
-    }
-
-    public float yMin
-    {
-        get => Math.Min(y, y + height);
-        set
-        {
-            float oldMax = yMax;
-            y = value;
-            height = oldMax - y;
-        }
-    }
-
-    public float xMax
-    {
-        get => Math.Max(x, x + width);
-        set => width = value - x;
-    }
-
-    public float yMax
-    {
-        get => Math.Max(y, y + height);
-        set => height = value - y;
-    }
-
-    public Vector2 position
-    {
-        get => new Vector2(x, y);
-        set
-        {
-            x = value.x;
-            y = value.y;
-        }
-    }
 
     public Vector2 size
     {
@@ -91,13 +40,6 @@ public struct Rect : IEquatable<Rect>
             y = value.y - height / 2f;
         }
     }
-
-    public Vector2 min => new Vector2(xMin, yMin);
-    public Vector2 max => new Vector2(xMax, yMax);
-
-    public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-    public bool Contains(Vector3 point) => Contains((Vector2)point);
-    public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 
     public static bool operator ==(Rect a, Rect b) => a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
     public static bool operator !=(Rect a, Rect b) => !(a == b);
@@ -134,12 +76,6 @@ public struct Bounds : IEquatable<Bounds>
         set => e = value * 0.5f;
     }
 
-    public Vector3 extents
-    {
-        get => e;
-        set => e = value;
-    }
-
     public Vector3 min
     {
         get => c - e;
@@ -158,13 +94,6 @@ public struct Bounds : IEquatable<Bounds>
         c = min + e;
     }
 
-    public bool Contains(Vector3 point)
-    {
-        Vector3 lo = min;
-        Vector3 hi = max;
-        return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-    }
-
     public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
 
     public void Encapsulate(Bounds bounds)
@@ -172,19 +101,6 @@ public struct Bounds : IEquatable<Bounds>
         Encapsulate(bounds.min);
         Encapsulate(bounds.max);
     }
-
-    public void Expand(float amount) => e += new Vector3(amount, amount, amount) * 0.5f;
-
-    public bool Intersects(Bounds other)
-    {
-        Vector3 aMin = min, aMax = max, bMin = other.min, bMax = other.max;
-        return aMin.x <= bMax.x && aMax.x >= bMin.x && aMin.y <= bMax.y && aMax.y >= bMin.y && aMin.z <= bMax.z && aMax.z >= bMin.z;
-    }
-
-    public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
-
-    public static bool operator ==(Bounds a, Bounds b) => a.c == b.c && a.e == b.e;
-    public static bool operator !=(Bounds a, Bounds b) => !(a == b);
 
     public bool Equals(Bounds other) => c.Equals(other.c) && e.Equals(other.e);
     public override bool Equals(object other) => other is Bounds b && Equals(b);
