@@ -32,9 +32,7 @@ public class ContentSizeFitter : MonoBehaviour
 {
     public enum FitMode
     {
-        Unconstrained = 0,
-        MinSize = 1,
-        PreferredSize = 2
+        Unconstrained = 0
     }
 
     public FitMode horizontalFit { get; set; }

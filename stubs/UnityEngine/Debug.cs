@@ -8,7 +8,6 @@ public enum LogType
     Error = 0,
     Assert = 1,
     Warning = 2,
-    Log = 3,
     Exception = 4
 }
 

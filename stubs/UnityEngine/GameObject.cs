@@ -23,10 +23,6 @@ public sealed class GameObject : Object
     private Transform tr;
     private bool active = true;
 
-    public GameObject() : this("New Game Object")
-    {
-    }
-
     public GameObject(string name) : this(name, Type.EmptyTypes)
     {
     }

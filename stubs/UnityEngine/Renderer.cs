@@ -5,9 +5,7 @@ namespace UnityEngine;
 
 public enum SpriteDrawMode
 {
-    Simple = 0,
-    Sliced = 1,
-    Tiled = 2
+    Simple = 0
 }
 
 // The project's sorting layers. Values give the draw order; IDs deliberately run the other way.
@@ -49,10 +47,6 @@ public struct SortingLayer
                 return l.value;
         return 0;
     }
-}
-
-public class Material : Object
-{
 }
 
 public class Renderer : Component

@@ -5,38 +5,19 @@ namespace UnityEngine;
 
 public enum TextureFormat
 {
-    Alpha8 = 1,
-    ARGB4444 = 2,
-    RGB24 = 3,
-    RGBA32 = 4,
-    ARGB32 = 5,
-    RGB565 = 7,
-    R16 = 9,
-    DXT1 = 10,
-    DXT5 = 12,
-    RGBA4444 = 13,
-    BGRA32 = 14,
-    RHalf = 15,
-    RGHalf = 16,
-    RGBAHalf = 17,
-    RFloat = 18,
-    RGFloat = 19,
-    RGBAFloat = 20
+    RGBA32 = 4
 }
 
 public enum TextureWrapMode
 {
     Repeat = 0,
-    Clamp = 1,
-    Mirror = 2,
-    MirrorOnce = 3
+    Clamp = 1
 }
 
 public enum FilterMode
 {
     Point = 0,
-    Bilinear = 1,
-    Trilinear = 2
+    Bilinear = 1
 }
 
 public enum SpriteMeshType
