@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's graphics: Graphic, MaskableGraphic, Image and Text hold their values; nothing is drawn.
+// Stand-in for UnityEngine.UI's graphics: Graphic and MaskableGraphic hold their values; nothing is drawn.
 namespace UnityEngine.UI;
 
 [RequireComponent(typeof(RectTransform))]

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's layout components: layout groups, ContentSizeFitter and LayoutElement hold settings only.
+// Stand-in for UnityEngine.UI's layout components: layout groups and ContentSizeFitter hold settings only.
 namespace UnityEngine.UI;
 
 [RequireComponent(typeof(RectTransform))]

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Camera, Canvas and CanvasGroup: plain values, screen space equals world space.
+// Stand-in for UnityEngine's Canvas: a plain component, nothing is drawn.
 namespace UnityEngine;
 
 [RequireComponent(typeof(RectTransform))]

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Color and Color32: RGBA colour values, blending and HSV conversion.
+// Stand-in for UnityEngine.Color and Color32: RGBA colour values and blending.
 using System;
 using System.Globalization;
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Debug, Application and Resources: console logging, player facts, no assets.
+// Stand-in for UnityEngine's Debug and Application: console logging and player facts.
 using System;
 
 namespace UnityEngine;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour: script messages found by reflection, coroutines and Invoke.
+// Stand-in for UnityEngine.MonoBehaviour: script messages found by reflection, coroutines and CancelInvoke.
 using System;
 using System.Collections;
 using System.Collections.Generic;

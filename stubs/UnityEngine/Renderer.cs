@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's renderers, materials, shaders and sorting layers: values only, nothing is drawn.
+// Stand-in for UnityEngine's renderers and sorting layers: values only, nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's UI value types: RectOffset paddings and TextAnchor alignments.
+// Stand-in for UnityEngine's UI value types: RectOffset paddings.
 namespace UnityEngine;
 
 public class RectOffset
