@@ -12,30 +12,20 @@ namespace ElnoTix.Tests
     {
         private const float Bullet = 55f;
 
-        private static void Block(Player p, Player at = null)
-        {
-            if (at != null) Host.Aim(p, at);
-            p.data.input.shieldWasPressed = true;
-            EngineLoop.Run(0.02f);
-            p.data.input.shieldWasPressed = false;
-        }
-
-        private static void Place(Player p, float x) { p.transform.position = new Vector2(x, -5.5f); }
-
         private static float R(float v) { return Mathf.Round(v * 100f) / 100f; }
 
         [Fact]
         public void RuegoSlashesAndAParryArmsARiposte()
         {
             Game.Point(new[] { "Ruego al Alba" });
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1, Game.P2);
-            Place(Game.P2, 8f);
+            Game.Block(Game.P1, Game.P2);
+            Game.Place(Game.P2, 8f);
             EngineLoop.Run(4f);
             Game.Fire(Game.P2, 0.02f);
             EngineLoop.Run(0.3f);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(0.3f);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1f);
@@ -46,9 +36,9 @@ namespace ElnoTix.Tests
         public void VeredictoSmashesAndBurns()
         {
             Game.Point(new[] { "Veredicto" });
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(2.5f);
             Assert.Equal(36f, hits[0]);
             Assert.True(hits.Count > 2);
@@ -65,8 +55,8 @@ namespace ElnoTix.Tests
                 Game.Fire(Game.P1, 0.02f);
                 EngineLoop.Run(0.5f);
             }
-            Place(Game.P1, 3f);
-            Block(Game.P1, Game.P2);
+            Game.Place(Game.P1, 3f);
+            Game.Block(Game.P1, Game.P2);
             EngineLoop.Run(0.3f);
             Assert.Equal(new[] { Bullet, R(Bullet * 1.08f), R(Bullet * 1.16f), 26f + 7f * 3f }, hits);
             Assert.True(Game.P1.transform.position.x > 9f);
@@ -113,7 +103,7 @@ namespace ElnoTix.Tests
         public void PollutedHeartHurtsFoesInsideTheAura()
         {
             Game.Point(new[] { "Polluted Heart" });
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             var hits = Game.Hits(Game.P2);
             EngineLoop.Run(0.9f);
             Assert.Equal(new[] { 7f, 7f }, hits);
@@ -160,9 +150,9 @@ namespace ElnoTix.Tests
         public void CrimsonGlaiveFliesPastTheSlash()
         {
             Game.Point(new[] { "Ruego al Alba", "Crimson Glaive" });
-            Place(Game.P2, 2f);
+            Game.Place(Game.P2, 2f);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1, Game.P2);
+            Game.Block(Game.P1, Game.P2);
             EngineLoop.Run(1f);
             Assert.Equal(new[] { 24f }, hits);
         }
@@ -171,9 +161,9 @@ namespace ElnoTix.Tests
         public void SilverStormEndsTheLungeInThrusts()
         {
             Game.Point(new[] { "Sarmiento & Centella", "Silver Storm" });
-            Place(Game.P2, -3f);
+            Game.Place(Game.P2, -3f);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1, Game.P2);
+            Game.Block(Game.P1, Game.P2);
             EngineLoop.Run(1f);
             Assert.Equal(new[] { 26f, 9f, 9f, 9f, 9f, 9f }, hits);
         }
@@ -182,9 +172,9 @@ namespace ElnoTix.Tests
         public void ForgeAndThunderThrowsACenserThenChargesBolts()
         {
             Game.Point(new[] { "Veredicto", "Living Briar", "Forge and Thunder" });
-            Place(Game.P2, -2f);
+            Game.Place(Game.P2, -2f);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1, Game.P2);
+            Game.Block(Game.P1, Game.P2);
             EngineLoop.Run(2.4f);
             Assert.Contains(50f, hits);
             hits.Clear();
@@ -199,7 +189,7 @@ namespace ElnoTix.Tests
             Game.Point(new[] { "Ruego al Alba", "Marks of Martyrdom", "Blood Pact" });
             var own = Game.Hits(Game.P1);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(0.5f);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1f);
@@ -225,7 +215,7 @@ namespace ElnoTix.Tests
         public void PollutedHeartCopiesGrowOneAura()
         {
             Game.Point(new[] { "Polluted Heart", "Polluted Heart" });
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             var hits = Game.Hits(Game.P2);
             EngineLoop.Run(0.9f);
             Assert.Equal(new[] { 9.5f, 9.5f }, hits);
@@ -259,7 +249,7 @@ namespace ElnoTix.Tests
             EngineLoop.Run(1f);
             Game.Fire(Game.P2, 0.02f);
             EngineLoop.Run(0.3f);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(0.3f);
             var ruego = Game.P1.GetComponent<BtRuego>();
             var sarmiento = Game.P1.GetComponent<BtSarmiento>();

@@ -11,30 +11,20 @@ namespace ElnoTix.Tests
     {
         private const float Bullet = 55f;
 
-        private static void Block(Player p, Player at = null)
-        {
-            if (at != null) Host.Aim(p, at);
-            p.data.input.shieldWasPressed = true;
-            EngineLoop.Run(0.02f);
-            p.data.input.shieldWasPressed = false;
-        }
-
-        private static void Place(Player p, float x) { p.transform.position = new Vector2(x, -5.5f); }
-
         private static float R(float v) { return Mathf.Round(v * 100f) / 100f; }
 
         [Fact]
         public void MeaCulpaCutsOnFireAndAHeavySwingPrimesABloodSlash()
         {
             Game.Point(new[] { "Mea Culpa" });
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1.5f);
-            Place(Game.P2, -5f);
-            Block(Game.P1, Game.P2);
+            Game.Place(Game.P2, -5f);
+            Game.Block(Game.P1, Game.P2);
             EngineLoop.Run(0.5f);
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { 24f, 60f, 36f }, hits);
@@ -44,9 +34,9 @@ namespace ElnoTix.Tests
         public void MeaCulpaLungeCutsThroughOnTheWay()
         {
             Game.Point(new[] { "Mea Culpa", "Mea Culpa Lunge" });
-            Place(Game.P2, -4f);
+            Game.Place(Game.P2, -4f);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1, Game.P2);
+            Game.Block(Game.P1, Game.P2);
             EngineLoop.Run(0.5f);
             Assert.Equal(28f, hits[0]);
             Assert.True(Game.P1.transform.position.x > -2f);
@@ -58,7 +48,7 @@ namespace ElnoTix.Tests
             Game.Point(new[] { "Mea Culpa", "Mea Culpa Throw" });
             var hits = Game.Hits(Game.P2);
             var own = Game.Hits(Game.P1);
-            Block(Game.P1, Game.P2);
+            Game.Block(Game.P1, Game.P2);
             EngineLoop.Run(0.3f);
             Host.Aim(Game.P2, Game.P1);
             Game.P2.data.input.shootIsPressed = true;
@@ -106,7 +96,7 @@ namespace ElnoTix.Tests
         public void GuardiansAubadeAnswersTheAttacker()
         {
             Game.Point(new[] { "Guardian's Aubade" });
-            Place(Game.P2, 0f);
+            Game.Place(Game.P2, 0f);
             var hits = Game.Hits(Game.P2);
             for (int i = 0; i < 2; i++)
             {
@@ -131,7 +121,7 @@ namespace ElnoTix.Tests
         public void CanteJondoLaunchesThornsAtANearFoe()
         {
             Game.Point(new[] { "Cante Jondo" });
-            Place(Game.P2, -4f);
+            Game.Place(Game.P2, -4f);
             var hits = Game.Hits(Game.P2);
             EngineLoop.Run(1f);
             Assert.Equal(40f - 3 * 8f, BlFervour.Get(Game.P1), 2);
@@ -153,9 +143,9 @@ namespace ElnoTix.Tests
         public void ApodicticHeartCleavesAfterAHeavySwing()
         {
             Game.Point(new[] { "Mea Culpa", "Guardian's Aubade", "Apodictic Heart" });
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1, Game.P2);
+            Game.Block(Game.P1, Game.P2);
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { 60f, 50f }, hits);
         }
@@ -172,7 +162,7 @@ namespace ElnoTix.Tests
             Assert.Equal(4, hits.Count(h => h == 24f));
 
             Game.Point(new[] { "Cante Jondo", "Cante Jondo" });
-            Place(Game.P2, -4f);
+            Game.Place(Game.P2, -4f);
             EngineLoop.Run(1f);
             Assert.Equal(40f - 4 * 8f, BlFervour.Get(Game.P1), 2);
 
@@ -220,9 +210,9 @@ namespace ElnoTix.Tests
         public void PointEndDropsThePrimeAndANewPointRefillsFervourAndFlasks()
         {
             Game.Point(new[] { "Mea Culpa", "Mea Culpa Throw", "Bile Flask", "Cante Jondo" }, null, 100f);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             Game.P1.data.health = 30f;
-            Place(Game.P2, -4f);
+            Game.Place(Game.P2, -4f);
             EngineLoop.Run(1f);
             Assert.True(BlShots.IsPrimed(Game.P1));
             Assert.Equal(70f, Game.P1.data.health, 2);

@@ -11,16 +11,6 @@ namespace ElnoTix.Tests
     {
         private const float Bullet = 55f;
 
-        private static void Place(Player p, float x) { p.transform.position = new Vector2(x, -5.5f); }
-
-        private static void Block(Player p, Player at = null)
-        {
-            if (at != null) Host.Aim(p, at);
-            p.data.input.shieldWasPressed = true;
-            EngineLoop.Run(0.02f);
-            p.data.input.shieldWasPressed = false;
-        }
-
         private static void Fly(Player p, float seconds)
         {
             p.data.input.jumpWasPressed = true;
@@ -35,11 +25,11 @@ namespace ElnoTix.Tests
         public void ShrineOfPenitenceSwingsLooseCutsAndSlashesCleave()
         {
             Game.Point(new[] { "Mea Culpa", "Shrine of Penitence" });
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1, Game.P2);
+            Game.Block(Game.P1, Game.P2);
             EngineLoop.Run(0.5f);
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { 60f, 41f, 41f, 36f, 50f }, hits);
@@ -70,11 +60,11 @@ namespace ElnoTix.Tests
         public void DrillNSlamRamsAndSlamsAtTheEndOfABlockDash()
         {
             Game.Point(new[] { "Void Dash", "Drill N Slam" });
-            Place(Game.P1, 0f);
-            Place(Game.P2, 4f);
+            Game.Place(Game.P1, 0f);
+            Game.Place(Game.P2, 4f);
             var hits = Game.Hits(Game.P2);
             Game.P1.data.input.aimDirection = Vector2.right;
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(1f);
             Assert.Equal(new[] { 30f, 30f, 39f }, hits);
         }
@@ -95,11 +85,11 @@ namespace ElnoTix.Tests
         public void ExaltedExcaliburFiresABeamAndEmpowersTheWaves()
         {
             Game.Point(new[] { "Exalted Blade", "Exalted Excalibur" });
-            Place(Game.P2, -2f);
+            Game.Place(Game.P2, -2f);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1, Game.P2);
+            Game.Block(Game.P1, Game.P2);
             EngineLoop.Run(0.5f);
-            Place(Game.P2, -2f);
+            Game.Place(Game.P2, -2f);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { 30f, 32f, Bullet * 0.6f * 1.25f }, hits);
@@ -109,7 +99,7 @@ namespace ElnoTix.Tests
         public void ArchwingDogfightStrafesWhenFlightOpens()
         {
             Game.Point(new[] { "Archwing", "Archwing Dogfight" });
-            Place(Game.P2, 0f);
+            Game.Place(Game.P2, 0f);
             var hits = Game.Hits(Game.P2);
             Fly(Game.P1, 1f);
             Assert.Equal(Enumerable.Repeat(9f, 6), hits);
@@ -119,7 +109,7 @@ namespace ElnoTix.Tests
         public void CrescentMoonveilWavesHitHarderWithCrescents()
         {
             Game.Point(new[] { "Moonveil", "Crescent Moonveil" });
-            Place(Game.P2, -5.5f);
+            Game.Place(Game.P2, -5.5f);
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.7f);
             EngineLoop.Run(1f);
@@ -190,7 +180,7 @@ namespace ElnoTix.Tests
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P2, 0.02f);
             EngineLoop.Run(0.25f);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(1.5f);
             Assert.Equal(new[] { 34f }, hits);
         }
@@ -226,7 +216,7 @@ namespace ElnoTix.Tests
             Game.Point(new[] { "Exalted Blade", "Exalted Excalibur" });
             CpShotMark mark = null;
             Game.Gun(Game.P1).ShootPojectileAction += b => mark = b.GetComponent<CpShotMark>();
-            Block(Game.P1, Game.P2);
+            Game.Block(Game.P1, Game.P2);
             Game.Fire(Game.P1, 0.02f);
             Assert.True(mark.Has(CpShots.Excalibur));
             Assert.False(mark.Has(CpShots.Shrine));

@@ -16,20 +16,11 @@ namespace ElnoTix.Tests
             Host.AimAtEachOther();
         }
 
-        private static void Press(Player p, System.Action<GeneralInput> set, System.Action<GeneralInput> unset)
-        {
-            set(p.data.input);
-            EngineLoop.Run(0.02f);
-            unset(p.data.input);
-        }
-
-        private static void Block(Player p) { Press(p, i => i.shieldWasPressed = true, i => i.shieldWasPressed = false); }
-
         private static void DoubleTap(Player p, float x)
         {
-            Press(p, i => i.direction = Vector3.right * x, i => i.direction = Vector3.zero);
+            Game.Press(p, i => i.direction = Vector3.right * x, i => i.direction = Vector3.zero);
             EngineLoop.Run(0.02f);
-            Press(p, i => i.direction = Vector3.right * x, i => i.direction = Vector3.zero);
+            Game.Press(p, i => i.direction = Vector3.right * x, i => i.direction = Vector3.zero);
         }
 
         [Fact]
@@ -62,7 +53,7 @@ namespace ElnoTix.Tests
             GameObject bullet = null;
             Game.Gun(Game.P2).ShootPojectileAction += b => bullet = b;
             Game.Fire(Game.P2, 0.02f);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             Assert.True(bullet == null);
             Assert.Equal(new[] { 55f }, hits);
         }
@@ -130,7 +121,7 @@ namespace ElnoTix.Tests
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P2, 0.02f);
             EngineLoop.Run(0.25f);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(1.5f);
             Assert.Equal(new[] { 45f }, hits);
         }
@@ -199,7 +190,6 @@ namespace ElnoTix.Tests
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { 40f }, hits);
         }
-
 
         private static int Orbs() { return Object.FindObjectsOfType<DmBfgOrb>().Length; }
 

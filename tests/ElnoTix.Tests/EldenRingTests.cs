@@ -11,21 +11,6 @@ namespace ElnoTix.Tests
     {
         private const float Bullet = 55f;
 
-        private static void Block(Player p)
-        {
-            p.data.input.shieldWasPressed = true;
-            EngineLoop.Run(0.02f);
-            p.data.input.shieldWasPressed = false;
-        }
-
-        private static void Jump(Player p)
-        {
-            p.data.input.jumpWasPressed = true;
-            EngineLoop.Run(0.02f);
-            p.data.input.jumpWasPressed = false;
-        }
-
-
         [Fact]
         public void BloodhoundStepDashesAndLetsBulletsThrough()
         {
@@ -37,7 +22,7 @@ namespace ElnoTix.Tests
                 var hits = Game.Hits(Game.P1);
                 float x = Game.P1.transform.position.x;
                 Game.P1.data.input.direction = Vector3.left;
-                Block(Game.P1);
+                Game.Block(Game.P1);
                 Game.P1.data.input.direction = Vector3.zero;
                 EngineLoop.Run(0.4f);
                 Assert.True(x - Game.P1.transform.position.x >= 7f);
@@ -53,7 +38,7 @@ namespace ElnoTix.Tests
         {
             Game.Point(new[] { "Comet Azur" });
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(0.5f);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(2f);
@@ -110,9 +95,9 @@ namespace ElnoTix.Tests
             Game.Point(new[] { "Lion's Claw" });
             Game.P2.transform.position = new Vector2(-5f, -5.5f);
             var hits = Game.Hits(Game.P2);
-            Jump(Game.P1);
+            Game.Jump(Game.P1);
             EngineLoop.Run(0.15f);
-            Jump(Game.P1);
+            Game.Jump(Game.P1);
             EngineLoop.Run(0.3f);
             Assert.Equal(new[] { 40f }, hits);
             Assert.True(Game.P2.transform.position.y > -4.5f);
@@ -206,7 +191,7 @@ namespace ElnoTix.Tests
             var hits = Game.Hits(Game.P2);
             Game.P1.data.input.direction = Vector3.right;
             Game.P1.data.input.aimDirection = Vector3.left;
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { 25f, 40f * 1.5f }, hits);
         }
@@ -270,7 +255,7 @@ namespace ElnoTix.Tests
             try
             {
                 Game.P1.data.input.direction = Vector3.left;
-                Block(Game.P1);
+                Game.Block(Game.P1);
                 Game.P1.data.input.direction = Vector3.zero;
                 EngineLoop.Run(0.4f);
                 Game.Fire(Game.P2, 0.02f);
@@ -287,7 +272,7 @@ namespace ElnoTix.Tests
             var taken = Game.Hits(Game.P1);
             Game.Fire(Game.P2, 0.02f);
             EngineLoop.Run(0.6f);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             ElBolt.Fire(Game.P1, ElBolt.Moon, Vector2.zero, Vector2.up, 40f, 1f, 1f);
             Host.PointEnd();
             EngineLoop.Run(0.02f);

@@ -17,33 +17,22 @@ namespace ElnoTix.Tests
     {
         private const float Bullet = 55f;
 
-        private static void Press(Player p, System.Action<GeneralInput> down, System.Action<GeneralInput> up)
-        {
-            down(p.data.input);
-            EngineLoop.Step();
-            up(p.data.input);
-        }
-
-        private static void Tap(Player p) { Press(p, i => i.shieldWasPressed = true, i => i.shieldWasPressed = false); }
+        private static void Tap(Player p) { Game.Press(p, i => i.shieldWasPressed = true, i => i.shieldWasPressed = false); }
 
         private static void Double(Player p) { Tap(p); EngineLoop.Run(0.1f); Tap(p); }
 
         private static void Ult(Player p)
         {
-            Press(p, i => { i.shootIsPressed = true; i.shieldWasPressed = true; }, i => { i.shootIsPressed = false; i.shieldWasPressed = false; });
+            Game.Press(p, i => { i.shootIsPressed = true; i.shieldWasPressed = true; }, i => { i.shootIsPressed = false; i.shieldWasPressed = false; });
         }
 
-        private static void Jump(Player p) { Press(p, i => i.jumpWasPressed = true, i => i.jumpWasPressed = false); }
-
-        private static void AirJump(Player p) { Jump(p); EngineLoop.Run(0.2f); Jump(p); EngineLoop.Run(0.2f); Jump(p); }
-
-        private static void Place(Player p, float x) { p.transform.position = new Vector2(x, -5.5f); }
+        private static void AirJump(Player p) { Game.Jump(p); EngineLoop.Run(0.2f); Game.Jump(p); EngineLoop.Run(0.2f); Game.Jump(p); }
 
         // A point with P2 standing `gap` to the right of P1, each aiming at the other.
         private static System.Collections.Generic.List<float> Near(string[] cards, float gap = 3f, string[] theirs = null)
         {
             Game.Point(cards, theirs);
-            Place(Game.P2, -8f + gap);
+            Game.Place(Game.P2, -8f + gap);
             EngineLoop.Step();
             Example.Host.AimAtEachOther();
             return Game.Hits(Game.P2);

@@ -56,6 +56,25 @@ namespace ElnoTix.Tests
 
         internal static bool Offered(string title) { return Offer(title) != null; }
 
+        internal static void Place(Player p, float x) { p.transform.position = new Vector2(x, -5.5f); }
+
+        // Holds an input for one frame.
+        internal static void Press(Player p, System.Action<GeneralInput> down, System.Action<GeneralInput> up)
+        {
+            down(p.data.input);
+            EngineLoop.Step();
+            up(p.data.input);
+        }
+
+        // One press of block, aimed at the given player if any.
+        internal static void Block(Player p, Player at = null)
+        {
+            if (at != null) Host.Aim(p, at);
+            Press(p, i => i.shieldWasPressed = true, i => i.shieldWasPressed = false);
+        }
+
+        internal static void Jump(Player p) { Press(p, i => i.jumpWasPressed = true, i => i.jumpWasPressed = false); }
+
         internal static Gun Gun(Player p) { return p.data.weaponHandler.gun; }
 
         internal static GunAmmo Ammo(Player p) { return Gun(p).GetComponentInChildren<GunAmmo>(); }

@@ -38,7 +38,6 @@ namespace ElnoTix.Tests
             CustomCard.BuildCard<RuleCard>();
         }
 
-
         [Fact]
         public void RequireAnyWaitsForOneOfItsCards()
         {

@@ -10,8 +10,6 @@ namespace ElnoTix.Tests
 {
     public class TennoTests
     {
-        private static void Place(Player p, float x) { p.transform.position = new Vector3(x, -5.5f, 0f); }
-
         private static void Block(Player p, Vector2 aim)
         {
             p.data.input.aimDirection = aim;
@@ -32,7 +30,7 @@ namespace ElnoTix.Tests
         public void VoidDashCutsTheFoeAndErasesItsBullet()
         {
             Game.Point(new[] { "Void Dash" });
-            Place(Game.P1, 4.8f);
+            Game.Place(Game.P1, 4.8f);
             var cut = Game.Hits(Game.P2);
             Game.Fire(Game.P2, 0.02f, Vector2.left);
             Block(Game.P1, Vector2.up);
@@ -40,7 +38,7 @@ namespace ElnoTix.Tests
             EngineLoop.Step();
             Assert.Empty(Object.FindObjectsOfType<ProjectileHit>());
             EngineLoop.Run(4f);
-            Place(Game.P1, 0f);
+            Game.Place(Game.P1, 0f);
             Block(Game.P1, Vector2.right);
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { 30f }, cut);
@@ -158,8 +156,8 @@ namespace ElnoTix.Tests
         public void VoidSlingLandsInABurstAsASpirit()
         {
             Game.Point(new[] { "Void Sling" });
-            Place(Game.P1, 0f);
-            Place(Game.P2, 10f);
+            Game.Place(Game.P1, 0f);
+            Game.Place(Game.P2, 10f);
             var burst = Game.Hits(Game.P2);
             var shot = Game.Hits(Game.P1);
             Block(Game.P1, Vector2.right);
@@ -175,8 +173,8 @@ namespace ElnoTix.Tests
         public void ArchwingLauncherLaunchesIntoForcedFlight()
         {
             Game.Point(new[] { "Archwing", "Void Dash", "Archwing Launcher" });
-            Place(Game.P1, 0f);
-            Place(Game.P2, 4f);
+            Game.Place(Game.P1, 0f);
+            Game.Place(Game.P2, 4f);
             var cut = Game.Hits(Game.P2);
             Block(Game.P1, Vector2.right);
             EngineLoop.Run(1.5f);
@@ -197,7 +195,7 @@ namespace ElnoTix.Tests
                 var health = new List<float>();
                 for (int i = 0; i < 3; i++)
                 {
-                    Place(Game.P1, -10f);
+                    Game.Place(Game.P1, -10f);
                     Game.P1.data.health = 20f;
                     Block(Game.P1, Vector2.right);
                     EngineLoop.Run(0.3f);
@@ -258,7 +256,7 @@ namespace ElnoTix.Tests
             try
             {
                 Game.Point(new[] { "Void Dash", "Transference" }, health: 150f);
-                Place(Game.P1, -10f);
+                Game.Place(Game.P1, -10f);
                 Block(Game.P1, Vector2.right);
                 EngineLoop.Run(4.5f);
                 float x = Game.P1.transform.position.x;

@@ -18,7 +18,6 @@ namespace ElnoTix.Tests
             button = false;
         }
 
-
         [Fact]
         public void MarksmanCoinRicochetsAShotIntoTheFoe()
         {

@@ -10,26 +10,13 @@ namespace ElnoTix.Tests
     {
         private const float Bullet = 55f;
 
-        private static void Press(Player p, System.Action<GeneralInput> down, System.Action<GeneralInput> up)
-        {
-            down(p.data.input);
-            EngineLoop.Step();
-            up(p.data.input);
-        }
-
-        private static void Block(Player p) { Press(p, i => i.shieldWasPressed = true, i => i.shieldWasPressed = false); }
-
-        private static void Jump(Player p) { Press(p, i => i.jumpWasPressed = true, i => i.jumpWasPressed = false); }
-
-        private static void Place(Player p, float x) { p.transform.position = new Vector2(x, -5.5f); }
-
         private static void Energy(Player p, float v) { EngineLoop.Step(); WaEnergy.Of(p).Value = v; }
 
         [Fact]
         public void ExaltedBladeCutsAndSendsWavesInsteadOfShooting()
         {
             Game.Point(new[] { "Exalted Blade" });
-            Place(Game.P2, -6f);
+            Game.Place(Game.P2, -6f);
             var hits = Game.Hits(Game.P2);
             int shots = 0;
             Game.Gun(Game.P1).ShootPojectileAction += b => shots++;
@@ -38,7 +25,7 @@ namespace ElnoTix.Tests
             Assert.Equal(new[] { 16f, Bullet * 0.6f }, hits);
             Assert.Equal(1, shots);
             hits.Clear();
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { 30f, 32f }, hits);
         }
@@ -47,9 +34,9 @@ namespace ElnoTix.Tests
         public void ChromaticBladeSwingsBurnAndHurlFireballs()
         {
             Game.Point(new[] { "Exalted Blade", "World on Fire", "Chromatic Blade" });
-            Place(Game.P2, -6f);
+            Game.Place(Game.P2, -6f);
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(2f);
             Assert.Equal(30f * 1.3f, hits[0], 2);
             Assert.Contains(14f, hits);
@@ -72,7 +59,7 @@ namespace ElnoTix.Tests
         public void IronShrapnelBurstsWhenTheSkinFades()
         {
             Game.Point(new[] { "Iron Skin", "Iron Shrapnel" });
-            Place(Game.P2, -4.5f);
+            Game.Place(Game.P2, -4.5f);
             var hits = Game.Hits(Game.P2);
             Game.P1.data.health = 400f;
             EngineLoop.Run(4.5f);
@@ -83,7 +70,7 @@ namespace ElnoTix.Tests
         public void SnowGlobeSlowsEnemyBulletsAndFeet()
         {
             Game.Point(new[] { "Snow Globe" });
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             EngineLoop.Run(0.6f);
             MoveTransform bullet = null;
             Game.Gun(Game.P2).ShootPojectileAction += b => bullet = b.GetComponent<MoveTransform>();
@@ -101,7 +88,7 @@ namespace ElnoTix.Tests
         public void ChillingGlobeFreezesEnemiesInside()
         {
             Game.Point(new[] { "Snow Globe", "Chilling Globe" });
-            Place(Game.P2, -5f);
+            Game.Place(Game.P2, -5f);
             EngineLoop.Run(0.6f);
             Assert.True(Game.P2.data.input.stunnedInput);
             EngineLoop.Run(1.2f);
@@ -155,11 +142,11 @@ namespace ElnoTix.Tests
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1f);
-            Jump(Game.P1);
+            Game.Jump(Game.P1);
             EngineLoop.Run(0.2f);
-            Jump(Game.P1);
+            Game.Jump(Game.P1);
             EngineLoop.Run(0.2f);
-            Jump(Game.P1);
+            Game.Jump(Game.P1);
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { Bullet, 26f, 26f }, hits);
         }
@@ -183,9 +170,9 @@ namespace ElnoTix.Tests
         {
             Game.Point(new[] { "Switch Teleport" });
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(0.1f);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             Assert.Equal(8f, Game.P1.transform.position.x, 1);
             Assert.Equal(-8f, Game.P2.transform.position.x, 1);
             EngineLoop.Run(0.5f);
@@ -199,9 +186,9 @@ namespace ElnoTix.Tests
         {
             Game.Point(new[] { "Bladestorm", "Switch Teleport", "Fatal Teleport" });
             var hits = Game.Hits(Game.P2);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(0.1f);
-            Block(Game.P1);
+            Game.Block(Game.P1);
             EngineLoop.Run(0.5f);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1f);
@@ -236,7 +223,7 @@ namespace ElnoTix.Tests
         public void WorldOnFireDropsFireballsOnNearFoes()
         {
             Game.Point(new[] { "World on Fire" });
-            Place(Game.P2, 0f);
+            Game.Place(Game.P2, 0f);
             var hits = Game.Hits(Game.P2);
             EngineLoop.Run(2f);
             Assert.Equal(new[] { 14f, 14f }, hits);
@@ -246,7 +233,7 @@ namespace ElnoTix.Tests
         public void ExtraWorldOnFireCopiesScaleOneFire()
         {
             Game.Point(new[] { "World on Fire", "World on Fire" });
-            Place(Game.P2, 0f);
+            Game.Place(Game.P2, 0f);
             var hits = Game.Hits(Game.P2);
             EngineLoop.Run(2f);
             Assert.Equal(2, hits.Count);
@@ -263,7 +250,6 @@ namespace ElnoTix.Tests
             Assert.Equal(Bullet, hits[0]);
             Assert.InRange(hits.Skip(1).Sum(), 19.2f, 19.3f);
         }
-
 
         [Fact]
         public void GatesFollowTheSectionsRules()
@@ -299,16 +285,16 @@ namespace ElnoTix.Tests
         public void EnergyCarriesPastPointEndAndRefillsAtBattleStart()
         {
             Game.Point(new[] { "Switch Teleport" });
-            Block(Game.P1);
-            Block(Game.P1);
+            Game.Block(Game.P1);
+            Game.Block(Game.P1);
             float left = WaEnergy.Of(Game.P1).Value;
             Assert.True(left < 30f);
             Host.PointEnd();
             Assert.Equal(left, WaEnergy.Of(Game.P1).Value);
             Host.BattleStart();
             Assert.Equal(50f, WaEnergy.Of(Game.P1).Value);
-            Block(Game.P1);
-            Block(Game.P1);
+            Game.Block(Game.P1);
+            Game.Block(Game.P1);
             Assert.Equal(-8f, Game.P1.transform.position.x, 1);
         }
 
@@ -328,8 +314,8 @@ namespace ElnoTix.Tests
         public void ShotFlagsStackOnOneShotAndAreSpentByIt()
         {
             Game.Point(new[] { "Peacemaker", "Switch Teleport" });
-            Block(Game.P1);
-            Block(Game.P1);
+            Game.Block(Game.P1);
+            Game.Block(Game.P1);
             Energy(Game.P1, 100f);
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.3f);
