@@ -116,7 +116,7 @@ namespace ElnoTix.Tests
         {
             Game.Point(new[] { "Seeker Rounds" });
             // From across the arena, aimed well above the foe.
-            Game.P1.transform.position = new Vector2(-16f, -5.5f);
+            Game.Place(Game.P1, -16f);
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.02f, new Vector2(1f, 0.2f).normalized);
             EngineLoop.Run(1.5f);
@@ -174,7 +174,7 @@ namespace ElnoTix.Tests
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1f);
-            Game.P1.transform.position = new Vector2(4f, -5.5f);
+            Game.Place(Game.P1, 4f);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1f);
             Assert.Equal(new[] { Bullet * 0.85f, Bullet * 1.5f }, hits);
@@ -196,7 +196,7 @@ namespace ElnoTix.Tests
         {
             Game.Point(new[] { "Carom Rounds", "Splinter Rounds" });
             // The bullet meets the floor at 33 degrees; the lower splinter skims along it.
-            Game.P1.transform.position = new Vector2(4.3f, -5.5f);
+            Game.Place(Game.P1, 4.3f);
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.02f, new Vector2(0.839f, -0.545f));
             EngineLoop.Run(1f);

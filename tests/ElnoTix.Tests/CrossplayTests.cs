@@ -189,7 +189,7 @@ namespace ElnoTix.Tests
         public void SmartlinkSeekersLockOnAtOnceAndHitHarder()
         {
             Game.Point(new[] { "Seeker Rounds", "Smartlink Seekers" });
-            Game.P1.transform.position = new Vector2(-16f, -5.5f);
+            Game.Place(Game.P1, -16f);
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.02f, new Vector2(1f, 0.2f).normalized);
             EngineLoop.Run(1.5f);

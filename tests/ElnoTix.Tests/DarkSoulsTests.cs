@@ -111,7 +111,7 @@ namespace ElnoTix.Tests
         public void ChaosStormRaisesPillarsAndLavaOnReload()
         {
             Game.Point(new[] { "Power Within", "Chaos Storm" });
-            Game.P2.transform.position = new Vector2(-4f, -5.5f);
+            Game.Place(Game.P2, -4f);
             UnityEngine.Random.InitState(7);
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.7f, Vector2.left);
@@ -141,7 +141,7 @@ namespace ElnoTix.Tests
         public void DarkmoonGreatswordLoosesACrescentEveryThirdShot()
         {
             Game.Point(new[] { "Soul Arrow", "Sunlight Spear", "Crystal Soul Spear", "Darkmoon Greatsword" });
-            Game.P2.transform.position = new Vector2(4f, -5.5f);
+            Game.Place(Game.P2, 4f);
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.7f);
             EngineLoop.Run(1f);

@@ -93,7 +93,7 @@ namespace ElnoTix.Tests
         public void LionsClawDivesFromAMidAirJumpAndSlams()
         {
             Game.Point(new[] { "Lion's Claw" });
-            Game.P2.transform.position = new Vector2(-5f, -5.5f);
+            Game.Place(Game.P2, -5f);
             var hits = Game.Hits(Game.P2);
             Game.Jump(Game.P1);
             EngineLoop.Run(0.15f);
@@ -131,7 +131,7 @@ namespace ElnoTix.Tests
         public void RockSlingFlingsRocksWhenTheReloadEnds()
         {
             Game.Point(new[] { "Rock Sling" });
-            Game.P2.transform.position = new Vector2(0f, -5.5f);
+            Game.Place(Game.P2, 0f);
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.7f);
             Assert.Empty(Object.FindObjectsOfType<ElBolt>());
@@ -187,7 +187,7 @@ namespace ElnoTix.Tests
         public void TransientMoonlightStepCutsAndEndsWithAWave()
         {
             Game.Point(new[] { "Bloodhound Step", "Transient Moonlight" });
-            Game.P2.transform.position = new Vector2(-4f, -5.5f);
+            Game.Place(Game.P2, -4f);
             var hits = Game.Hits(Game.P2);
             Game.P1.data.input.direction = Vector3.right;
             Game.P1.data.input.aimDirection = Vector3.left;

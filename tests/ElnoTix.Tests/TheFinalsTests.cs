@@ -29,7 +29,7 @@ namespace ElnoTix.Tests
         public void ChargeNSlamRamsAndSlams()
         {
             Game.Point(new[] { "Charge N Slam" });
-            Game.P2.transform.position = new Vector2(-2f, -5.5f);
+            Game.Place(Game.P2, -2f);
             var hits = Game.Hits(Game.P2);
             Block(Game.P1, Vector2.right);
             EngineLoop.Run(0.5f);
@@ -55,7 +55,7 @@ namespace ElnoTix.Tests
         public void WinchClawYanksAFoeAndSlams()
         {
             Game.Point(new[] { "Charge N Slam", "Winch Claw" });
-            Game.P2.transform.position = new Vector2(-2f, -5.5f);
+            Game.Place(Game.P2, -2f);
             var hits = Game.Hits(Game.P2);
             Block(Game.P1, Toward(Game.P1, Game.P2));
             EngineLoop.Run(0.25f);
@@ -219,7 +219,7 @@ namespace ElnoTix.Tests
         public void CarvedHolesLetLaterTerrainQueriesThrough()
         {
             Game.Point(new[] { "Charge N Slam" });
-            Game.P1.transform.position = new Vector2(-14f, -5.5f);
+            Game.Place(Game.P1, -14f);
             Vector2 probe = new Vector2(-15f, -5f);
             Assert.Equal(3f, Technique.CastTerrain(probe, Vector2.left, 10f, out _), 2);
             Block(Game.P1, Vector2.left);

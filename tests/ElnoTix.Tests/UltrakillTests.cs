@@ -47,7 +47,7 @@ namespace ElnoTix.Tests
         public void KnuckleblasterBlastsTheFoeAhead()
         {
             Game.Point(new[] { "Knuckleblaster" });
-            Game.P2.transform.position = new Vector2(-5.5f, -5.5f);
+            Game.Place(Game.P2, -5.5f);
             Host.Aim(Game.P1, Game.P2);
             var hits = Game.Hits(Game.P2);
             EngineLoop.Run(0.02f);
@@ -89,7 +89,7 @@ namespace ElnoTix.Tests
         public void CoreEjectLobsACoreWhenTheMagazineEmpties()
         {
             Game.Point(new[] { "Core Eject" });
-            Game.P2.transform.position = new Vector2(-5f, -5.5f);
+            Game.Place(Game.P2, -5f);
             var hits = Game.Hits(Game.P2);
             Game.Fire(Game.P1, 0.7f, new Vector2(1f, 1.7f).normalized);
             EngineLoop.Run(1.5f);
@@ -121,7 +121,7 @@ namespace ElnoTix.Tests
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1f);
             Assert.Equal(500f + Bullet * 0.08f, Game.P1.data.health, 3);
-            Game.P1.transform.position = new Vector2(4f, -5.5f);
+            Game.Place(Game.P1, 4f);
             Game.Fire(Game.P1, 0.02f);
             EngineLoop.Run(1f);
             Assert.Equal(500f + Bullet * 0.38f, Game.P1.data.health, 3);
