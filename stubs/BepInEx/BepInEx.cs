@@ -56,12 +56,11 @@ namespace BepInEx.Configuration
     public class ConfigEntry<T>
     {
         public T Value { get; set; }
-        public T DefaultValue { get; }
         public string Description { get; }
 
         internal ConfigEntry(T defaultValue, string description)
         {
-            Value = DefaultValue = defaultValue;
+            Value = defaultValue;
             Description = description;
         }
     }
@@ -79,7 +78,6 @@ namespace BepInEx.Logging
 
         public void LogInfo(object data) { Log("Info", data); }
         public void LogWarning(object data) { Log("Warning", data); }
-        public void LogError(object data) { Log("Error", data); }
 
         private void Log(string level, object data)
         {

@@ -205,7 +205,6 @@ public class ApplyCardStats : MonoBehaviour
         if (s != null)
         {
             data.stats.movementSpeed *= s.movementSpeed;
-            data.stats.lifeSteal += s.lifeSteal;
             data.maxHealth *= s.health;
             data.health *= s.health;
         }

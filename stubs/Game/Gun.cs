@@ -183,7 +183,7 @@ public class WeaponHandler : MonoBehaviour
 
     private void Update()
     {
-        if (data.dead || !data.isPlaying || data.isStunned || gun == null) return;
+        if (data.dead || !data.isPlaying || data.isStunned || data.input.stunnedInput || data.isSilenced || gun == null) return;
         if (data.input.shootIsPressed) Attack();
     }
 

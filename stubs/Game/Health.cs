@@ -14,7 +14,6 @@ public class HealthHandler : Damagable
 {
     public float flyingFor;
     public bool isRespawning;
-    public Action<Player> reviveAction;
     private CharacterData data;
 
     private void Awake() { data = GetComponent<CharacterData>(); }
@@ -40,8 +39,6 @@ public class HealthHandler : Damagable
         if (damagingPlayer != null && damagingPlayer.data != null && damagingPlayer.data.stats != null)
         {
             damagingPlayer.data.stats.DealtDamage(damage, damagingPlayer == data.player);
-            if (damagingPlayer.data.stats.lifeSteal > 0f && damagingPlayer != data.player)
-                damagingPlayer.data.healthHandler.Heal(amount * damagingPlayer.data.stats.lifeSteal);
         }
         data.lastSourceOfDamage = damagingPlayer;
         data.health -= amount;
@@ -92,15 +89,6 @@ public class HealthHandler : Damagable
         data.health = 0f;
         data.isPlaying = false;
     }
-
-    // The round's revive: full health, playing again.
-    public void Revive(bool isFullRevive = true)
-    {
-        data.dead = false;
-        data.isPlaying = true;
-        data.health = data.maxHealth;
-        reviveAction?.Invoke(data.player);
-    }
 }
 
 public class CharacterStatModifiers : MonoBehaviour
@@ -108,7 +96,6 @@ public class CharacterStatModifiers : MonoBehaviour
     // Card template values: multipliers start at 1, additions at 0.
     public float health = 1f;
     public float movementSpeed = 1f;
-    public float lifeSteal;
     public Action<Vector2, bool> DealtDamageAction;
     public Action<Vector2, bool> WasDealtDamageAction;
     public Action<int> OutOfAmmpAction;

@@ -11,8 +11,6 @@ public class GeneralInput : MonoBehaviour
     public Vector3 aimDirection = Vector3.right;
     public Vector3 lastAimDirection = Vector3.right;
     public bool shootIsPressed;
-    public bool shootWasPressed;
-    public bool shootWasReleased;
     public bool jumpIsPressed;
     public bool jumpWasPressed;
     public bool shieldWasPressed;
@@ -92,8 +90,8 @@ public class PlayerMovement : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if (data.dead || !data.isPlaying || data.isStunned) return;
-        Move(data.input.direction);
+        if (data.dead || !data.isPlaying) return;
+        Move(data.isStunned || data.input.stunnedInput ? Vector3.zero : data.input.direction);
     }
 
     public void Move(Vector2 direction)
@@ -115,7 +113,7 @@ public class PlayerJump : MonoBehaviour
 
     private void Update()
     {
-        if (data.dead || !data.isPlaying || data.isStunned || !data.input.jumpWasPressed) return;
+        if (data.dead || !data.isPlaying || data.isStunned || data.input.stunnedInput || !data.input.jumpWasPressed) return;
         if (data.currentJumps <= 0) return;
         Jump();
     }
@@ -159,7 +157,7 @@ public class Block : MonoBehaviour
         float dt = TimeHandler.deltaTime;
         sinceBlock += dt;
         counter += dt;
-        if (data.dead || !data.isPlaying || data.isStunned || !data.input.shieldWasPressed) return;
+        if (data.dead || !data.isPlaying || data.isStunned || data.input.stunnedInput || data.isSilenced || !data.input.shieldWasPressed) return;
         TryBlock();
     }
 

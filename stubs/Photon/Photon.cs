@@ -8,7 +8,6 @@ namespace Photon.Pun
     {
         public static bool OfflineMode = true;
         public static bool InRoom { get { return true; } }
-        public static bool IsMasterClient { get { return true; } }
     }
 
     public class PhotonView : MonoBehaviour

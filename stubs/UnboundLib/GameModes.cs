@@ -18,8 +18,6 @@ namespace UnboundLib.GameModes
     {
         private static readonly Dictionary<string, List<Func<IGameModeHandler, IEnumerator>>> Hooks = new Dictionary<string, List<Func<IGameModeHandler, IEnumerator>>>();
 
-        public static IGameModeHandler CurrentHandler { get; set; }
-
         public static void AddHook(string key, Func<IGameModeHandler, IEnumerator> action)
         {
             if (!Hooks.TryGetValue(key, out var list)) Hooks[key] = list = new List<Func<IGameModeHandler, IEnumerator>>();
@@ -31,7 +29,7 @@ namespace UnboundLib.GameModes
             if (!Hooks.TryGetValue(key, out var list)) yield break;
             foreach (var hook in list.ToArray())
             {
-                IEnumerator run = hook(CurrentHandler);
+                IEnumerator run = hook(null);
                 while (run != null && run.MoveNext()) yield return run.Current;
             }
         }

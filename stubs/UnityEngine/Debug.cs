@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Debug and Application: console logging and player facts.
+// Stand-in for UnityEngine's Debug: console logging.
 using System;
 
 namespace UnityEngine;
@@ -31,16 +31,5 @@ public static class Debug
             _ => ""
         };
         Console.WriteLine(prefix + text + (string.IsNullOrEmpty(stackTrace) ? "" : Environment.NewLine + stackTrace));
-        Application.Raise(text, stackTrace ?? "", type);
     }
-}
-
-public static class Application
-{
-    public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-    // Every Debug log line is raised here too, as in Unity (hosts and tests can collect them).
-    public static event LogCallback logMessageReceived;
-
-    internal static void Raise(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
 }

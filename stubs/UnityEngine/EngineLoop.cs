@@ -19,13 +19,6 @@ public static class EngineLoop
         Destroy
     }
 
-    internal sealed class PendingInvoke
-    {
-        public MonoBehaviour owner;
-        public MethodInfo method;
-        public float due;
-    }
-
     private sealed class PendingDestroy
     {
         public Object target;
@@ -39,7 +32,6 @@ public static class EngineLoop
     internal static readonly List<GameObject> objects = new List<GameObject>();
     internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
     internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-    internal static readonly List<PendingInvoke> invokes = new List<PendingInvoke>();
     private static readonly List<PendingDestroy> destroys = new List<PendingDestroy>();
     private static double time;
     private static double unscaledTime;
@@ -60,7 +52,6 @@ public static class EngineLoop
         objects.Clear();
         behaviours.Clear();
         coroutines.Clear();
-        invokes.Clear();
         destroys.Clear();
         OnFrame = null;
         phase = Phase.Idle;
@@ -106,7 +97,6 @@ public static class EngineLoop
         }
         StartPass();
         Pass(Phase.Update, m => m.Update);
-        RunInvokes();
         RunCoroutines(Phase.Coroutines);
         Pass(Phase.LateUpdate, m => m.LateUpdate);
         phase = Phase.Idle;
@@ -201,15 +191,6 @@ public static class EngineLoop
                 c.Advance();
         }
         coroutines.RemoveAll(c => c.done);
-    }
-
-    private static void RunInvokes()
-    {
-        List<PendingInvoke> due = invokes.FindAll(i => Time.time + TimeSlack >= i.due);
-        invokes.RemoveAll(due.Contains);
-        foreach (PendingInvoke i in due)
-            if (!i.owner.destroyed)
-                Lifecycle.Call(i.owner, i.method);
     }
 
     private static void RunDestroys()

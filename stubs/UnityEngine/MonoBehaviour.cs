@@ -21,8 +21,6 @@ public class MonoBehaviour : Behaviour
     }
 
     public void StopAllCoroutines() => EngineLoop.StopCoroutines(this);
-
-    public void CancelInvoke() => EngineLoop.invokes.RemoveAll(i => i.owner == this);
 }
 
 // The Unity messages of one script type, looked up once (private and inherited methods included).
@@ -155,7 +153,6 @@ internal static class Lifecycle
         {
             Sleep(mb);
             EngineLoop.StopCoroutines(mb);
-            mb.CancelInvoke();
             if (mb.awoken)
             {
                 mb.awoken = false;

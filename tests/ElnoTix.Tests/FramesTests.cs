@@ -103,6 +103,20 @@ namespace ElnoTix.Tests
         }
 
         [Fact]
+        public void APetrifiedFoeFiresNoShotUntilTheStoneWearsOff()
+        {
+            Near(new[] { "Atlas", "Petrify & Tectonics" }, 6f);
+            int shots = 0;
+            Game.Gun(Game.P2).ShootPojectileAction += b => shots++;
+            Tap(Game.P1);
+            Game.Fire(Game.P2, AtCfg.PtSeconds.Value - 0.1f);
+            Assert.Equal(0, shots);
+            EngineLoop.Run(0.2f);
+            Game.Fire(Game.P2, 0.02f);
+            Assert.Equal(1, shots);
+        }
+
+        [Fact]
         public void RumblersSummonTwoGolemsThatQuake()
         {
             var hits = Near(new[] { "Atlas", "Rumblers" }, 5f);

@@ -153,6 +153,22 @@ namespace ElnoTix.Tests
         }
 
         [Fact]
+        public void AJammedFoeFiresNoShotDuringTheJam()
+        {
+            Game.Point(new[] { "Void Blast" });
+            var hits = Game.Hits(Game.P2);
+            int shots = 0;
+            Game.Gun(Game.P2).ShootPojectileAction += b => shots++;
+            Game.Fire(Game.P1, 0.02f);
+            for (int i = 0; i < 100 && hits.Count == 0; i++) EngineLoop.Step();
+            Game.Fire(Game.P2, TnConfig.VbSilence.Value - 0.1f);
+            Assert.Equal(0, shots);
+            EngineLoop.Run(0.2f);
+            Game.Fire(Game.P2, 0.02f);
+            Assert.Equal(1, shots);
+        }
+
+        [Fact]
         public void VoidSlingLandsInABurstAsASpirit()
         {
             Game.Point(new[] { "Void Sling" });
