@@ -350,9 +350,11 @@ namespace ElnoTix.Sections.Doom
                     End(true);
                     return;
                 }
-                // Caps this step's travel at the gap to Arrive plus 0.05, so the next step sees
-                // dist at or below Arrive. With dist 4 and Arrive 1.5, the budget is 2.55.
-                budget = Mathf.Min(budget, dist - spec.Arrive + 0.05f);
+                // Caps this step's travel at the gap to Arrive plus 0.05 plus what the target
+                // runs away this step, so the next step sees dist at or below Arrive. With dist 4,
+                // Arrive 1.5 and a target standing still, the budget is 2.55.
+                float away = Mathf.Max(0f, Vector2.Dot((Vector2)DmNet.VelocityField.GetValue(spec.Target.data.playerVel), spec.Dir)) * dt;
+                budget = Mathf.Min(budget, dist - spec.Arrive + 0.05f + away);
             }
             // With no elapsed time nothing is spent, so a paused game keeps the dash armed instead
             // of ending it.

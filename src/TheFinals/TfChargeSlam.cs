@@ -45,9 +45,8 @@ namespace ElnoTix.Sections.TheFinals
         {
             if (!IsLocal || !Alive || data.isStunned || Time.time < readyAt) return;
 
-            // A usable claw owns block; otherwise not while grappling or charging.
-            TfWinchClaw claw = GetComponent<TfWinchClaw>();
-            if (claw != null && claw.TakesBlock() || TfDash.IsDashing(data) || TfGrapple.Engaged(player)) return;
+            // Already lifted, grappling or charging.
+            if (GetComponent<TfWinchClaw>() != null || TfDash.IsDashing(data) || TfGrapple.Engaged(player)) return;
 
             // Charge the way the owner is aiming.
             Vector2 dir = AimOwner();

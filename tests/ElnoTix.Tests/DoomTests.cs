@@ -42,6 +42,14 @@ namespace ElnoTix.Tests
             EngineLoop.Run(1f);
             Assert.True(Game.P2.transform.position.x - Game.P1.transform.position.x < 3f);
             Assert.Equal(new[] { Bullet, 25f, Bullet }, hits);
+
+            Game.Point(new[] { "Meat Hook" });
+            Place(Game.P2, 0f);
+            hits = Game.Hits(Game.P2);
+            Game.P2.data.input.direction = Vector3.right;
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { Bullet, 25f, Bullet }, hits);
         }
 
         [Fact]

@@ -203,16 +203,15 @@ namespace ElnoTix.Tests
         }
 
         [Fact]
-        public void AReadyClawTakesBlockFromTheCharge()
+        public void WinchClawHeldStandsTheChargeDown()
         {
             Game.Point(new[] { "Charge N Slam", "Winch Claw" });
             Block(Game.P1, Toward(Game.P1, Game.P2));
             EngineLoop.Run(1.2f);
-            Assert.Equal(-8f, Game.P1.transform.position.x, 1);
             Game.P1.data.block.counter = 10f;
             Block(Game.P1, Vector2.right);
             EngineLoop.Run(0.5f);
-            Assert.True(Game.P1.transform.position.x > -1f);
+            Assert.Equal(-8f, Game.P1.transform.position.x, 1);
         }
 
         [Fact]
