@@ -125,10 +125,9 @@ namespace ElnoTix.Sections.Doom
             Player t = Players.ById(targetID);
             if (p == null || p.data == null || p.data.dead) return;
 
-            var fx = p.GetComponent<DmGloryKillEffect>();
-            // Remote copies of this effect also start the cooldown, so their gauges match the
-            // owner's.
-            if (fx != null) fx.readyAt = Time.time + Mathf.Max(0.5f, DmCfg.GkCooldown.Value);
+            // Every copy of this effect, remote ones too, starts the cooldown, so the copies share
+            // it and the gauges match the owner's.
+            foreach (var fx in p.GetComponents<DmGloryKillEffect>()) fx.readyAt = Time.time + Mathf.Max(0.5f, DmCfg.GkCooldown.Value);
 
             // The start point is read before the warp so the beam and the hit direction run from
             // where the owner was.

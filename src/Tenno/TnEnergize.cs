@@ -50,8 +50,9 @@ namespace ElnoTix.Sections.Tenno
             // handling.
             try
             {
-                // The roll happens only on the owner's machine; the others just follow the RPC.
-                if (!IsLocal || !Alive)
+                // The roll happens only on the owner's machine, once per player (Chance counts every
+                // copy); the others just follow the RPC.
+                if (!IsLocal || !Alive || GetComponent<TnEnergize>() != this)
                 {
                     return;
                 }

@@ -441,7 +441,8 @@ namespace ElnoTix.Sections.Tenno
 
         private void Update()
         {
-            if (!IsLocal || !Alive) return;
+            // One transference per player: ChargesFor already counts every copy.
+            if (!IsLocal || !Alive || GetComponent<TnTransference>() != this) return;
             // Charges and arming reset whenever a new round starts.
             if (epoch != TnRound.Epoch) { epoch = TnRound.Epoch; charges = ChargesFor(player); armed = true; }
             // Bearers of Void Sling never trigger transference.

@@ -42,7 +42,8 @@ namespace ElnoTix.Sections.Tenno
         /// </summary>
         private void Bind()
         {
-            Gun g = Gun;
+            // Only the first copy's component binds; further copies shorten its charge.
+            Gun g = GetComponent<TnVoidBlast>() == this ? Gun : null;
             if (g == boundGun) return;
             Unbind();
             boundGun = g;
@@ -149,7 +150,7 @@ namespace ElnoTix.Sections.Tenno
             // Rebinds every 30 frames to pick up a gun swapped in after Start.
             if (Time.frameCount % 30 == 0) Bind();
             CheckEpoch();
-            bool show = Alive && Time.time >= readyAt && BodyVisibility.Visible(player);
+            bool show = boundGun != null && Alive && Time.time >= readyAt && BodyVisibility.Visible(player);
             if (orb == null)
             {
                 // The orb sprites are made lazily on first Update and are not children of the

@@ -218,7 +218,7 @@ namespace ElnoTix.Tests
         }
 
         [Fact]
-        public void BfgCopiesShareOneOrbAndAddPower()
+        public void CopiesShareOneBfgOrbAndOneGloryKillCooldown()
         {
             Game.Point(new[] { "BFG 9000", "BFG 9000" });
             var hits = Game.Hits(Game.P2);
@@ -226,6 +226,17 @@ namespace ElnoTix.Tests
             Assert.Equal(1, Orbs());
             EngineLoop.Run(3f);
             Assert.Equal(new[] { Bullet, 6.25f, 62.5f }, hits.Distinct());
+
+            Game.Point(new[] { "Glory Kill", "Glory Kill" });
+            Place(Game.P2, -5f);
+            Game.P2.data.health = 200f;
+            EngineLoop.Run(0.2f);
+            Assert.True(Game.P2.data.dead);
+            Game.P2.data.dead = false;
+            Game.P2.data.isPlaying = true;
+            Game.P2.data.health = 200f;
+            EngineLoop.Run(1f);
+            Assert.False(Game.P2.data.dead);
         }
 
         [Fact]

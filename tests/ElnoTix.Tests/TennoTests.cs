@@ -250,6 +250,32 @@ namespace ElnoTix.Tests
             Assert.Equal(0.75f, TnEnergize.Chance(Game.P1), 3);
             Assert.Equal(0.35f, TnOverload.PerStatus(Game.P1), 3);
             Assert.Equal(3, TnTransference.ChargesFor(Game.P1));
+
+            // Two copies act as one effect: one x1.6 shot, a 75 % refill, two transfers.
+            Game.Point(new[] { "Void Blast", "Void Blast", "Arcane Energize", "Arcane Energize", "Transference", "Transference" }, health: 100f);
+            var hits = Game.Hits(Game.P2);
+            Game.Fire(Game.P1, 0.02f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { 55f * 1.6f }, hits);
+            int refills = 0;
+            for (int i = 0; i < 400; i++)
+            {
+                Game.Ammo(Game.P1).ReloadAmmo();
+                for (int shot = 0; shot < 3; shot++) Game.Ammo(Game.P1).Shoot(null);
+                EngineLoop.Run(0.1f);
+                if (!Game.Gun(Game.P1).isReloading) refills++;
+            }
+            Assert.InRange(refills, 260, 340);
+            int transfers = 0;
+            for (int i = 0; i < 4; i++)
+            {
+                Game.P1.data.health = 20f;
+                EngineLoop.Step();
+                if (Game.P1.data.health > 20f) transfers++;
+                Game.P1.data.health = 100f;
+                EngineLoop.Step();
+            }
+            Assert.Equal(2, transfers);
         }
 
         [Fact]
