@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour: script messages found by reflection, coroutines and CancelInvoke.
+// Stand-in for UnityEngine.MonoBehaviour: script messages found by reflection and coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
