@@ -82,10 +82,9 @@ namespace ElnoTix.Sections.Arsenal
                 // 0 and 30.
                 float a = (((count == 1) ? 0.5f : i / (count - 1f)) - 0.5f) * spread * Mathf.Deg2Rad;
                 Vector2 d = new Vector2(dir.x * Mathf.Cos(a) - dir.y * Mathf.Sin(a), dir.x * Mathf.Sin(a) + dir.y * Mathf.Cos(a));
-                Vector2 hit; float dist = Technique.CastTerrain(at, d, range, out hit);
+                Vector2 normal; float dist = Technique.CastTerrain(at, d, range, out normal);
                 Vector2 end = at + d * dist;
-                Color splinter = ArColors.A(ArColors.Brass, 0.95f);
-                Fx.Beam(at, end, 0.09f, splinter, 0.16f);
+                Fx.Beam(at, end, 0.09f, ArColors.A(ArColors.Brass, 0.95f), 0.16f);
                 Fx.Beam(at, end, 0.035f, ArColors.A(Color.white, 0.9f), 0.1f);
                 Fx.Spark(end, d * 4f, 0.12f, ArColors.Hot, 0.2f, 17);
                 if (enemies == null) continue;

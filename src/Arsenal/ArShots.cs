@@ -130,7 +130,7 @@ internal static class ArShots {
 [HarmonyPatch(typeof(Gun), "Attack")]
 internal static class ArGunAttackPatch {
     /// <summary>
-    /// Low priority lets other prefixes set damageM first; the check on line 423 then leaves their
+    /// Low priority lets other prefixes set damageM first; the damageM != 1f check below then leaves their
     /// value alone.
     /// </summary>
     [HarmonyPriority(Priority.Low)]

@@ -202,7 +202,7 @@ namespace ElnoTix.Sections.Arsenal
             CurrentField.SetValue(ammo, Mathf.Min(ammo.maxAmmo, cur + n));
             // SetActiveBullets refreshes the visible ammo. If it fails, that failure is ignored,
             // because the count has already been written.
-            try { ((MethodBase)SetActiveBullets)?.Invoke(ammo, new object[] { false }); }
+            try { SetActiveBullets?.Invoke(ammo, new object[] { false }); }
             catch { }
             return true;
         }

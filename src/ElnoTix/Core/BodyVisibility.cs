@@ -41,7 +41,7 @@ namespace ElnoTix.Core
             if (art == null) return true;
             if (!art.gameObject.activeInHierarchy) return false;
 
-            bool keep;
+            bool anyRenderer;
             if (body != null && body.gameObject.activeInHierarchy)
             {
                 if (body.enabled) return lastResult = true;
@@ -61,10 +61,10 @@ namespace ElnoTix.Core
             body = null;
             if (Time.unscaledTime < nextSearch) return lastResult;
             nextSearch = Time.unscaledTime + 0.25f;
-            body = Find(out keep);
+            body = Find(out anyRenderer);
             // If no renderer exists at all, treat as visible; hidden only when renderers exist but
             // none are enabled.
-            return lastResult = body != null || !keep;
+            return lastResult = body != null || !anyRenderer;
         }
 
         // Cosmetics named like other mods' visuals must not count as the body.
@@ -149,22 +149,22 @@ namespace ElnoTix.Core
             else return;
 
             // Order range of the other renderers on the target layer.
-            bool owning = false;
+            bool anyOnLayer = false;
             int low = 0, high = 0;
             foreach (var r in art.GetComponentsInChildren<Renderer>(true))
             {
                 // The inactive renderers are included as well, so their orders also bound the
                 // range.
                 if (r == null || r == sr || IsModVisual(r) || r.sortingLayerID != layer) continue;
-                if (!owning || r.sortingOrder < low) low = r.sortingOrder;
-                if (!owning || r.sortingOrder > high) high = r.sortingOrder;
-                owning = true;
+                if (!anyOnLayer || r.sortingOrder < low) low = r.sortingOrder;
+                if (!anyOnLayer || r.sortingOrder > high) high = r.sortingOrder;
+                anyOnLayer = true;
             }
 
             sr.sortingLayerID = layer;
             // With no other renderers on that layer, only the layer is set and the order is left
             // as is.
-            if (owning) sr.sortingOrder = behind ? low - 1 : high + 1;
+            if (anyOnLayer) sr.sortingOrder = behind ? low - 1 : high + 1;
         }
 
         private static bool TopLayer(Transform art, Renderer self, out int layer)

@@ -230,7 +230,7 @@ internal static class CardTextFitPatch
     {
         float baseSize = BaseSize(t);
         string text = t.text;
-        float name = widthOverride > 0f ? widthOverride : UsableWidth(t.rectTransform, t);
+        float width = widthOverride > 0f ? widthOverride : UsableWidth(t.rectTransform, t);
         bool measured;
         float px;
         // Autosize is switched off and the base size restored before measuring, so an earlier
@@ -239,7 +239,7 @@ internal static class CardTextFitPatch
         t.fontSize = baseSize;
         // Widths up to 1.5 times the font size are treated as not laid out yet, and the length
         // fallback is used.
-        if (name > baseSize * 1.5f)
+        if (width > baseSize * 1.5f)
         {
             float preferred = t.GetPreferredValues(text, float.PositiveInfinity,
                                                    float.PositiveInfinity).x;
@@ -247,7 +247,7 @@ internal static class CardTextFitPatch
             {
                 // Aims at 97% of the width to leave some slack. Example: width 100, preferred 150
                 // gives 100*0.97/150 = 0.65 of the base size.
-                px = baseSize * Mathf.Clamp(name * 0.97f / preferred, MinScale, 1f);
+                px = baseSize * Mathf.Clamp(width * 0.97f / preferred, MinScale, 1f);
                 measured = true;
                 // The estimate can still be a little over; step down until
                 // the line fits or the floor is reached.
@@ -257,7 +257,7 @@ internal static class CardTextFitPatch
                     // At most six 5% steps, never going below the MinScale floor.
                     t.fontSize = px;
                     if (t.GetPreferredValues(text, float.PositiveInfinity,
-                                             float.PositiveInfinity).x <= name)
+                                             float.PositiveInfinity).x <= width)
                         break;
                 }
             }
@@ -277,7 +277,7 @@ internal static class CardTextFitPatch
         t.fontSize = baseSize;
 
         if (log != null)
-            log.Append(" " + what + " '" + Trim(text) + "' w " + name.ToString("0.#")
+            log.Append(" " + what + " '" + Trim(text) + "' w " + width.ToString("0.#")
                        + " base " + baseSize.ToString("0.#") + " -> " + px.ToString("0.#")
                        + (measured ? "" : " (by length)") + ";");
         return px;
@@ -378,9 +378,9 @@ internal static class CardTextFitPatch
         {
             // Width not measurable: bounded length fallback.
             int len = VisibleLength(text);
-            // Square-root falloff: 280 visible characters give sqrt(70/280) = 0.5, which is
+            // Square-root falloff: 280 visible characters give sqrt(DescriptionChars/280) = 0.5, which is
             // clamped up to 0.55.
-            target = baseSize * Mathf.Clamp(Mathf.Sqrt(70f / Mathf.Max(1, len)),
+            target = baseSize * Mathf.Clamp(Mathf.Sqrt((float)DescriptionChars / Mathf.Max(1, len)),
                                             MinScale, 1f);
             mode = "by length";
         }
