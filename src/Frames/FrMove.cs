@@ -38,12 +38,6 @@ namespace ElnoTix.Sections.Frames
     /// </summary>
     internal static class FrMove
     {
-        /// <summary>
-        /// These status ids must match the ones FrStatus is given.
-        /// </summary>
-        private const int Slow = 6;
-        private const int Root = 7;
-
         internal static bool Busy
         {
             get { return Runs.Count > 0 || Movers.Count > 0 || Pulls.Count > 0 || FrStatus.ActiveCount > 0; }
@@ -121,7 +115,7 @@ namespace ElnoTix.Sections.Frames
             r.Seen = true;
             bool alive = d != null && !d.dead && d.isPlaying && !d.isStunned && Simulated(d)
                 && r.Owner != null && r.Owner.gameObject.activeInHierarchy
-                && !FrStatus.Has(r.Owner, Root); // a stun or a root ends a dash
+                && !FrStatus.Has(r.Owner, FrStatus.Hold); // a stun or a root ends a dash
 
             // A target can walk away under a homing dash.
             float dt = Time.fixedDeltaTime * Mathf.Max(0f, TimeHandler.timeScale);
@@ -227,20 +221,20 @@ namespace ElnoTix.Sections.Frames
             Player p = d.player;
             if (FrStatus.ActiveCount > 0)
             {
-                if (FrStatus.Has(p, Root))
+                if (FrStatus.Has(p, FrStatus.Hold))
                 {
                     // Rooted: hold still.
                     FrNet.VelocityField.SetValue(pv, Vector2.zero);
                     return;
                 }
-                float drag = FrStatus.Value(p, Slow);
-                if (drag > 0f)
+                float drift = FrStatus.Value(p, FrStatus.Float);
+                if (drift > 0f)
                 {
                     Vector2 v0 = (Vector2)FrNet.VelocityField.GetValue(pv);
                     // Over about 1/6 s the velocity eases toward half its horizontal speed, with
-                    // the slow value as its vertical speed.
+                    // the Float value as its vertical speed.
                     float a = Mathf.Clamp01(Time.fixedDeltaTime * 6f);
-                    FrNet.VelocityField.SetValue(pv, Vector2.Lerp(v0, new Vector2(v0.x * 0.5f, drag), a));
+                    FrNet.VelocityField.SetValue(pv, Vector2.Lerp(v0, new Vector2(v0.x * 0.5f, drift), a));
                 }
             }
 
@@ -273,7 +267,7 @@ namespace ElnoTix.Sections.Frames
             if (Runs.ContainsKey(pv) || NoGravity.Contains(pv)) return true;
             Player p = d.player;
             return FrStatus.ActiveCount > 0
-                && (FrStatus.Has(p, Root) || FrStatus.Has(p, Slow));
+                && (FrStatus.Has(p, FrStatus.Hold) || FrStatus.Has(p, FrStatus.Float));
         }
 
         internal static void Watchdog()

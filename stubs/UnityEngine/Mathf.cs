@@ -7,7 +7,7 @@ public static class Mathf
 {
     public const float PI = (float)Math.PI;
     public const float Deg2Rad = PI / 180f;
-    public const float Rad2Deg = 180f / PI;
+    public const float Rad2Deg = 57.29578f;
     public const float Infinity = float.PositiveInfinity;
     public static readonly float Epsilon = float.Epsilon;
 

@@ -208,8 +208,7 @@ namespace ElnoTix.Sections.Frames.Atlas
             // longer be an enemy.
             if (rushTarget != null && FrAim.IsEnemy(player, rushTarget))
             {
-                Vector2 gap = (Vector2)rushTarget.transform.position - origin;
-                dir = gap.normalized; // aim at the rushed foe
+                dir = ((Vector2)rushTarget.transform.position - origin).normalized; // aim at the rushed foe
             }
             // A near-zero direction, such as a foe standing on Atlas, falls back to the aim so the
             // strike point still has a direction.
@@ -234,9 +233,9 @@ namespace ElnoTix.Sections.Frames.Atlas
                 {
                     continue;
                 }
-                // Status 7 is the one Petrify applies; the foe also needs a visible stone skin to
+                // Hold is the status Petrify applies; the foe also needs a visible stone skin to
                 // count as petrified.
-                bool stone = FrStatus.Has(foe, 7) && foe.GetComponent<AtStoneSkin>() != null;
+                bool stone = FrStatus.Has(foe, FrStatus.Hold) && foe.GetComponent<AtStoneSkin>() != null;
                 float dmg = Mathf.Max(0f, AtCfg.PunchDamage.Value) * FrNet.GunScale(player) * mult
                             * (stone ? 1f + Mathf.Max(0f, AtCfg.StoneBonus.Value) : 1f);
                 // Knockback and the rubble heal only follow when the damage call reports a hit.

@@ -70,7 +70,7 @@ namespace ElnoTix.Sections.Frames.Atlas
                     continue;
                 }
                 hit.Add(foe.playerID);
-                FrStatus.Apply(foe, 7, 1f, seconds);
+                FrStatus.Apply(foe, FrStatus.Hold, 1f, seconds);
                 FrNet.Stun(foe, seconds, AtColors.Amber);
             }
             missed = hit.Count == 0;

@@ -42,10 +42,10 @@ namespace ElnoTix.Sections.Frames.Atlas
             if (p == null) return;
             // Golems stand 1.6 left and right of the caster and 0.2 higher; index 0 is the left
             // one.
-            Vector2 base_ = p.transform.position;
-            AtGolem.Spawn(p, base_ + new Vector2(-1.6f, 0.2f), 0, seconds);
-            AtGolem.Spawn(p, base_ + new Vector2(1.6f, 0.2f), 1, seconds);
-            FrFx.Quake(base_, 2.5f, AtColors.Stone, AtColors.Amber);
+            Vector2 origin = p.transform.position;
+            AtGolem.Spawn(p, origin + new Vector2(-1.6f, 0.2f), 0, seconds);
+            AtGolem.Spawn(p, origin + new Vector2(1.6f, 0.2f), 1, seconds);
+            FrFx.Quake(origin, 2.5f, AtColors.Stone, AtColors.Amber);
             Sfx.Play("fr_at_summon", 0.9f);
         }
     }
@@ -112,11 +112,11 @@ namespace ElnoTix.Sections.Frames.Atlas
                     // land on the same spot.
                     to = (Vector2)t.transform.position + Vector2.right * (index == 0 ? -0.5f : 0.5f);
                     // Settle the landing point on the ground below the target.
-                    Vector2 lh;
+                    Vector2 ground;
                     // Cast down up to 5 from 0.3 above the aim point; on a hit the landing goes to
                     // ground plus 0.7, and with no hit the raw point is kept.
-                    float lget = Technique.CastTerrain(to + Vector2.up * 0.3f, Vector2.down, 5f, out lh);
-                    if (lget < 5f) to = to + Vector2.up * 0.3f + Vector2.down * lget + Vector2.up * 0.7f;
+                    float drop = Technique.CastTerrain(to + Vector2.up * 0.3f, Vector2.down, 5f, out ground);
+                    if (drop < 5f) to = to + Vector2.up * 0.3f + Vector2.down * drop + Vector2.up * 0.7f;
                     leapStart = now;
                     Sfx.Play("fr_at_whoosh", 0.4f, 0.7f);
                 }

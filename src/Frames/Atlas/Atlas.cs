@@ -7,7 +7,6 @@ using UnityEngine;
 using ElnoTix.Cards;
 using ElnoTix.Core;
 using ElnoTix.Util;
-using ALoader = ElnoTix.Util.Visuals;
 
 namespace ElnoTix.Sections.Frames.Atlas
 {
@@ -37,51 +36,51 @@ namespace ElnoTix.Sections.Frames.Atlas
         {
             // Section name shared by every group and by the cards' Section property.
             const string S = "ATLAS";
-            string T1 = FrFmt.Cfg(S, "Atlas");
+            string atlas = FrFmt.Cfg(S, "Atlas");
             // Lower than in the air, so Atlas holds ground better than he does mid-air.
-            KbGround = c.Bind(T1, "KnockbackOnGround", 0.15f, "Passive: knockback you take on the ground is times this (canon: immune to knockdown on the ground).");
-            KbAir = c.Bind(T1, "KnockbackInAir", 0.6f, "Knockback you take in the air is times this.");
+            KbGround = c.Bind(atlas, "KnockbackOnGround", 0.15f, "Passive: knockback you take on the ground is times this (canon: immune to knockdown on the ground).");
+            KbAir = c.Bind(atlas, "KnockbackInAir", 0.6f, "Knockback you take in the air is times this.");
 
-            PunchDamage = c.Bind(T1, "PunchDamage", 30f, "Fire: Landslide punch damage (x gun damage). Your gun is replaced by the fists.");
+            PunchDamage = c.Bind(atlas, "PunchDamage", 30f, "Fire: Landslide punch damage (x gun damage). Your gun is replaced by the fists.");
             // Combo hits multiply the punch damage; the third uses ThirdHitKnockback instead of
             // PunchKnockback.
-            Combo2 = c.Bind(T1, "SecondHitMult", 1.4f, "Combo: the second punch in a row hits this much harder ...");
-            Combo3 = c.Bind(T1, "ThirdHitMult", 2f, "... and the third (a launcher).");
-            ComboWindow = c.Bind(T1, "ComboWindow", 1.6f, "Seconds a combo stays alive between punches.");
+            Combo2 = c.Bind(atlas, "SecondHitMult", 1.4f, "Combo: the second punch in a row hits this much harder ...");
+            Combo3 = c.Bind(atlas, "ThirdHitMult", 2f, "... and the third (a launcher).");
+            ComboWindow = c.Bind(atlas, "ComboWindow", 1.6f, "Seconds a combo stays alive between punches.");
             // Scaled by the gun's attack speed, so a faster gun punches more often.
-            PunchInterval = c.Bind(T1, "PunchInterval", 0.42f, "Seconds between punches (scaled by your gun's attack speed).");
-            RushRange = c.Bind(T1, "RushRange", 6f, "A punch rushes to a foe this close in your aim ...");
-            RushCone = c.Bind(T1, "RushCone", 40f, "... inside this half angle (degrees).");
-            RushSpeed = c.Bind(T1, "RushSpeed", 40f, "Rush speed.");
-            PunchReach = c.Bind(T1, "PunchReach", 1.9f, "Punch hit radius in front of you.");
-            PunchKnock = c.Bind(T1, "PunchKnockback", 8f, "Knockback of the first two punches.");
-            FinisherKnock = c.Bind(T1, "ThirdHitKnockback", 22f, "Knockback of the third punch.");
-            StoneBonus = c.Bind(T1, "StoneBonus", 0.5f, "Petrified foes take this much more from Landslide ...");
-            RubbleHeal = c.Bind(T1, "RubbleHeal", 8f, "... and shed rubble that heals you.");
+            PunchInterval = c.Bind(atlas, "PunchInterval", 0.42f, "Seconds between punches (scaled by your gun's attack speed).");
+            RushRange = c.Bind(atlas, "RushRange", 6f, "A punch rushes to a foe this close in your aim ...");
+            RushCone = c.Bind(atlas, "RushCone", 40f, "... inside this half angle (degrees).");
+            RushSpeed = c.Bind(atlas, "RushSpeed", 40f, "Rush speed.");
+            PunchReach = c.Bind(atlas, "PunchReach", 1.9f, "Punch hit radius in front of you.");
+            PunchKnock = c.Bind(atlas, "PunchKnockback", 8f, "Knockback of the first two punches.");
+            FinisherKnock = c.Bind(atlas, "ThirdHitKnockback", 22f, "Knockback of the third punch.");
+            StoneBonus = c.Bind(atlas, "StoneBonus", 0.5f, "Petrified foes take this much more from Landslide ...");
+            RubbleHeal = c.Bind(atlas, "RubbleHeal", 8f, "... and shed rubble that heals you.");
 
-            string T2 = FrFmt.Cfg(S, "Petrify & Tectonics");
-            PtRange = c.Bind(T2, "PetrifyRange", 9f, "Block: Petrify foes in a cone in front of you up to this range ...");
-            PtCone = c.Bind(T2, "PetrifyCone", 35f, "... inside this half angle (degrees).");
-            PtSeconds = c.Bind(T2, "PetrifySeconds", 1.3f, "Turned to stone (held still, no input) this long.");
-            PtCooldown = c.Bind(T2, "PetrifyCooldown", 5f, "Seconds.");
-            WlSeconds = c.Bind(T2, "WallSeconds", 4f, "Double-tap block: a Tectonics wall stands this long, stopping enemy bullets.");
-            WlHeight = c.Bind(T2, "WallHeight", 4f, "Wall height.");
-            WlDistance = c.Bind(T2, "WallDistance", 2.2f, "Wall distance in front of you.");
-            BdDamage = c.Bind(T2, "BoulderDamage", 32f, "Double-tap again: the wall rolls out as a boulder (x gun damage).");
-            BdSpeed = c.Bind(T2, "BoulderSpeed", 17f, "Boulder speed.");
-            BdLaunch = c.Bind(T2, "BoulderLaunch", 20f, "Boulder knockback speed.");
-            TcCooldown = c.Bind(T2, "TectonicsCooldown", 5f, "Seconds (from the boulder, or the wall crumbling).");
+            string petrify = FrFmt.Cfg(S, "Petrify & Tectonics");
+            PtRange = c.Bind(petrify, "PetrifyRange", 9f, "Block: Petrify foes in a cone in front of you up to this range ...");
+            PtCone = c.Bind(petrify, "PetrifyCone", 35f, "... inside this half angle (degrees).");
+            PtSeconds = c.Bind(petrify, "PetrifySeconds", 1.3f, "Turned to stone (held still, no input) this long.");
+            PtCooldown = c.Bind(petrify, "PetrifyCooldown", 5f, "Seconds.");
+            WlSeconds = c.Bind(petrify, "WallSeconds", 4f, "Double-tap block: a Tectonics wall stands this long, stopping enemy bullets.");
+            WlHeight = c.Bind(petrify, "WallHeight", 4f, "Wall height.");
+            WlDistance = c.Bind(petrify, "WallDistance", 2.2f, "Wall distance in front of you.");
+            BdDamage = c.Bind(petrify, "BoulderDamage", 32f, "Double-tap again: the wall rolls out as a boulder (x gun damage).");
+            BdSpeed = c.Bind(petrify, "BoulderSpeed", 17f, "Boulder speed.");
+            BdLaunch = c.Bind(petrify, "BoulderLaunch", 20f, "Boulder knockback speed.");
+            TcCooldown = c.Bind(petrify, "TectonicsCooldown", 5f, "Seconds (from the boulder, or the wall crumbling).");
 
-            string T3 = FrFmt.Cfg(S, "Rumblers");
-            RmSeconds = c.Bind(T3, "Seconds", 4f, "Fire + block: two Rumblers fight this long.");
+            string rumblers = FrFmt.Cfg(S, "Rumblers");
+            RmSeconds = c.Bind(rumblers, "Seconds", 4f, "Fire + block: two Rumblers fight this long.");
             // The only integer setting; a leap count has no fractional meaning.
-            RmLeaps = c.Bind(T3, "Leaps", 3, "Leaps per Rumbler.");
-            RmEvery = c.Bind(T3, "LeapEvery", 1.15f, "Seconds between leaps.");
-            RmRadius = c.Bind(T3, "QuakeRadius", 2.2f, "Landing quake radius.");
-            RmDamage = c.Bind(T3, "QuakeDamage", 14f, "Landing quake damage (x gun damage).");
+            RmLeaps = c.Bind(rumblers, "Leaps", 3, "Leaps per Rumbler.");
+            RmEvery = c.Bind(rumblers, "LeapEvery", 1.15f, "Seconds between leaps.");
+            RmRadius = c.Bind(rumblers, "QuakeRadius", 2.2f, "Landing quake radius.");
+            RmDamage = c.Bind(rumblers, "QuakeDamage", 14f, "Landing quake damage (x gun damage).");
             // Separate from Atlas's own RubbleHeal, so the two heals are tuned apart.
-            RmHeal = c.Bind(T3, "RubbleHeal", 6f, "Each Rumbler crumbles into rubble that heals you.");
-            RmCooldown = c.Bind(T3, "Cooldown", 5f, "Seconds after they crumble.");
+            RmHeal = c.Bind(rumblers, "RubbleHeal", 6f, "Each Rumbler crumbles into rubble that heals you.");
+            RmCooldown = c.Bind(rumblers, "Cooldown", 5f, "Seconds after they crumble.");
         }
     }
 

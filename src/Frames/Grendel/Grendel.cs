@@ -8,7 +8,6 @@ using UnboundLib.Networking;
 using UnityEngine;
 using ElnoTix.Core;
 using ElnoTix.Util;
-using ALoader = ElnoTix.Util.Visuals;
 
 namespace ElnoTix.Sections.Frames.Grendel
 {
@@ -114,7 +113,7 @@ namespace ElnoTix.Sections.Frames.Grendel
             Vector2 dir = new Vector2(dx, dy).normalized;
             FrProj p = FrProj.Spawn(id, owner, new Vector2(x, y),
                 dir * Mathf.Max(5f, GdCfg.RgSpeed.Value) + Vector2.up * 3f,
-                FrFx.Get("gd_bile", ALoader.GlowSprite),
+                FrFx.Get("gd_bile", Visuals.GlowSprite),
                 0.6f + 0.25f * mult, Color.white, GdColors.Toxin.A(0.45f));
             p.Gravity = 30f;
             p.Radius = 0.45f;
@@ -138,7 +137,7 @@ namespace ElnoTix.Sections.Frames.Grendel
             Fx.Flash(at, radius * 1.4f, GdColors.Bile.A(0.6f), 0.2f);
             Fx.Sparks(at, Vector2.up, 200f, 18, 4f, 12f, GdColors.Bile, 0.45f, 0.15f);
             for (int i = 0; i < 6; i++)
-                Fx.Drift(ALoader.GlowSprite,
+                Fx.Drift(Visuals.GlowSprite,
                     at + UnityEngine.Random.insideUnitCircle * radius * 0.6f,
                     UnityEngine.Random.insideUnitCircle * 2f + Vector2.up,
                     UnityEngine.Random.Range(0.6f, 1.2f),
@@ -387,9 +386,9 @@ namespace ElnoTix.Sections.Frames.Grendel
             if (ball == null)
             {
                 if (!should) return;
-                glow = FrFx.Make("KeepGdBallGlow", ALoader.GlowSprite, GdColors.Bile.A(0.35f), 15);
+                glow = FrFx.Make("KeepGdBallGlow", Visuals.GlowSprite, GdColors.Bile.A(0.35f), 15);
                 ball = FrFx.Make("KeepGdBall",
-                    FrFx.Get("gd_ball", ALoader.DotSprite), Color.white, 16);
+                    FrFx.Get("gd_ball", Visuals.DotSprite), Color.white, 16);
             }
             ball.enabled = glow.enabled = should;
             if (!should) return;
@@ -402,7 +401,7 @@ namespace ElnoTix.Sections.Frames.Grendel
             lastX = pos.x;
             // Converts the arc length to degrees; the radius is floored at 0.1 to avoid a huge
             // spin.
-            roll -= dx / Mathf.Max(0.1f, r) * 57.29578f;    // no-slip roll: arc = radius x angle
+            roll -= dx / Mathf.Max(0.1f, r) * Mathf.Rad2Deg;    // no-slip roll: arc = radius x angle
             ball.transform.position = glow.transform.position = pos;
             ball.transform.rotation = Quaternion.Euler(0f, 0f, roll);
             ball.transform.localScale = new Vector3(r * 2f, r * 2f, 1f);

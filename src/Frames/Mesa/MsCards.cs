@@ -24,32 +24,32 @@ namespace ElnoTix.Sections.Frames.Mesa
 
         internal static void Bind(ConfigFile c)
         {
-            string s0 = FrFmt.Cfg("MESA", "Mesa");
-            FireRate = c.Bind<float>(s0, "FireRate", 0.15f, "Passive: your gun fires this much faster ...");
-            Reload = c.Bind<float>(s0, "ReloadSpeed", 0.25f, "... reloads this much faster ...");
-            Health = c.Bind<float>(s0, "Health", 0.2f, "... and you get this much more health (canon: dual sidearms, bonus health).");
-            BbShare = c.Bind<float>(s0, "BatteryShare", 0.35f, "Ballistic Battery: this share of your bullet damage is banked ...");
-            BbMax = c.Bind<float>(s0, "BatteryMax", 80f, "... up to this much.");
-            BbArm = c.Bind<float>(s0, "BatteryArmSeconds", 4f, "Block: your next bullet hit within this time unloads the bank.");
-            BbCooldown = c.Bind<float>(s0, "BatteryCooldown", 2f, "Seconds.");
-            string s1 = FrFmt.Cfg("MESA", "Gallery & Shatter");
-            GlRange = c.Bind<float>(s1, "GalleryRange", 13f, "Double-tap block: Shooting Gallery lassos the nearest foe in your aim within this range ...");
-            GlPull = c.Bind<float>(s1, "GalleryPull", 14f, "... yanks them toward you ...");
-            GlJam = c.Bind<float>(s1, "GalleryJam", 2f, "... and jams their gun this long.");
-            GlBuff = c.Bind<float>(s1, "GalleryDamage", 0.25f, "You deal this much more damage ...");
-            GlBuffSeconds = c.Bind<float>(s1, "GalleryDamageSeconds", 4f, "... for this long.");
-            GlCooldown = c.Bind<float>(s1, "GalleryCooldown", 5f, "Seconds.");
-            ShReduce = c.Bind<float>(s1, "ShatterReduce", 0.3f, "Shatter Shield: enemy bullets deal this much less to you ...");
+            string mesa = FrFmt.Cfg("MESA", "Mesa");
+            FireRate = c.Bind<float>(mesa, "FireRate", 0.15f, "Passive: your gun fires this much faster ...");
+            Reload = c.Bind<float>(mesa, "ReloadSpeed", 0.25f, "... reloads this much faster ...");
+            Health = c.Bind<float>(mesa, "Health", 0.2f, "... and you get this much more health (canon: dual sidearms, bonus health).");
+            BbShare = c.Bind<float>(mesa, "BatteryShare", 0.35f, "Ballistic Battery: this share of your bullet damage is banked ...");
+            BbMax = c.Bind<float>(mesa, "BatteryMax", 80f, "... up to this much.");
+            BbArm = c.Bind<float>(mesa, "BatteryArmSeconds", 4f, "Block: your next bullet hit within this time unloads the bank.");
+            BbCooldown = c.Bind<float>(mesa, "BatteryCooldown", 2f, "Seconds.");
+            string gallery = FrFmt.Cfg("MESA", "Gallery & Shatter");
+            GlRange = c.Bind<float>(gallery, "GalleryRange", 13f, "Double-tap block: Shooting Gallery lassos the nearest foe in your aim within this range ...");
+            GlPull = c.Bind<float>(gallery, "GalleryPull", 14f, "... yanks them toward you ...");
+            GlJam = c.Bind<float>(gallery, "GalleryJam", 2f, "... and jams their gun this long.");
+            GlBuff = c.Bind<float>(gallery, "GalleryDamage", 0.25f, "You deal this much more damage ...");
+            GlBuffSeconds = c.Bind<float>(gallery, "GalleryDamageSeconds", 4f, "... for this long.");
+            GlCooldown = c.Bind<float>(gallery, "GalleryCooldown", 5f, "Seconds.");
+            ShReduce = c.Bind<float>(gallery, "ShatterReduce", 0.3f, "Shatter Shield: enemy bullets deal this much less to you ...");
             // Int entry: every N-th enemy bullet gets reflected.
-            ShEvery = c.Bind<int>(s1, "ShatterReflectEvery", 3, "... and every this-many-th bullet is sent back ...");
-            ShShare = c.Bind<float>(s1, "ShatterReflectShare", 0.5f, "... dealing this share of it to the shooter.");
-            string s2 = FrFmt.Cfg("MESA", "Mesa's Peacemaker");
-            PmSeconds = c.Bind<float>(s2, "Seconds", 3f, "Fire + block: Peacemaker lasts this long.");
-            PmInterval = c.Bind<float>(s2, "Interval", 0.11f, "Seconds between Regulator shots (no ammo used).");
-            PmCone = c.Bind<float>(s2, "Cone", 75f, "Shots lock onto the nearest foe inside this half angle of your aim ...");
-            PmRange = c.Bind<float>(s2, "Range", 30f, "... within this range.");
-            PmRoot = c.Bind<float>(s2, "Root", 0.7f, "You move this much slower while drawn.");
-            PmCooldown = c.Bind<float>(s2, "Cooldown", 5f, "Seconds after holstering.");
+            ShEvery = c.Bind<int>(gallery, "ShatterReflectEvery", 3, "... and every this-many-th bullet is sent back ...");
+            ShShare = c.Bind<float>(gallery, "ShatterReflectShare", 0.5f, "... dealing this share of it to the shooter.");
+            string peacemaker = FrFmt.Cfg("MESA", "Mesa's Peacemaker");
+            PmSeconds = c.Bind<float>(peacemaker, "Seconds", 3f, "Fire + block: Peacemaker lasts this long.");
+            PmInterval = c.Bind<float>(peacemaker, "Interval", 0.11f, "Seconds between Regulator shots (no ammo used).");
+            PmCone = c.Bind<float>(peacemaker, "Cone", 75f, "Shots lock onto the nearest foe inside this half angle of your aim ...");
+            PmRange = c.Bind<float>(peacemaker, "Range", 30f, "... within this range.");
+            PmRoot = c.Bind<float>(peacemaker, "Root", 0.7f, "You move this much slower while drawn.");
+            PmCooldown = c.Bind<float>(peacemaker, "Cooldown", 5f, "Seconds after holstering.");
         }
     }
 

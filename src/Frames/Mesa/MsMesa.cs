@@ -275,8 +275,8 @@ namespace ElnoTix.Sections.Frames.Mesa
             // The pull is tilted upward by 0.3 before normalizing, then scaled by GlPull, with a
             // negative value treated as 0.
             FrNet.Launch(target, (pull.normalized + Vector2.up * 0.3f).normalized * Mathf.Max(0f, MsCfg.GlPull.Value), 0.3f);
-            FrStatus.Apply(target, 3, 1f, Mathf.Clamp(MsCfg.GlJam.Value, 0f, 5f));
-            FrStatus.Apply(player, 1, Mathf.Clamp(MsCfg.GlBuff.Value, 0f, 2f), Mathf.Max(0.5f, MsCfg.GlBuffSeconds.Value));
+            FrStatus.Apply(target, FrStatus.Jam, 1f, Mathf.Clamp(MsCfg.GlJam.Value, 0f, 5f));
+            FrStatus.Apply(player, FrStatus.Buff, Mathf.Clamp(MsCfg.GlBuff.Value, 0f, 2f), Mathf.Max(0.5f, MsCfg.GlBuffSeconds.Value));
             FrLog.Once("MESA", "gallery", $"Shooting Gallery: player {target.playerID}'s gun jammed.");
             return true;
         }
@@ -352,8 +352,8 @@ namespace ElnoTix.Sections.Frames.Mesa
             float seconds = Mathf.Clamp(MsCfg.PmSeconds.Value, 0.5f, 6f);
             MsPeaceOn(player.playerID, seconds);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(MsPeacemaker), nameof(MsPeaceOn), player.playerID, seconds);
-            FrStatus.Apply(player, 2, Mathf.Clamp01(MsCfg.PmRoot.Value), seconds);
-            FrStatus.Apply(player, 3, 1f, seconds);
+            FrStatus.Apply(player, FrStatus.Slow, Mathf.Clamp01(MsCfg.PmRoot.Value), seconds);
+            FrStatus.Apply(player, FrStatus.Jam, 1f, seconds);
             // The first auto-shot fires 0.1 seconds after the cast.
             nextShot = Time.time + 0.1f;
             FrLog.Once("MESA", "peacemaker", $"Peacemaker drawn for {seconds:0.0}s.");

@@ -161,8 +161,8 @@ namespace ElnoTix.Sections.Frames.Revenant
             base.OnDestroy();
             FrRegistry<RvRevenant>.All.Remove(this);
             FrShields.Broken -= OnBroken;
-            // Only the owner empties shield slot 1 when the ability goes away.
-            if (player != null && IsLocal) FrShields.Set(player, 1, 0f);
+            // Only the owner empties the Revenant shield slot when the ability goes away.
+            if (player != null && IsLocal) FrShields.Set(player, FrShields.Revenant, 0f);
         }
 
         private void Update()
@@ -171,7 +171,7 @@ namespace ElnoTix.Sections.Frames.Revenant
             if (!IsLocal || data == null) return;
             // The baseline is dropped on death, so the health jump on respawn is not compared.
             if (!Alive) { lastHealth = -1f; return; }
-            float pool = FrShields.Get(player, 1);
+            float pool = FrShields.Get(player, FrShields.Revenant);
             // Any drop above 0.01 in health or shield restarts the quiet timer. Gains never do.
             if ((lastHealth >= 0f && data.health < lastHealth - 0.01f) || pool < lastPool - 0.01f) lastHurt = Time.time;
             lastHealth = data.health;
@@ -182,7 +182,7 @@ namespace ElnoTix.Sections.Frames.Revenant
             // at 13.5 s.
             if (pool < cap - 0.01f && Time.time - lastHurt >= Mathf.Max(0.5f, RvCfg.ShDelay.Value))
             {
-                FrShields.Set(player, 1, cap);
+                FrShields.Set(player, FrShields.Revenant, cap);
                 // The next frame compares against the full pool, not the old value.
                 lastPool = cap;
                 // Kind 0 plays the regrow effect.
@@ -192,8 +192,8 @@ namespace ElnoTix.Sections.Frames.Revenant
 
         private void OnBroken(Player p, int src)
         {
-            // Reacts only to this player's own slot-1 shield, and only while alive.
-            if (p != player || src != 1 || !Alive) return;
+            // Reacts only to this player's own Revenant shield, and only while alive.
+            if (p != player || src != FrShields.Revenant || !Alive) return;
             // A break counts as damage, so the regrow delay starts again from here.
             lastHurt = Time.time;
             float radius = Mathf.Max(1f, RvCfg.ShRadius.Value);
@@ -226,8 +226,8 @@ namespace ElnoTix.Sections.Frames.Revenant
             if (Util.Players.Networked) NetworkingManager.RPC_Others(typeof(RvRevenant), "RvEnthrall", new object[] { player.playerID, t.playerID, negated ? 0f : seconds });
             if (negated) { StartCooldown(2f); return false; }
             FrNet.Stun(t, seconds, RvColors.Teal);
-            // Status 6 runs for the whole thrall time.
-            FrStatus.Apply(t, 6, 1.2f, seconds);
+            // Float runs for the whole thrall time.
+            FrStatus.Apply(t, FrStatus.Float, 1.2f, seconds);
             // The pillar erupts when the thrall ends.
             StartCoroutine(Pillar(t, seconds));
             FrLog.Once("REVENANT", "enthrall", "Enthrall: player " + t.playerID + " is a thrall for " + seconds.ToString("0.0") + "s.");

@@ -35,9 +35,9 @@ namespace ElnoTix.Sections.Frames.Rhino
                 hits++;
                 FrNet.Launch(f, Vector2.up * Mathf.Max(0f, RhCfg.StLift.Value), 0.5f);
                 // Both statuses last t. The strength here has a floor of 0.05.
-                FrStatus.Apply(f, 6, Mathf.Max(0.05f, RhCfg.StDrift.Value), t);
+                FrStatus.Apply(f, FrStatus.Float, Mathf.Max(0.05f, RhCfg.StDrift.Value), t);
                 // The slow share is clamped to 0..1.
-                FrStatus.Apply(f, 2, Mathf.Clamp01(RhCfg.StSlow.Value), t);
+                FrStatus.Apply(f, FrStatus.Slow, Mathf.Clamp01(RhCfg.StSlow.Value), t);
                 RhTimeFx(f.playerID, t); if (Util.Players.Networked) NetworkingManager.RPC_Others(typeof(RhStomp), "RhTimeFx", new object[] { f.playerID, t });
             }
             FrLog.Once("RHINO", "stomp", "Rhino Stomp: " + hits + " foe(s) lifted into slowed time.");

@@ -10,7 +10,7 @@ using ElnoTix.Core;
 namespace ElnoTix.Sections.Frames.Styanax
 {
     // ===========================================================
-    // SECTION FR-19 - STYANAX, THE SPARTAN FORGE
+    // SECTION STYANAX, THE SPARTAN FORGE
     //   Double: Tharros Strike - shield wall / Rally Point
     //   Ult:    Final Stand    - spectral spartans rain javelins
     //   Tap:    Styanax        - crits + Axios Javelin
@@ -48,12 +48,12 @@ namespace ElnoTix.Sections.Frames.Styanax
         {
             // Only the owning client changes its own shield, and a dead owner gains nothing.
             if (!IsLocal || !Alive) return;
-            float have = FrShields.Get(player, 3);
+            float have = FrShields.Get(player, FrShields.Rally);
             // Each hit adds RpOver but never pushes above RpOverMax. With max 50, have 45 and
             // RpOver 10, the result is 50. If the shield is already above the max, cap is lower
             // than have and nothing is written, so the existing shield is never reduced.
             float cap = Mathf.Min(Mathf.Max(0f, SxCfg.RpOverMax.Value), have + Mathf.Max(0f, SxCfg.RpOver.Value));
-            if (cap > have + 0.01f) FrShields.Set(player, 3, cap);
+            if (cap > have + 0.01f) FrShields.Set(player, FrShields.Rally, cap);
             FrLog.Once("STYANAX", "rally", "Rally Point: an ability hit added overshield.");
         }
 
@@ -87,7 +87,7 @@ namespace ElnoTix.Sections.Frames.Styanax
         // subtle overshield cue
         private void LateUpdate()
         {
-            float amt = player != null ? FrShields.Get(player, 3) : 0f;
+            float amt = player != null ? FrShields.Get(player, FrShields.Rally) : 0f;
             bool on = amt > 0.5f && Alive && BodyVisibility.Visible(player);
             // The ring sprite is created lazily, the first time there is overshield to show.
             if (ring == null)
@@ -175,7 +175,7 @@ namespace ElnoTix.Sections.Frames.Styanax
                 if (FrNet.Damage(tgt, owner, dir, d))
                 {
                     FrNet.Launch(tgt, (dir + Vector2.up * 0.35f).normalized * Mathf.Max(0f, SxCfg.ThLaunch.Value), 0.35f);
-                    FrStatus.Apply(tgt, 0, Mathf.Clamp(SxCfg.ThStrip.Value, 0f, 2f), Mathf.Max(0.5f, SxCfg.ThStripSeconds.Value));
+                    FrStatus.Apply(tgt, FrStatus.Vuln, Mathf.Clamp(SxCfg.ThStrip.Value, 0f, 2f), Mathf.Max(0.5f, SxCfg.ThStripSeconds.Value));
                     // The owner heals a fraction of the damage dealt, clamped to 0 to 2 times.
                     // Example: 40 damage with ThHeal 0.5 heals 20.
                     FrNet.Heal(owner, d * Mathf.Clamp(SxCfg.ThHeal.Value, 0f, 2f));
@@ -233,11 +233,11 @@ namespace ElnoTix.Sections.Frames.Styanax
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(SxFinalStand), "SxStandOn", new object[] { player.playerID, hover + .4f });
 
             rising = true; thrown = 0;
-            float rise0 = Mathf.Max(.5f, SxCfg.FsRise.Value);
+            float rise = Mathf.Max(.5f, SxCfg.FsRise.Value);
             // Casting upward and subtracting 0.8 keeps the rise that far below any ceiling. If
             // less than 0.5 of room is left, or the dash is refused, the player skips the rise and
             // hovers in place.
-            Vector2 hit; float want = Technique.CastTerrain(transform.position, Vector2.up, rise0 + .8f, out hit) - .8f;
+            Vector2 hit; float want = Technique.CastTerrain(transform.position, Vector2.up, rise + .8f, out hit) - .8f;
             // The dash's completion callback clears rising, and Update then switches to hovering.
             if (want < .5f || !FrMove.Dash(player, Vector2.up, want, 30f, 0f, "Final Stand", null, () => { rising = false; }))
                 rising = false;
@@ -286,10 +286,10 @@ namespace ElnoTix.Sections.Frames.Styanax
 
             int total = Mathf.Clamp(SxCfg.FsJavelins.Value, 1, 20);
             if (Time.time < nextThrow || thrown >= total) return;
-            float current = Mathf.Max(.2f, SxCfg.FsHover.Value - .1f);
+            float window = Mathf.Max(.2f, SxCfg.FsHover.Value - .1f);
             // The throws are spread over slightly less than the hover time. Example: hover 2 s
             // with 8 javelins gives one throw every 0.2375 s.
-            nextThrow = Time.time + current / total;
+            nextThrow = Time.time + window / total;
             thrown++;
 
             Vector2 o = transform.position;
@@ -432,7 +432,7 @@ namespace ElnoTix.Sections.Frames.Styanax
                 float d = Mathf.Max(0f, SxCfg.JvDamage.Value) * FrNet.GunScale(q.Owner);
                 if (FrNet.Damage(victim, q.Owner, q.Vel, d))
                 {
-                    FrStatus.Apply(victim, 7, 1f, Mathf.Clamp(SxCfg.JvPin.Value, 0f, 2f));
+                    FrStatus.Apply(victim, FrStatus.Hold, 1f, Mathf.Clamp(SxCfg.JvPin.Value, 0f, 2f));
                     FrLog.Once("STYANAX", "pin", "Axios Javelin pinned a foe.");
                 }
                 // A pinned victim is skipped by the pull but can still be hit by the delayed
