@@ -25,8 +25,8 @@ namespace ElnoTix.Sections.DarkSouls
         {
             // 11, 12 and 13 take "th" whatever their last digit, so 112 becomes "112th" while 22
             // becomes "22nd". A negative n gets "th", because its remainder is negative.
-            int hundreds = n % 100;
-            string suffix = hundreds >= 11 && hundreds <= 13 ? "th"
+            int lastTwo = n % 100;
+            string suffix = lastTwo >= 11 && lastTwo <= 13 ? "th"
                 : n % 10 == 1 ? "st" : n % 10 == 2 ? "nd" : n % 10 == 3 ? "rd" : "th";
             return n + suffix;
         }

@@ -31,9 +31,9 @@ namespace ElnoTix.Sections.DarkSouls
         {
             if (!DkUtil.Alive(parrier) || !DkUtil.Alive(shooter)) return;
             if (!BlockedAt.TryGetValue(parrier.playerID, out float blockedAt)) return;
-            bool blades2 = parrier.GetComponent<DkChaosBlade>() != null;
+            bool chaosBlade = parrier.GetComponent<DkChaosBlade>() != null;
             // Chaos Blade holders use their own window; both are floored at 0.05 s.
-            float window = Mathf.Max(0.05f, blades2 ? DkConfig.CbParryWindow.Value : DkConfig.ParryWindow.Value);
+            float window = Mathf.Max(0.05f, chaosBlade ? DkConfig.CbParryWindow.Value : DkConfig.ParryWindow.Value);
             if (Time.time - blockedAt > window) return; // the catch missed
             if (NextParry.TryGetValue(parrier.playerID, out float next) && Time.time < next) return;
             // After a parry, a 0.4 s cooldown per parrier keeps one block from parrying a spread
@@ -91,7 +91,7 @@ namespace ElnoTix.Sections.DarkSouls
                 if (readyGlow != null) readyGlow.enabled = false;
                 return;
             }
-            bool blades2 = player.GetComponent<DkChaosBlade>() != null;
+            bool chaosBlade = player.GetComponent<DkChaosBlade>() != null;
             // Created lazily the first frame a riposte is armed and visible.
             if (readyGlow == null) readyGlow = DkFx.Make("RiposteGlow", Visuals.GlowSprite, Color.white, 17);
             readyGlow.enabled = true;
@@ -101,7 +101,7 @@ namespace ElnoTix.Sections.DarkSouls
             readyGlow.transform.position = (Vector2)transform.position + d * (r + 0.35f);
             float pulse = r * 1.6f * (1f + 0.15f * Mathf.Sin(Time.time * 16f));
             readyGlow.transform.localScale = new Vector3(pulse, pulse, 1f);
-            readyGlow.color = DkColors.A(blades2 ? DkColors.Chaos : DkColors.Crimson, 0.8f);
+            readyGlow.color = DkColors.A(chaosBlade ? DkColors.Chaos : DkColors.Crimson, 0.8f);
         }
 
         private void OnDisable() { if (readyGlow != null) readyGlow.enabled = false; }

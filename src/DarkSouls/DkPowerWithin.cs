@@ -54,8 +54,7 @@ namespace ElnoTix.Sections.DarkSouls
         private void LateUpdate()
         {
             if (!IsLocal || data == null || data.input == null) return;
-            var equipped = player.GetComponent<DkChaosBlade>() != null;
-            if (equipped) return;
+            if (player.GetComponent<DkChaosBlade>() != null) return;
             var input = data.input;
             // a fresh press that did not trigger a normal jump this frame
             if (!input.jumpWasPressed || lastJumpFrame == Time.frameCount) return;
@@ -312,9 +311,8 @@ namespace ElnoTix.Sections.DarkSouls
                     // radius as slack on both ends.
                     if (pos.y < p.y - R || pos.y > p.y + PillarHeight + R) continue; // vertical overlap
                     DkUtil.Damage(owner, foe, Vector2.up, dmg);
-                    // The launch pushes the foe away from the pillar's side. Its sideways part is
-                    // launch × Tick, a quarter of the upward part.
-                    if (launch > 0f) DkNet.Launch(foe, new Vector2(Mathf.Sign(pos.x - p.x) * launch * Tick, launch));
+                    // The launch pushes the foe away from the pillar's side.
+                    if (launch > 0f) DkNet.Launch(foe, new Vector2(Mathf.Sign(pos.x - p.x) * launch * 0.25f, launch));
                     break; // one hit per wave
                 }
             }

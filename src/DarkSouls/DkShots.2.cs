@@ -167,8 +167,7 @@ namespace ElnoTix.Sections.DarkSouls
                 }
 
                 // Scale from the current value: dividing by the carrier undoes the encoded multiplier.
-                float scale = dm / damageM;
-                hit.damage *= scale;
+                hit.damage *= dm / damageM;
                 // Speed of exactly 1 leaves the force alone; only Riposte and Spear change it.
                 if (move != null && speed != 1f) move.localForce *= speed;
             }

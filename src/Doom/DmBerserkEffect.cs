@@ -90,7 +90,7 @@ namespace ElnoTix.Sections.Doom
             if (punchTimer > 0f) return;
 
             Vector2 from = transform.position;
-            float me = Players.Radius(player);
+            float myRadius = Players.Radius(player);
             float reach = Mathf.Max(0.2f, DmCfg.BsReach.Value);
 
             Player nearest = null;
@@ -105,7 +105,7 @@ namespace ElnoTix.Sections.Doom
 
                 // An enemy in contact reach is punched and never chosen for a lunge. Every enemy
                 // in reach is hit on the same tick.
-                if (dist <= me + Players.Radius(e) + reach)
+                if (dist <= myRadius + Players.Radius(e) + reach)
                 {
                     // An enemy almost on top of the player takes the hit along the owner's aim
                     // instead of a degenerate direction.
@@ -133,7 +133,7 @@ namespace ElnoTix.Sections.Doom
                 Speed = 42f,
                 Distance = nearestDist,
                 MaxTime = 0.3f,
-                Arrive = me + Players.Radius(nearest) + reach * 0.6f,
+                Arrive = myRadius + Players.Radius(nearest) + reach * 0.6f,
                 Keep = 0.2f,
                 Owner = DashTag
             });

@@ -12,8 +12,7 @@ namespace ElnoTix.Sections.Doom
 	public class DmBfgOrb : MonoBehaviour
 	{
 		/// <summary>
-		/// Used both as the collision radius for foes and terrain and, in Update, as how many
-		/// seconds a hidden orb waits before removing itself.
+		/// Used as the collision radius for foes and terrain.
 		/// </summary>
 		private const float Radius = 0.7f;
 
@@ -110,7 +109,7 @@ namespace ElnoTix.Sections.Doom
 				hiddenFor += dt;
 				// A non-owner hides the orb at its own burst and waits for the owner's burst
 				// event. After 0.7 s it removes the orb anyway.
-				if (hiddenFor > Radius)
+				if (hiddenFor > 0.7f)
 					Destroy(gameObject);
 				return;
 			}
@@ -180,16 +179,16 @@ namespace ElnoTix.Sections.Doom
 			{
 				if (!DmAim.IsEnemy(owner, p))
 					continue;
-				var pos = (Vector2)p.transform.position;
-				if (Vector2.Distance(pos, this.pos) > radius)
+				var foePos = (Vector2)p.transform.position;
+				if (Vector2.Distance(foePos, this.pos) > radius)
 					continue;
 				seen = true;
 				// Tendrils are only drawn to visible foes.
 				if (bolt && BodyVisibility.Visible(p))
-					DmBolt.Draw(this.pos, pos, DmColors.Argent, 0.12f, 0.09f, 7, 0.55f);
+					DmBolt.Draw(this.pos, foePos, DmColors.Argent, 0.12f, 0.09f, 7, 0.55f);
 				if (!fire)
 					continue;
-				DmNet.Hit(p, owner, pos - this.pos, damage);
+				DmNet.Hit(p, owner, foePos - this.pos, damage);
 				DmLog.Once("bfgzap", $"BFG 9000 tendril zapped player {p.playerID} for {damage:0}.");
 			}
 			// 40% of bolt frames add a spark anyway, and every bolt frame does when no foe is in

@@ -99,12 +99,12 @@ namespace ElnoTix.Sections.Doom
                 // Ids are kept only to flash once per bullet. The bullet itself is skipped on
                 // every hit while the target dashes.
                 int id = __instance.gameObject.GetInstanceID();
-                if (!Logged.ContainsKey(id))
+                if (!Flashed.ContainsKey(id))
                 {
                     // Keeps the table to at most 33 entries. After a clear, an older bullet can
                     // flash again.
-                    if (Logged.Count > 32) Logged.Clear();
-                    Logged[id] = Time.time;
+                    if (Flashed.Count > 32) Flashed.Clear();
+                    Flashed[id] = Time.time;
                     Fx.Flash(hit.point, 1.1f, DmColors.A(DmColors.ArgentPale, 0.6f), 0.12f);
                     DmLog.Once("evade", "Slayer Dash: an enemy bullet passed through a dashing player.");
                 }
@@ -115,7 +115,7 @@ namespace ElnoTix.Sections.Doom
             catch (Exception e) { DmLog.Warn("Evade", e); return true; }
         }
 
-        private static readonly Dictionary<int, float> Logged = new Dictionary<int, float>();
+        private static readonly Dictionary<int, float> Flashed = new Dictionary<int, float>();
     }
 
     // Damage a berserk player takes from others is scaled down before the

@@ -48,10 +48,10 @@ namespace ElnoTix.Sections.Doom
                 DmLog.Once("armor", "Flame Belch: a burning enemy dropped armour.");
             }
 
-            float last;
+            float nextAt;
             // A target still on cooldown is not re-ignited, but the heal above has already been
             // handled for this hit.
-            if (this.nextIgnite.TryGetValue(target.playerID, out last) && Time.time < last)
+            if (this.nextIgnite.TryGetValue(target.playerID, out nextAt) && Time.time < nextAt)
             {
                 return;
             }

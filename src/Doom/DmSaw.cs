@@ -175,16 +175,16 @@ namespace ElnoTix.Sections.Doom
         // The holder's copy deals the hit; everyone sees it land.
         private void OwnerHit(Player t)
         {
-            var hp = (Vector2)t.transform.position;
+            var hitAt = (Vector2)t.transform.position;
             DmNet.Hit(t, owner, dir, Mathf.Max(0f, DmCfg.SsDamage.Value) * DmAim.Scale(owner));
             if (!DmNet.Blocking(t))
                 DmNet.Launch(t, (dir + Vector2.up * 0.3f).normalized * Mathf.Max(0f, DmCfg.SsLaunch.Value), 0.3f);
             // Runs locally first; RPC_Others does not reach the sender, so this call is the
             // thrower's only copy.
-            DmShieldSawEffect.DmSawHit(ownerId, id, t.playerID, hp.x, hp.y);
+            DmShieldSawEffect.DmSawHit(ownerId, id, t.playerID, hitAt.x, hitAt.y);
             if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(DmShieldSawEffect), nameof(DmShieldSawEffect.DmSawHit),
-                    ownerId, id, t.playerID, hp.x, hp.y);
+                    ownerId, id, t.playerID, hitAt.x, hitAt.y);
             DmLog.Once("sawhit", $"Shield Saw hit player {t.playerID}.");
         }
 

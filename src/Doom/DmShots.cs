@@ -113,8 +113,7 @@ namespace ElnoTix.Sections.Doom
                 {
                     // Divides out the encoded value so the bullet ends up with exactly the flag
                     // multiplier. For example, with Quad at 4, damage is multiplied by 4/1.003433.
-                    float extra = DmShots.Multiplier(flags) / damageM;
-                    h.damage *= extra;
+                    h.damage *= DmShots.Multiplier(flags) / damageM;
                     if ((flags & DmShots.Blood) != 0) h.force *= 2f; // Blood Punch doubles the push
                 }
                 obj.AddComponent<DmShotMark>().Init(flags);

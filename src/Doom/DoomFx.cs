@@ -132,7 +132,7 @@ namespace ElnoTix.Sections.Doom
                     SpriteRenderer dot = dots[k];
                     dot.transform.position = new Vector3(x, head.y, 0f);
                     dot.transform.localScale = new Vector3(size, size, 1f);
-                    dot.color = full ? (Color)g.GaugeColor : new Color(1f, 1f, 1f, 0.25f);
+                    dot.color = full ? g.GaugeColor : new Color(1f, 1f, 1f, 0.25f);
                 }
             }
         }
@@ -560,7 +560,7 @@ namespace ElnoTix.Sections.Doom
         private Player target;
         private float life;
         private float age;
-        private float pip;
+        private float sparkTimer;
         private SpriteRenderer saw;
 
         internal static void Show(Player owner, Player target, float seconds)
@@ -590,10 +590,10 @@ namespace ElnoTix.Sections.Doom
             Vector2 nose = o + dir * (0.3f + len * 0.92f);
             if (Time.frameCount % 2 == 0)
                 Fx.Sparks(nose, -dir + Vector2.up * 0.4f, 90f, 2, 6f, 14f, DmColors.Ember, 0.22f, 0.1f);
-            pip -= Time.deltaTime;
-            if (pip <= 0f)
+            sparkTimer -= Time.deltaTime;
+            if (sparkTimer <= 0f)
             {   // Sparks flung up off the target.
-                pip = 0.06f;
+                sparkTimer = 0.06f;
                 Vector2 flung = (Vector2.up * 0.8f + UnityEngine.Random.insideUnitCircle).normalized * UnityEngine.Random.Range(5f, 9f);
                 Fx.Drift(Visuals.DotSprite, tg, flung, 0.18f, new Color(1f, 0.85f, 0.25f, 1f), 0.45f, 0f, 18);
             }

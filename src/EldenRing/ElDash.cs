@@ -106,14 +106,14 @@ namespace ElnoTix.Sections.EldenRing
             float fullStep = run.Speed * dt;
             // The last step slows down so the dash covers exactly the remaining distance. Example:
             // 0.3 left at 30 speed with dt 0.02 gives 15 speed.
-            float covered = fullStep > run.Left ? run.Left / dt : run.Speed;
-            ElNet.VelocityField.SetValue(pv, run.Dir * covered);
+            float stepSpeed = fullStep > run.Left ? run.Left / dt : run.Speed;
+            ElNet.VelocityField.SetValue(pv, run.Dir * stepSpeed);
 
             Vector2 from = run.Owner.transform.position;
-            try { run.OnStep?.Invoke(from, from + run.Dir * covered * dt); }
+            try { run.OnStep?.Invoke(from, from + run.Dir * stepSpeed * dt); }
             catch (Exception ex) { ElLog.Warn("dashstep", "Dash step failed: " + ex); }
 
-            run.Left -= covered * dt;
+            run.Left -= stepSpeed * dt;
             run.TimeLeft -= dt;
             run.Ticks++;
         }

@@ -64,7 +64,7 @@ namespace ElnoTix.Sections.EldenRing
             ElGlintPhalanx.ElRpcGlintLaunch(this.player.playerID, baseId, n, aim.x, aim.y, hitDmg);
             if (Players.Networked)
             {
-                NetworkingManager.RPC_Others(typeof(ElGlintPhalanx), nameof(ElGlintPhalanx.ElRpcGlintLaunch), (object)this.player.playerID, baseId, n, aim.x, aim.y, hitDmg);
+                NetworkingManager.RPC_Others(typeof(ElGlintPhalanx), nameof(ElGlintPhalanx.ElRpcGlintLaunch), this.player.playerID, baseId, n, aim.x, aim.y, hitDmg);
             }
             ElLog.First("glint", $"Glintblade Phalanx launched for the first time ({n} blades, {hitDmg:0} each).");
         }
@@ -104,7 +104,7 @@ namespace ElnoTix.Sections.EldenRing
                 Vector2 dir = new Vector2(aim.x * Mathf.Cos(r) - aim.y * Mathf.Sin(r), aim.x * Mathf.Sin(r) + aim.y * Mathf.Cos(r));
                 // Ids baseId..baseId+n-1 keep each blade distinct across clients. Each blade's
                 // delay grows by 0.07s, so they leave in sequence.
-                ElBolt.SpawnLocal(p, baseId + i, 2, ElGlintPhalanx.Slot(p, i, n), dir * speed, dmg, 1f, 0.25f, 0.05f + 0.07f * i);
+                ElBolt.SpawnLocal(p, baseId + i, ElBolt.Glint, ElGlintPhalanx.Slot(p, i, n), dir * speed, dmg, 1f, 0.25f, 0.05f + 0.07f * i);
             }
             Sfx.Play("el_glint", 0.8f);
         }
@@ -118,7 +118,7 @@ namespace ElnoTix.Sections.EldenRing
             {
                 // Gains one blade per GlintRegen seconds, with a floor of 0.1s so a zero or
                 // negative setting cannot divide by zero.
-                this.stored = Mathf.Min((float)ElGlintPhalanx.Max(this.player), this.stored + Time.deltaTime / Mathf.Max(0.1f, ElConfig.GlintRegen.Value));
+                this.stored = Mathf.Min(ElGlintPhalanx.Max(this.player), this.stored + Time.deltaTime / Mathf.Max(0.1f, ElConfig.GlintRegen.Value));
             }
             bool showBlades = this.Alive && ElnoTix.Core.BodyVisibility.Visible(this.player);
             int n = showBlades ? Mathf.FloorToInt(this.stored) : 0;

@@ -75,11 +75,11 @@ namespace ElnoTix.Sections.EldenRing
             // The cooldown is floored at 0.3 seconds, so a zero or negative config value still
             // spaces out dives.
             readyAt = Time.time + Mathf.Max(0.3f, ElConfig.LionCooldown.Value);
-            float side0 = data.input.direction.x;
+            float stickX = data.input.direction.x;
             // A stick tilt under 0.2 is treated as no input, and the facing direction decides the
             // side instead.
-            if (Mathf.Abs(side0) < 0.2f) side0 = AimOwner().x;     // no stick: forward by facing
-            float side = Mathf.Abs(side0) < 0.05f ? 0f : Mathf.Sign(side0);
+            if (Mathf.Abs(stickX) < 0.2f) stickX = AimOwner().x;     // no stick: forward by facing
+            float side = Mathf.Abs(stickX) < 0.05f ? 0f : Mathf.Sign(stickX);
             // With side 1 this is (0.42, -1) normalized, about (0.387, -0.922), a dive roughly 23
             // degrees off vertical; with side 0 it is straight down.
             Vector2 dir = new Vector2(side * 0.42f, -1f).normalized;

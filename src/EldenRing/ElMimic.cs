@@ -97,10 +97,10 @@ namespace ElnoTix.Sections.EldenRing
             Vector2 muzzleOut = Technique.Ahead(ghost, aim, Players.Radius(player) + 0.2f);
             // Negative bullet damage or a negative share setting both clamp to zero rather than
             // producing a healing echo.
-            float share = Mathf.Max(0f, bulletDamage) * Mathf.Max(0f, ElConfig.MimicShare.Value);
-            ElBolt.Fire(player, 1, muzzleOut, aim * Mathf.Max(5f, ElConfig.MimicSpeed.Value),
-                share, 1f, Mathf.Clamp01(ElConfig.MimicProcShare.Value), 0f);
-            ElLog.First("mimic", $"Mimic Tear mirrored a shot for the first time ({share:0} damage).");
+            float echoDamage = Mathf.Max(0f, bulletDamage) * Mathf.Max(0f, ElConfig.MimicShare.Value);
+            ElBolt.Fire(player, ElBolt.Mimic, muzzleOut, aim * Mathf.Max(5f, ElConfig.MimicSpeed.Value),
+                echoDamage, 1f, Mathf.Clamp01(ElConfig.MimicProcShare.Value), 0f);
+            ElLog.First("mimic", $"Mimic Tear mirrored a shot for the first time ({echoDamage:0} damage).");
         }
 
         protected override void Update()
@@ -155,7 +155,7 @@ namespace ElnoTix.Sections.EldenRing
 
             // Fades the ghost in over 1.5 radii of separation, so it is invisible while
             // overlapping the player and fully drawn beyond that.
-            float separation = Mathf.Clamp01(((Vector2)(ghost - (Vector2)transform.position)).magnitude / (r * 1.5f));
+            float separation = Mathf.Clamp01((ghost - (Vector2)transform.position).magnitude / (r * 1.5f));
             orb.color = ElColors.A(ElColors.Silver, 0.32f * separation);
             rim.color = ElColors.A(ElColors.Silver, 0.7f * separation);
             glow.color = ElColors.A(ElColors.Gold, 0.25f * separation);

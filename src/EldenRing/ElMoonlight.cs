@@ -121,7 +121,7 @@ namespace ElnoTix.Sections.EldenRing
             Vector2 muzzle = Technique.Ahead(transform.position, aim, Players.Radius(player) + 0.4f);
             float dmg = Mathf.Max(0f, ElConfig.MoonDamage.Value) * Mathf.Max(0f, ElConfig.TmWaveDamage.Value) * ElNet.Power(player);
             float rad = Mathf.Max(0.2f, ElConfig.MoonRadius.Value) * Mathf.Max(0.2f, ElConfig.TmWaveRadius.Value);
-            ElBolt.Fire(player, 0, muzzle, aim * Mathf.Max(5f, ElConfig.MoonSpeed.Value), dmg, rad, 1f, 0f);
+            ElBolt.Fire(player, ElBolt.Moon, muzzle, aim * Mathf.Max(5f, ElConfig.MoonSpeed.Value), dmg, rad, 1f, 0f);
             ElLog.First("tmwave", "Transient Moonlight quick-draw wave fired for the first time.");
         }
 

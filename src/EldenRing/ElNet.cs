@@ -80,13 +80,12 @@ namespace ElnoTix.Sections.EldenRing
                     Vector2 v = (Vector2)VelocityField.GetValue(pv);
                     // Up to 8 units of speed already heading along the knock are
                     // kept on top of it; everything else is replaced.
-                    Vector2 dir = new Vector2(vx, vy);
+                    Vector2 knock = new Vector2(vx, vy);
                     // Only speed already pointing along the knock counts, and speed against it is
                     // dropped. Example: knock (10,0) while moving (12,3) keeps min(12,8)=8, giving
                     // (18,0).
-                    float ag = Mathf.Max(0f, Vector2.Dot(v, dir.normalized));
-                    float eff = Mathf.Min(ag, 8f);
-                    VelocityField.SetValue(pv, dir + dir.normalized * eff);
+                    float along = Mathf.Max(0f, Vector2.Dot(v, knock.normalized));
+                    VelocityField.SetValue(pv, knock + knock.normalized * Mathf.Min(along, 8f));
                 }
                 if (player.data.healthHandler != null)
                     player.data.healthHandler.flyingFor = Mathf.Max(player.data.healthHandler.flyingFor, flying);
@@ -154,10 +153,10 @@ namespace ElnoTix.Sections.EldenRing
         /// <summary>Damage scaling shared by all Elden Ring techniques.</summary>
         internal static float Power(Player p)
         {
-            float gun = Technique.DamageScale((p != null && p.data != null && p.data.weaponHandler != null)
+            float gunScale = Technique.DamageScale((p != null && p.data != null && p.data.weaponHandler != null)
                 ? p.data.weaponHandler.gun : null);
             // Gun scaling and every live buff on the player multiply together.
-            return gun * ElBuffs.DamageMult(p);
+            return gunScale * ElBuffs.DamageMult(p);
         }
 
         internal static Map CurrentMap

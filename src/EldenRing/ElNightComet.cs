@@ -124,12 +124,12 @@ namespace ElnoTix.Sections.EldenRing
                 tr.endColor = new Color(ce.r, ce.g, ce.b, ce.a * a);
                 n++;
             }
-            foreach (LineRenderer lr2 in this.GetComponentsInChildren<LineRenderer>(true))
+            foreach (LineRenderer lr in this.GetComponentsInChildren<LineRenderer>(true))
             {
-                Color cs = lr2.startColor;
-                Color ce = lr2.endColor;
-                lr2.startColor = new Color(cs.r, cs.g, cs.b, cs.a * a);
-                lr2.endColor = new Color(ce.r, ce.g, ce.b, ce.a * a);
+                Color cs = lr.startColor;
+                Color ce = lr.endColor;
+                lr.startColor = new Color(cs.r, cs.g, cs.b, cs.a * a);
+                lr.endColor = new Color(ce.r, ce.g, ce.b, ce.a * a);
                 n++;
             }
             ElLog.First("nightdim", $"Night Comet veiled an enemy bullet on this screen for the first time ({n} renderers faded).");

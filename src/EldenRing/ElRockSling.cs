@@ -49,7 +49,7 @@ namespace ElnoTix.Sections.EldenRing
             ElRockSling.ElRpcRockSling(this.player.playerID, baseId, n, origin.x, origin.y, aim.x, aim.y, dmg);
             if (Players.Networked)
             {
-                NetworkingManager.RPC_Others(typeof(ElRockSling), nameof(ElRockSling.ElRpcRockSling), (object)this.player.playerID, baseId, n, origin.x, origin.y, aim.x, aim.y, dmg);
+                NetworkingManager.RPC_Others(typeof(ElRockSling), nameof(ElRockSling.ElRpcRockSling), this.player.playerID, baseId, n, origin.x, origin.y, aim.x, aim.y, dmg);
             }
             ElLog.First("rock", $"Rock Sling fired for the first time ({n} rocks, {dmg:0} each).");
         }
@@ -82,10 +82,10 @@ namespace ElnoTix.Sections.EldenRing
                 Vector2 dir = new Vector2(aim.x * Mathf.Cos(r) - aim.y * Mathf.Sin(r), aim.x * Mathf.Sin(r) + aim.y * Mathf.Cos(r));
                 // i*7 % 3 cycles 0, 1, 2, giving rock scales of 0.8, 1.05 and 1.3. It is
                 // deterministic, so every client draws the same sizes.
-                float rockScr = 0.8f + (0.25f * (i * 7 % 3));
+                float rockScale = 0.8f + (0.25f * (i * 7 % 3));
                 // Speed also varies by i % 3 (0.92, 0.97, 1.02) so the rocks do not move in
                 // lockstep.
-                ElBolt.SpawnLocal(p, baseId + i, 3, origin, dir * speed * (0.92f + 0.05f * (i % 3)), dmg, rockScr, 0f, 0.03f * i);
+                ElBolt.SpawnLocal(p, baseId + i, ElBolt.Rock, origin, dir * speed * (0.92f + 0.05f * (i % 3)), dmg, rockScale, 0f, 0.03f * i);
             }
             Sfx.Play("el_rock", 0.85f);
             Fx.Ring(origin, 0.3f, 2.2f, ElColors.A(ElColors.Gravity, 0.85f), 0.3f);

@@ -95,7 +95,7 @@ namespace ElnoTix.Sections.EldenRing
             // the shooter.
             Vector2 wave = Technique.Ahead(transform.position, aim, Players.Radius(player) + 0.4f);
             float dmg = Mathf.Max(0f, ElConfig.MoonDamage.Value) * ElNet.Power(player);
-            ElBolt.Fire(player, 0, wave, aim * Mathf.Max(5f, ElConfig.MoonSpeed.Value),
+            ElBolt.Fire(player, ElBolt.Moon, wave, aim * Mathf.Max(5f, ElConfig.MoonSpeed.Value),
                         dmg, Mathf.Max(0.2f, ElConfig.MoonRadius.Value), 1f, 0f);
             ElLog.First("moonveil", string.Format("Moonveil loosed a moonlight wave for the first time ({0:0} damage).", dmg));
         }
