@@ -250,9 +250,9 @@ namespace ElnoTix.Sections.Tenno
             {
                 Player owner = __instance.ownPlayer;
                 if (owner == null) return;
-                var fx = __instance.GetComponent<TnVoidRound>();
+                var voidRound = __instance.GetComponent<TnVoidRound>();
                 bool overload = owner.GetComponent<TnOverload>() != null;
-                if (fx == null && !overload) return;
+                if (voidRound == null && !overload) return;
                 var pv = Photon.Pun.PhotonView.Find(viewID);
                 var target = pv != null ? pv.GetComponent<Player>() : null;
                 if (target == null || target == owner || target.teamID == owner.teamID || target.data == null) return;
@@ -261,7 +261,7 @@ namespace ElnoTix.Sections.Tenno
                 if (wasBlocked || target.data.dead || TnNet.Blocking(target)) return;
                 if (overload) TnOverload.OnHit(owner, target, __instance, hitPoint, outward);
                 // Spent keeps one void round from blasting more than once.
-                if (fx != null && !fx.Spent) { fx.Spent = true; TnVoidBlast.OnHit(owner, target, hitPoint, outward); }
+                if (voidRound != null && !voidRound.Spent) { voidRound.Spent = true; TnVoidBlast.OnHit(owner, target, hitPoint, outward); }
             }
             catch (System.Exception e) { TnLog.Warn("bullethit", "Bullet hit: " + e.Message); }
         }

@@ -92,10 +92,10 @@ namespace ElnoTix.Sections.Tenno
         public static void TnVoidRoundRpc(int playerID, int viewID)
         {
             Player caster = Players.ById(playerID);
-            TnVoidBlast cv = caster != null ? caster.GetComponent<TnVoidBlast>() : null;
+            TnVoidBlast blast = caster != null ? caster.GetComponent<TnVoidBlast>() : null;
             // Remote copies restart their own timer so the orb next to the caster goes out on
             // every screen at once.
-            if (cv != null) cv.readyAt = Time.time + Cooldown(caster);
+            if (blast != null) blast.readyAt = Time.time + Cooldown(caster);
             Sfx.Play("tn_voidshot", 0.6f, 1f, 0f);
             Bullets.Entry e = TnNet.FindBullet(viewID);
             if (e != null && e.Go != null)

@@ -170,17 +170,17 @@ namespace ElnoTix.Sections.TheFinals
             normal = Vector2.zero;
             // Body already inside a map piece: the muzzle is buried in the surface, so that overlap IS the surface (RaycastAll can skip a ray origin sitting inside a collider, which would make the shot fizzle at point-blank range).
             if (Technique.OverlapsTerrain(from, 0.05f)) { point = from; normal = -dir; return true; }
-            bool hitA = Technique.CastTerrainHit(from, dir, range, out Vector2 hp, out Vector2 hn);
+            bool hitTerrain = Technique.CastTerrainHit(from, dir, range, out Vector2 hp, out Vector2 hn);
             RaycastHit2D h;
             // A carvable piece wins unless the plain terrain hit is clearly nearer. The 0.01
             // tolerance favours the carve layer on ties.
-            if (Terrain.TerrainCarve.Raycast(from, dir, range, out h) && (!hitA || h.distance <= Vector2.Distance(from, hp) + 0.01f))
+            if (Terrain.TerrainCarve.Raycast(from, dir, range, out h) && (!hitTerrain || h.distance <= Vector2.Distance(from, hp) + 0.01f))
             {
                 point = h.point;
                 normal = h.normal;
                 return true;
             }
-            if (!hitA) return false;
+            if (!hitTerrain) return false;
             point = hp;
             normal = hn;
             return true;

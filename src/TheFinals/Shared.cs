@@ -231,22 +231,22 @@ namespace ElnoTix.Sections.TheFinals
             bool alive = d != null && !d.dead && d.isPlaying && !d.isStunned && TfNet.Simulated(d) && run.Owner != null && run.Owner.gameObject.activeInHierarchy;
             // Ticks are scaled by the game's time scale, so a slow-motion effect also slows the
             // dash.
-            float ts = Time.fixedDeltaTime * Mathf.Max(0f, TimeHandler.timeScale);
+            float dt = Time.fixedDeltaTime * Mathf.Max(0f, TimeHandler.timeScale);
             if (!alive) { Finish(run, glide: false); return; }
             // Arrival is judged with a tolerance: running out of time within 0.25 units of the end
             // still counts as arrived.
             if (run.Left <= 0.001f || run.TimeLeft <= 0f) { Finish(run, glide: true, arrived: run.Left <= 0.25f); return; }
-            if (ts <= 0f) return; // paused: keep the path, spend no distance
+            if (dt <= 0f) return; // paused: keep the path, spend no distance
             // Final tick covers only the remaining distance.
-            float step = run.Speed * ts > run.Left ? run.Left / ts : run.Speed;
+            float step = run.Speed * dt > run.Left ? run.Left / dt : run.Speed;
             TfNet.VelocityField.SetValue(pv, run.Dir * step);
             Vector2 from = run.Owner.transform.position;
-            try { if (run.OnStep != null) run.OnStep(from, from + run.Dir * step * ts); }
+            try { if (run.OnStep != null) run.OnStep(from, from + run.Dir * step * dt); }
             catch (Exception e) { TfLog.Warn("dashstep:" + run.Tag, run.Tag + " dash step failed: " + e.Message); }
             // Distance is counted as commanded, not as actually moved, so a body blocked by a wall
             // ends when TimeLeft runs out.
-            run.Left -= step * ts;
-            run.TimeLeft -= ts;
+            run.Left -= step * dt;
+            run.TimeLeft -= dt;
             run.Ticks++;
         }
 
@@ -305,10 +305,10 @@ namespace ElnoTix.Sections.TheFinals
             foreach (TfDashRun run in Runs.Values)
             {
                 // The 3s limit bounds any run regardless of speed or time scale.
-                bool any = run.Owner == null || run.Pv == null || !run.Owner.gameObject.activeInHierarchy;
+                bool gone = run.Owner == null || run.Pv == null || !run.Owner.gameObject.activeInHierarchy;
                 bool unhooked = !run.Seen && Time.time - run.StartedAt > 0.5f;
                 if (unhooked) TfLog.Warn("dashstall", "A dash started but PlayerVelocity.FixedUpdate never ticked it: TfDashPatch is not running.");
-                if (any || unhooked || Time.time - run.StartedAt > 3f)
+                if (gone || unhooked || Time.time - run.StartedAt > 3f)
                     (stale ?? (stale = new List<TfDashRun>())).Add(run);
             }
             // Finishing modifies Runs, so runs are gathered into a separate list first.

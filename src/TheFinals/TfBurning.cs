@@ -29,10 +29,10 @@ namespace ElnoTix.Sections.TheFinals
             // True when the previous burn has already run out, or none ever started because until
             // begins at 0. The sound and flash then play only when a fresh burn starts, never on a
             // refresh.
-            var wasBurning = Time.time >= until;
+            var expired = Time.time >= until;
             // Keeps the later end time, so a short refresh never cuts a long burn short.
             until = Mathf.Max(until, Time.time + seconds);
-            if (wasBurning)
+            if (expired)
             {
                 Sfx.Play("tf_burn", 0.6f, Random.Range(0.95f, 1.1f));
                 // No flash at a hidden target; you hear it catch.

@@ -178,8 +178,8 @@ namespace ElnoTix.Sections.TheFinals
             // The body is hidden on other players' clients, and offline. The owner sees the
             // shimmer instead.
             bool offline = Photon.Pun.PhotonNetwork.OfflineMode;
-            bool observer = IsLocal;
-            if (offline || !observer)
+            bool isOwner = IsLocal;
+            if (offline || !isOwner)
             {
                 foreach (Transform root in VisualRoots())
                 {
@@ -191,7 +191,7 @@ namespace ElnoTix.Sections.TheFinals
             }
             // The owner sees the shimmer online; offline the shimmer shows alongside the hidden
             // body.
-            shimmer.enabled = offline || observer;
+            shimmer.enabled = offline || isOwner;
         }
 
         /// <summary>Everything the body draws: the owner, the gun and the unparented parts.</summary>

@@ -76,7 +76,7 @@ namespace ElnoTix.Sections.TheFinals
             // landing, which is ArmTime plus AfterLife, so the fade reaches zero just as it is
             // destroyed.
             if (!carved && t >= ArmTime) Carve(true);
-            if (t >= 1.65f) { Destroy(gameObject); return; }
+            if (t >= ArmTime + AfterLife) { Destroy(gameObject); return; }
             DrawDevice(t);
         }
 

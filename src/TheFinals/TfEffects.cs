@@ -385,9 +385,9 @@ namespace ElnoTix.Sections.TheFinals
             Color dust = new Color(0.62f, 0.58f, 0.54f, 1f);
             for (int i = 0; i < 7; i++)
             {
-                Vector2 th = (-dir + UnityEngine.Random.insideUnitCircle * 0.9f).normalized
+                Vector2 vel = (-dir + UnityEngine.Random.insideUnitCircle * 0.9f).normalized
                              * UnityEngine.Random.Range(4f, 9f) + Vector2.up * 2f;
-                Fx.Drift(Visuals.DotSprite, at + UnityEngine.Random.insideUnitCircle * radius * 0.5f, th,
+                Fx.Drift(Visuals.DotSprite, at + UnityEngine.Random.insideUnitCircle * radius * 0.5f, vel,
                     UnityEngine.Random.Range(0.2f, 0.42f), dust, UnityEngine.Random.Range(0.45f, 0.8f),
                     UnityEngine.Random.Range(-400f, 400f), 16);
             }
@@ -493,11 +493,11 @@ namespace ElnoTix.Sections.TheFinals
         {
             Player p = Players.ById(playerID);
             if (p == null || p.data == null) return;
-            TfRpg me = p.GetComponent<TfRpg>();
-            if (me != null)
+            TfRpg rpg = p.GetComponent<TfRpg>();
+            if (rpg != null)
             {
                 // Keeps the rocket icon in step on the other peers too.
-                me.readyAt = Mathf.Max(me.readyAt, Time.time + Mathf.Max(0.5f, TfConfig.RpgCooldown.Value) - 0.1f);
+                rpg.readyAt = Mathf.Max(rpg.readyAt, Time.time + Mathf.Max(0.5f, TfConfig.RpgCooldown.Value) - 0.1f);
             }
             Vector2 muzzle = new Vector2(x, y);
             Vector2 aim = new Vector2(dx, dy).normalized;

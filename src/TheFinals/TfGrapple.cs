@@ -357,8 +357,8 @@ namespace ElnoTix.Sections.TheFinals
 
             // 2) Walls: reel a far one in. The wall anchors, the yank lands, and the
             //    smash fires on arrival.
-            float arm = terrain ? Vector2.Distance(pos, tip) - (r + 0.3f) : 0f;
-            if (terrain && arm > 0.6f)
+            float reelDist = terrain ? Vector2.Distance(pos, tip) - (r + 0.3f) : 0f;
+            if (terrain && reelDist > 0.6f)
             {
                 readyAt = Time.time + cd;
                 anchor = tip;
@@ -366,9 +366,9 @@ namespace ElnoTix.Sections.TheFinals
                 float speed = Mathf.Max(5f, TfConfig.WcReel.Value);
                 // Target -1 marks a wall reel and -2 marks a miss. Zero and above is an enemy's
                 // playerID. The RPC checks these same values.
-                Send(tip, -1, arm / speed);
-                TfDash.Begin(player, reelDir, arm, speed, 0.6f, CardName, null, _ => Breach());
-                TfLog.First("winch_wall", string.Format("Winch Claw caught a wall {0:0.0} away for the first time.", arm));
+                Send(tip, -1, reelDist / speed);
+                TfDash.Begin(player, reelDir, reelDist, speed, 0.6f, CardName, null, _ => Breach());
+                TfLog.First("winch_wall", string.Format("Winch Claw caught a wall {0:0.0} away for the first time.", reelDist));
                 return;
             }
 
@@ -463,15 +463,15 @@ namespace ElnoTix.Sections.TheFinals
                 // any later value.
                 claw.readyAt = Mathf.Max(claw.readyAt, Time.time + Mathf.Max(0.5f, TfConfig.WcCooldown.Value) - 0.1f);
             }
-            // Only a non-negative ID names an enemy. Walls and misses leave arm null, so the rope
+            // Only a non-negative ID names an enemy. Walls and misses leave victim null, so the rope
             // runs to the fixed point instead.
-            var arm = targetID >= 0 ? Players.ById(targetID) : null;
-            TfRope.Begin(p, new Vector2(x, y), arm, Mathf.Max(0f, seconds), TfColors.Orange, true);
+            var victim = targetID >= 0 ? Players.ById(targetID) : null;
+            TfRope.Begin(p, new Vector2(x, y), victim, Mathf.Max(0f, seconds), TfColors.Orange, true);
             Sfx.Play("tf_claw", 0.85f, UnityEngine.Random.Range(0.95f, 1.05f));
             if (targetID == -1) { Sfx.Play("tf_reel", 0.7f, 0.85f); }
-            if (arm != null)
+            if (victim != null)
             {
-                Fx.Sparks((Vector2)arm.transform.position, Vector2.up, 360f, 12, 4f, 12f,
+                Fx.Sparks((Vector2)victim.transform.position, Vector2.up, 360f, 12, 4f, 12f,
                     TfColors.Orange, 0.35f, 0.12f);
             }
         }
@@ -501,7 +501,7 @@ namespace ElnoTix.Sections.TheFinals
         private Vector2 anchor;
         private float hold;
         private float age;
-        private float outTime = 0.08f;
+        private float outTime = DefaultOut;
         private float releasedAt = -1f;
         private float kAtRelease = 1f;
         private Color color;

@@ -32,7 +32,7 @@ public class TfRocket : MonoBehaviour
 
     private const float Radius = 0.22f;     // collision radius of the shell
     private const float StartSpeed = 14f;   // muzzle exit speed, before the acceleration builds
-    private const float Accel = 0.35f;      // seconds to reach the top speed
+    private const float RampTime = 0.35f;   // seconds to reach the top speed
     private const float Drop = 2.5f;        // the low grav part: downward acceleration while in flight
 
     internal static void Spawn(Player owner, int id, Vector2 from, Vector2 dir)
@@ -98,7 +98,7 @@ public class TfRocket : MonoBehaviour
 
         // Speed ramps linearly from 14 to the top speed over 0.35 s, e.g. with top 30 at age 0.175
         // s it is 22.
-        float speed = Mathf.Lerp(StartSpeed, top, Mathf.Clamp01(age / Accel));
+        float speed = Mathf.Lerp(StartSpeed, top, Mathf.Clamp01(age / RampTime));
         // The fall term grows with age, so at 2 s the shell sinks 5 units per second on top of its
         // heading.
         Vector2 vel = dir * speed + Vector2.down * Drop * age;

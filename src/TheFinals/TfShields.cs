@@ -266,8 +266,7 @@ public class TfBarrier : MonoBehaviour
         float pop = Mathf.Clamp01(age / 0.12f);
         // Alpha fades in over the first 0.12 s and out over the last 0.25 s; the smaller of the
         // two wins.
-        float out_ = Mathf.Clamp01((life - age) / 0.25f);
-        float alpha = Mathf.Min(pop, out_);
+        float alpha = Mathf.Min(pop, Mathf.Clamp01((life - age) / 0.25f));
 
         // A mesh wall always shows; only the dome hides along with a hidden bearer.
         bool visible = BodyVisibility.Visible(owner) || !dome;   // dome rides the visibility cloak
