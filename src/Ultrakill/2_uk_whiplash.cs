@@ -122,7 +122,7 @@ namespace ElnoTix.Sections.Ultrakill
             // pulls are applied once, then mirrored by the RPC below.
             if (owner == null) return;
 
-            if (kind == 1 && foe != null && foe.data != null && foe.data.healthHandler != null)
+            if (kind == CatchFoe && foe != null && foe.data != null && foe.data.healthHandler != null)
             {
                 Gun g = owner.data.weaponHandler != null ? owner.data.weaponHandler.gun : null;
                 // Damage is the config value floored at 0, times the gun's DamageScale; with
@@ -138,7 +138,7 @@ namespace ElnoTix.Sections.Ultrakill
                 UkNet.Pull(foe, owner.transform.position, UkCfg.WhPullSpeed.Value, UkCfg.WhPullTime.Value);
                 UkLog.Once("whip_foe", "Whiplash hooked a foe for the first time (" + dmg.ToString("0") + " damage, dragged).");
             }
-            else if (kind == 2)
+            else if (kind == CatchWall)
             {
                 // A wall or ground catch moves the owner, not the hook, toward the contact point.
                 UkMover.For(owner).BeginPull(at, UkCfg.WhSelfSpeed.Value, 1.2f, UkCfg.WhSelfTime.Value, "Whiplash pull");
@@ -163,12 +163,12 @@ namespace ElnoTix.Sections.Ultrakill
             if (h != null) h.Attach(kind, Players.ById(foeId), new Vector2(x, y));
             // kind 0 still reaches Attach above so the hook switches to Retract; it only skips the
             // flash and sound.
-            if (kind == 0) return; // A whiff is just the retract.
+            if (kind == CatchMiss) return; // A whiff is just the retract.
 
             Vector2 at = new Vector2(x, y);
             Fx.Flash(at, 1.6f, UkColors.A(UkColors.Green, 0.85f), 0.14f);
             Fx.Sparks(at, Vector2.up, 360f, 8, 4f, 10f, UkColors.Green, 0.25f, 0.1f);
-            Sfx.Play("uk_hook", 0.85f, kind == 1 ? 1.05f : 0.9f, 0f);
+            Sfx.Play("uk_hook", 0.85f, kind == CatchFoe ? 1.05f : 0.9f, 0f);
         }
     }
 
@@ -233,15 +233,15 @@ namespace ElnoTix.Sections.Ultrakill
         /// <summary>kind: 0 = missed (retract), 1 = foe, 2 = wall or ground.</summary>
         internal void Attach(int kind, Player caught, Vector2 at)
         {
-            if (kind == 0) { state = State.Retract; return; }
+            if (kind == UkWhiplash.CatchMiss) { state = State.Retract; return; }
 
             head = at;
-            foe = kind == 1 ? caught : null;
+            foe = kind == UkWhiplash.CatchFoe ? caught : null;
             state = State.Attached;
             // Both hold times are clamped to 0.1 to 1.5 s, whatever the config says, so the line
             // never hangs on for long.
-            timer = kind == 1 ? Mathf.Clamp(UkCfg.WhPullTime.Value, 0.1f, 1.5f)
-                              : Mathf.Clamp(UkCfg.WhSelfTime.Value, 0.1f, 1.5f);
+            timer = kind == UkWhiplash.CatchFoe ? Mathf.Clamp(UkCfg.WhPullTime.Value, 0.1f, 1.5f)
+                                                : Mathf.Clamp(UkCfg.WhSelfTime.Value, 0.1f, 1.5f);
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace ElnoTix.Sections.Ultrakill
                 foreach (Player foe in UkAim.Enemies(owner))
                     if (Core.Bullets.DistanceToSegment(foe.transform.position, head, next)
                         <= Players.Radius(foe) + 0.35f)
-                    { UkWhiplash.Caught(owner, 1, foe, foe.transform.position); return; }
+                    { UkWhiplash.Caught(owner, UkWhiplash.CatchFoe, foe, foe.transform.position); return; }
             }
 
             // Walls and ground end the throw here — the head stops where it hits.
@@ -309,7 +309,7 @@ namespace ElnoTix.Sections.Ultrakill
             if (Technique.CastTerrainHit(head, dir, step, out hit, out norm))
             {
                 head = hit;
-                if (isOwner) UkWhiplash.Caught(owner, 2, null, hit);
+                if (isOwner) UkWhiplash.Caught(owner, UkWhiplash.CatchWall, null, hit);
                 else { state = State.Wait; timer = 0.35f; }
                 return;
             }
@@ -320,7 +320,7 @@ namespace ElnoTix.Sections.Ultrakill
             // range.
             if (traveled >= range)
             {
-                if (isOwner) UkWhiplash.Caught(owner, 0, null, head);
+                if (isOwner) UkWhiplash.Caught(owner, UkWhiplash.CatchMiss, null, head);
                 else { state = State.Wait; timer = 0.3f; }
             }
         }

@@ -109,7 +109,7 @@ namespace ElnoTix.Sections.Ultrakill
             // Pulse rate climbs from 10 to 40 rad/s as the fuse runs out; glow scale swings
             // between 1.2 and 2.0.
             float pulse = 1f + 0.25f * Mathf.Sin(age * (10f + 30f * life01));
-            sr.transform.localScale = new Vector3(0.7f, 0.7f, 1f) * 1f;
+            sr.transform.localScale = new Vector3(0.7f, 0.7f, 1f);
             sr.transform.rotation = Quaternion.Euler(0f, 0f, -age * 400f);
             glow.transform.localScale = new Vector3(1.6f * pulse, 1.6f * pulse, 1f);
 

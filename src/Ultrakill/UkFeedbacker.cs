@@ -88,12 +88,12 @@ namespace ElnoTix.Sections.Ultrakill
             // this removes it.
             UkAim.EraseRemoteCopy(at, 2.5f, e => Bullets.IsEnemyOf(e, parrier), UkColors.A(UkColors.Blue, 0.8f));
 
-            Vector2 from = shooter != null ? (Vector2)shooter.transform.position - at
-                                           : at - (Vector2)parrier.transform.position;
+            Vector2 backDir = shooter != null ? (Vector2)shooter.transform.position - at
+                                              : at - (Vector2)parrier.transform.position;
             // When the direction has almost no length, the bolt flies up instead of in an
             // undefined direction.
-            if (from.sqrMagnitude < 0.0001f) { from = Vector2.up; }
-            UkBolt.Spawn(parrier, at, from, UkCfg.FbSpeed.Value, damage, UkColors.Blue, 0.24f, shooter, UkCfg.FbTurn.Value);
+            if (backDir.sqrMagnitude < 0.0001f) { backDir = Vector2.up; }
+            UkBolt.Spawn(parrier, at, backDir, UkCfg.FbSpeed.Value, damage, UkColors.Blue, 0.24f, shooter, UkCfg.FbTurn.Value);
 
             float heal = Mathf.Max(0f, UkCfg.FbHeal.Value);
             // A failing heal is only logged, so the bolt and effects still go ahead.
@@ -103,8 +103,8 @@ namespace ElnoTix.Sections.Ultrakill
             Fx.Flash(at, 3f, UkColors.A(Color.white, 0.95f), 0.12f);
             Fx.Ring(at, 0.4f, 3.6f, UkColors.A(UkColors.Blue, 0.9f), 0.30f);
             Fx.Star(at, 2.4f, UkColors.Hot, 0.25f);
-            Fx.Sparks(at, from, 90f, 12, 8f, 20f, UkColors.Blue, 0.30f, 0.12f);
-            Fx.Shake(from.normalized * 0.8f);
+            Fx.Sparks(at, backDir, 90f, 12, 8f, 20f, UkColors.Blue, 0.30f, 0.12f);
+            Fx.Shake(backDir.normalized * 0.8f);
             Sfx.Play("uk_parry", 0.9f, Random.Range(0.97f, 1.05f));
             UkLog.Once("parry", $"Feedbacker parried a bullet for the first time ({damage:0} back, +{heal:0} health).");
         }

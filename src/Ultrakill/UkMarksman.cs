@@ -209,14 +209,14 @@ namespace ElnoTix.Sections.Ultrakill
             // The sweep reaches back 1.3 frames of travel so a fast bullet can't jump over a coin
             // between two frames. The 0.005 floor keeps the segment from collapsing on a zero
             // deltaTime.
-            float dt = Mathf.Max(0.005f, Time.deltaTime) * 1.3f;
+            float back = Mathf.Max(0.005f, Time.deltaTime) * 1.3f;
             Hits.Clear();
             foreach (var e in ElnoTix.Core.Bullets.AllNoCopy())
             {
                 if (e.Go == null || e.Move == null || e.Owner != owner) continue;
                 if (!UkAim.ShooterDecides(e)) continue;
                 Vector2 now = e.Go.transform.position;
-                Vector2 prev = now - (Vector2)e.Move.velocity * dt;
+                Vector2 prev = now - (Vector2)e.Move.velocity * back;
                 for (int i = 0; i < coins.Count; i++)
                 {
                     var c = coins[i];

@@ -125,9 +125,9 @@ namespace ElnoTix.Sections.Ultrakill
                 if (left <= 0.001f) { Glide(pv); return; }
                 // The last tick slows so the dash lands on its distance: 0.2 left at 50 speed and
                 // 0.02 s gives 10.
-                float now = (speed * step > left) ? (left / step) : speed;
-                UkNet.VelocityField.SetValue(pv, dir * now);
-                left -= now * step;
+                float dashSpeed = (speed * step > left) ? (left / step) : speed;
+                UkNet.VelocityField.SetValue(pv, dir * dashSpeed);
+                left -= dashSpeed * step;
                 return;
             }
 
@@ -137,8 +137,8 @@ namespace ElnoTix.Sections.Ultrakill
             dir = delta / dist;
             // Speed falls near the anchor to aim halfway into the stop radius rather than
             // overshoot it.
-            float now2 = Mathf.Min(speed, (dist - stopDist * 0.5f) / step);
-            UkNet.VelocityField.SetValue(pv, dir * now2);
+            float pullSpeed = Mathf.Min(speed, (dist - stopDist * 0.5f) / step);
+            UkNet.VelocityField.SetValue(pv, dir * pullSpeed);
         }
 
         private void Glide(PlayerVelocity pv)

@@ -119,9 +119,9 @@ namespace ElnoTix.Sections.Ultrakill
             bool combo = Mathf.Abs(d.x) >= 0.5f && d.y <= -0.5f;       // diagonal down
             // This is edge detection. A dash fires only on the frame the diagonal-down input
             // starts, so holding the stick does not chain dashes as charges come back.
-            bool dir = combo && !wasCombo;                             // ONE dash per PRESS
+            bool pressed = combo && !wasCombo;                         // ONE dash per PRESS
             wasCombo = combo;
-            if (!dir || charges < 1f || !Alive || data.isStunned || data.input.stunnedInput || UkMover.IsMoving(player)) return;
+            if (!pressed || charges < 1f || !Alive || data.isStunned || data.input.stunnedInput || UkMover.IsMoving(player)) return;
             // The dash is always horizontal. Only the sign of the stick's x is used, so any
             // diagonal-down angle gives the same distance.
             Vector2 dirn = new Vector2(Mathf.Sign(d.x), 0f);
@@ -199,7 +199,7 @@ namespace ElnoTix.Sections.Ultrakill
             int MAX = MaxCharges;
             // The bars are drawn only while at least one charge is missing and the body is
             // visible. They hide again once the charges are within 0.01 of the cap.
-            bool full = show && charges < MAX - 0.01f;
+            bool showBars = show && charges < MAX - 0.01f;
             while (bars.Count < MAX) bars.Add(Fx.MakeSprite("GV_UkStamina", Fx.BeamSprite, Color.clear, 15));
             float ks = UkAim.Scale(player);
             float w = 0.42f * ks;
@@ -210,7 +210,7 @@ namespace ElnoTix.Sections.Ultrakill
                 SpriteRenderer b = bars[i];
                 // The i < MAX check hides leftover bars if MaxCharges was lowered after more bars
                 // had been created.
-                b.enabled = full && i < MAX;
+                b.enabled = showBars && i < MAX;
                 if (!b.enabled) continue;
                 // Each bar shows its own slice of the charge total. With charges 1.6 and three
                 // bars, the fills are 1, 0.6 and 0.
@@ -323,12 +323,12 @@ namespace ElnoTix.Sections.Ultrakill
                 Vector2 seg = (b - a).sqrMagnitude > 0.0001f ? (b - a).normalized : aim;
                 // Damage grows geometrically per leg. With mult 2, the legs deal ×1, ×2 and ×4.
                 // Without Ricoshot every leg deals ×1.
-                float mult2 = ricoshot ? Mathf.Pow(mult, s) : 1f;   // damage grows per leg after a coin
+                float legMult = ricoshot ? Mathf.Pow(mult, s) : 1f;   // damage grows per leg after a coin
                 foreach (Player q in UkAim.Enemies(player))
                 {
                     if (hit.Contains(q.playerID) || Bullets.DistanceToSegment((Vector2)q.transform.position, a, b) > width * 0.5f + Util.Players.Radius(q)) continue;
                     hit.Add(q.playerID);
-                    HitPlayer(q, seg, dmg * mult2, 0f, 0.25f);
+                    HitPlayer(q, seg, dmg * legMult, 0f, 0.25f);
                     UkNet.Launch(q, seg * Mathf.Max(0f, UkCfg.RcLaunch.Value) + Vector2.up * 4f, 0.3f);
                 }
             }
@@ -384,10 +384,10 @@ namespace ElnoTix.Sections.Ultrakill
         {
             Player p = Util.Players.ById(playerID);
             if (p == null || p.data == null) return;
-            UkRailcannon snd = p.GetComponent<UkRailcannon>();
+            UkRailcannon rail = p.GetComponent<UkRailcannon>();
             // Remote copies reset their own cooldown so the ready sparks match the shooter's. The
             // local copy already set readyAt in OnShoot.
-            if (snd != null && !Util.Players.IsLocal(p.data)) snd.readyAt = Time.time + Cooldown(p);   // mirror the cooldown
+            if (rail != null && !Util.Players.IsLocal(p.data)) rail.readyAt = Time.time + Cooldown(p);   // mirror the cooldown
             // 1) pop the coins the rail hit
             foreach (string part in (idCsv ?? "").Split(','))
             {

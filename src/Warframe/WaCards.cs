@@ -303,8 +303,8 @@ namespace ElnoTix.Sections.Warframe
                 if (!IsLocal || !Alive || boundGun == null || Time.time < windowUntil) return;
                 // A single trigger pull can spawn several bullets on burst guns;
                 // keep the window open through the burst so one trigger pull counts once.
-                float spread = Mathf.Max(0, boundGun.bursts - 1) * Mathf.Max(0f, boundGun.timeBetweenBullets);
-                windowUntil = Time.time + 0.08f + spread;
+                float burstTime = Mathf.Max(0, boundGun.bursts - 1) * Mathf.Max(0f, boundGun.timeBetweenBullets);
+                windowUntil = Time.time + 0.08f + burstTime;
                 shots++;
                 // Throws happen on every Nth counted shot. N is at least 1, so a zero config fires
                 // every shot.

@@ -157,24 +157,24 @@ namespace ElnoTix.Sections.Warframe
             MpRadius = c.Bind(m, "DetonationRadius", 3.5f, "Burst radius.");
             MpMaxCopies = c.Bind(m, "MaxCopiesCounted", 4, "Copies past this add nothing more.");
 
-            const string s = "WARFRAME - Bladestorm";
-            BsCost = c.Bind(s, "EnergyCost", 25f, "Energy per Bladestorm.");
-            BsCooldown = c.Bind(s, "Cooldown", 4f, "Seconds between Bladestorms.");
+            const string bs = "WARFRAME - Bladestorm";
+            BsCost = c.Bind(bs, "EnergyCost", 25f, "Energy per Bladestorm.");
+            BsCooldown = c.Bind(bs, "Cooldown", 4f, "Seconds between Bladestorms.");
             // This is one strike plus one per mark, so with MaxMarks 3 a single enemy takes up to
             // 4 * 26 = 104.
-            BsDamage = c.Bind(s, "StrikeDamage", 26f, "Damage per teleport strike (one strike plus one per mark).");
-            BsMarkSeconds = c.Bind(s, "MarkSeconds", 6f, "Marks fade after this long without a new one.");
-            BsMaxMarks = c.Bind(s, "MaxMarks", 3, "Most marks one enemy can carry.");
-            BsRange = c.Bind(s, "Range", 30f, "Furthest marked enemy Bladestorm reaches.");
-            BsGap = c.Bind(s, "SecondsBetweenStrikes", 0.12f, "Pause between strikes.");
+            BsDamage = c.Bind(bs, "StrikeDamage", 26f, "Damage per teleport strike (one strike plus one per mark).");
+            BsMarkSeconds = c.Bind(bs, "MarkSeconds", 6f, "Marks fade after this long without a new one.");
+            BsMaxMarks = c.Bind(bs, "MaxMarks", 3, "Most marks one enemy can carry.");
+            BsRange = c.Bind(bs, "Range", 30f, "Furthest marked enemy Bladestorm reaches.");
+            BsGap = c.Bind(bs, "SecondsBetweenStrikes", 0.12f, "Pause between strikes.");
 
-            const string w = "WARFRAME - Switch Teleport";
-            StCost = c.Bind(w, "EnergyCost", 25f, "Energy per switch.");
-            StCooldown = c.Bind(w, "Cooldown", 3.5f, "Seconds between switches.");
-            StRange = c.Bind(w, "Range", 28f, "Furthest enemy you can switch with.");
-            StWindow = c.Bind(w, "DoubleTapWindow", 0.3f, "Two block presses within this many seconds = switch.");
-            StEmpowerSeconds = c.Bind(w, "EmpoweredShotSeconds", 2.5f, "After a switch your next shot within this time is empowered.");
-            StEmpowerDamage = c.Bind(w, "EmpoweredShotDamage", 1.5f, "Damage multiplier of the empowered shot.");
+            const string st = "WARFRAME - Switch Teleport";
+            StCost = c.Bind(st, "EnergyCost", 25f, "Energy per switch.");
+            StCooldown = c.Bind(st, "Cooldown", 3.5f, "Seconds between switches.");
+            StRange = c.Bind(st, "Range", 28f, "Furthest enemy you can switch with.");
+            StWindow = c.Bind(st, "DoubleTapWindow", 0.3f, "Two block presses within this many seconds = switch.");
+            StEmpowerSeconds = c.Bind(st, "EmpoweredShotSeconds", 2.5f, "After a switch your next shot within this time is empowered.");
+            StEmpowerDamage = c.Bind(st, "EmpoweredShotDamage", 1.5f, "Damage multiplier of the empowered shot.");
 
             const string p = "WARFRAME - Peacemaker";
             // Keep this threshold at or above EnergyCost, or the Peacemakers could be drawn with
@@ -229,38 +229,38 @@ namespace ElnoTix.Sections.Warframe
             AdRadius = c.Bind(ad, "BlastRadius", 3.5f, "Blast radius when it hits.");
             AdSplash = c.Bind(ad, "SplashShare", 0.5f, "Share of the orb's damage dealt to enemies in the blast it didn't hit directly.");
 
-            const string o = "WARFRAME - Fireball Frenzy";
+            const string ff = "WARFRAME - Fireball Frenzy";
             // With the defaults, a 55 damage hit burns for about 19.25 spread over 3 seconds.
-            FfShare = c.Bind(o, "BurnShare", 0.35f, "Bullet hits burn for this share of their damage over the burn time.");
-            FfSeconds = c.Bind(o, "BurnSeconds", 3f, "Burn length.");
-            FfPerCopy = c.Bind(o, "BurnPerExtraCopy", 0.5f, "Each extra copy adds this share of burn damage.");
-            FfMaxCopies = c.Bind(o, "MaxCopiesCounted", 3, "Copies past this add nothing more.");
-            FfGap = c.Bind(o, "SecondsBetweenBurns", 0.5f, "At most one new burn per enemy per this many seconds.");
+            FfShare = c.Bind(ff, "BurnShare", 0.35f, "Bullet hits burn for this share of their damage over the burn time.");
+            FfSeconds = c.Bind(ff, "BurnSeconds", 3f, "Burn length.");
+            FfPerCopy = c.Bind(ff, "BurnPerExtraCopy", 0.5f, "Each extra copy adds this share of burn damage.");
+            FfMaxCopies = c.Bind(ff, "MaxCopiesCounted", 3, "Copies past this add nothing more.");
+            FfGap = c.Bind(ff, "SecondsBetweenBurns", 0.5f, "At most one new burn per enemy per this many seconds.");
 
-            const string x = "WARFRAME - Iron Shrapnel";
-            ShDamage = c.Bind(x, "Damage", 30f, "Shrapnel burst damage when Iron Skin breaks or fades.");
-            ShAbsorbed = c.Bind(x, "AbsorbedShare", 0.5f, "Plus this share of the damage the armour absorbed.");
-            ShRadius = c.Bind(x, "Radius", 7f, "Burst radius (damage falls off to half at the edge).");
-            ShLaunch = c.Bind(x, "Launch", 16f, "Speed enemies are thrown outward.");
+            const string sh = "WARFRAME - Iron Shrapnel";
+            ShDamage = c.Bind(sh, "Damage", 30f, "Shrapnel burst damage when Iron Skin breaks or fades.");
+            ShAbsorbed = c.Bind(sh, "AbsorbedShare", 0.5f, "Plus this share of the damage the armour absorbed.");
+            ShRadius = c.Bind(sh, "Radius", 7f, "Burst radius (damage falls off to half at the edge).");
+            ShLaunch = c.Bind(sh, "Launch", 16f, "Speed enemies are thrown outward.");
 
-            const string h = "WARFRAME - Chilling Globe";
-            CgFreeze = c.Bind(h, "FreezeSeconds", 1.1f, "Enemies inside the globe freeze solid this long (once per globe).");
-            CgRadius = c.Bind(h, "RadiusBonus", 0.25f, "Globes grow by this share.");
+            const string cg = "WARFRAME - Chilling Globe";
+            CgFreeze = c.Bind(cg, "FreezeSeconds", 1.1f, "Enemies inside the globe freeze solid this long (once per globe).");
+            CgRadius = c.Bind(cg, "RadiusBonus", 0.25f, "Globes grow by this share.");
 
-            const string l = "WARFRAME - Fatal Teleport";
-            FtCost = c.Bind(l, "EnergyCost", 30f, "Energy per Fatal Teleport.");
-            FtCooldown = c.Bind(l, "Cooldown", 4f, "Seconds between Fatal Teleports.");
+            const string ft = "WARFRAME - Fatal Teleport";
+            FtCost = c.Bind(ft, "EnergyCost", 30f, "Energy per Fatal Teleport.");
+            FtCooldown = c.Bind(ft, "Cooldown", 4f, "Seconds between Fatal Teleports.");
             // This multiplies the Bladestorm StrikeDamage, so the default strike is 26 * 1.5 = 39.
-            FtDamage = c.Bind(l, "StrikeDamageMultiplier", 1.5f, "Strike damage compared to Bladestorm.");
-            FtRange = c.Bind(l, "Range", 30f, "Furthest enemy you can reach.");
+            FtDamage = c.Bind(ft, "StrikeDamageMultiplier", 1.5f, "Strike damage compared to Bladestorm.");
+            FtRange = c.Bind(ft, "Range", 30f, "Furthest enemy you can reach.");
 
-            const string u = "WARFRAME - Chromatic Blade";
+            const string cb = "WARFRAME - Chromatic Blade";
             // This multiplies the Exalted Blade WaveDamage, so the default wave is 32 * 1.3 =
             // 41.6.
-            CbWave = c.Bind(u, "WaveDamageMultiplier", 1.3f, "Fire wave damage compared to the Exalted Blade wave.");
-            CbFireballs = c.Bind(u, "FireballsPerSwing", 3, "World on Fire fireballs hurled with every swing.");
-            CbBurnShare = c.Bind(u, "BurnShare", 0.4f, "Fire wave hits burn for this share of their damage.");
-            CbBurnSeconds = c.Bind(u, "BurnSeconds", 2.5f, "Burn length.");
+            CbWave = c.Bind(cb, "WaveDamageMultiplier", 1.3f, "Fire wave damage compared to the Exalted Blade wave.");
+            CbFireballs = c.Bind(cb, "FireballsPerSwing", 3, "World on Fire fireballs hurled with every swing.");
+            CbBurnShare = c.Bind(cb, "BurnShare", 0.4f, "Fire wave hits burn for this share of their damage.");
+            CbBurnSeconds = c.Bind(cb, "BurnSeconds", 2.5f, "Burn length.");
 
             const string r = "WARFRAME - Riot Shield";
             RsExtraSeconds = c.Bind(r, "ExtraPeacemakerSeconds", 1f, "Peacemaker lasts this much longer.");

@@ -284,7 +284,7 @@ namespace ElnoTix.Sections.Warframe
         internal static void ClearAll() { Skins.Clear(); }
     }
 
-    /// <summary>Per-player token. The damage hook lives in WaStats.</summary>
+    /// <summary>Per-player token. The damage hook lives in WaArmorPatch.</summary>
     public class WaIronSkinEffect : Technique, IWaUser
     {
         internal float readyAt;
@@ -336,8 +336,8 @@ namespace ElnoTix.Sections.Warframe
             readyAt = Time.time + Mathf.Max(0.5f, WaCfg.IsCooldown.Value);
             // Extra copies add IsPoolPerCopy each. For example, 3 copies with 0.25 per copy give
             // pool times 1.5.
-            int extra = Copies.Capped<WaIronSkinEffect>(player, WaCfg.IsMaxCopies.Value);
-            float pool = Mathf.Max(1f, WaCfg.IsPool.Value) * (1f + Mathf.Max(0f, WaCfg.IsPoolPerCopy.Value) * (extra - 1));
+            int copies = Copies.Capped<WaIronSkinEffect>(player, WaCfg.IsMaxCopies.Value);
+            float pool = Mathf.Max(1f, WaCfg.IsPool.Value) * (1f + Mathf.Max(0f, WaCfg.IsPoolPerCopy.Value) * (copies - 1));
             float seconds = Mathf.Max(0.5f, WaCfg.IsSeconds.Value);
             // The cast is applied locally first, then sent to the others, so every client holds
             // the same skin.
@@ -429,11 +429,11 @@ namespace ElnoTix.Sections.Warframe
             // Recasting while plates exist only restarts their spin rather than adding a second
             // set.
             if (old != null) { old.age = 0f; return; }
-            var go = p.gameObject.AddComponent<WaIronPlates>();
-            go.player = p;
-            go.sheen = go.sprites.Add("IronSheen", WaFx.Glow, WaColors.A(WaColors.Iron, 0.4f), 12);
+            var ironPlates = p.gameObject.AddComponent<WaIronPlates>();
+            ironPlates.player = p;
+            ironPlates.sheen = ironPlates.sprites.Add("IronSheen", WaFx.Glow, WaColors.A(WaColors.Iron, 0.4f), 12);
             for (int i = 0; i < Count; i++)
-                go.plates[i] = go.sprites.Add("IronPlate", WaFx.Plate, WaColors.Iron, 18);
+                ironPlates.plates[i] = ironPlates.sprites.Add("IronPlate", WaFx.Plate, WaColors.Iron, 18);
         }
 
         private void Update()
@@ -466,18 +466,18 @@ namespace ElnoTix.Sections.Warframe
             {
                 float a = (spin + i * 360f / Count) * Mathf.Deg2Rad;
                 float orbit = 0.78f * scale * (1f + 0.04f * Mathf.Sin(age * 7f + i));
-                var s2 = plates[i];
-                s2.transform.position = new Vector3(center.x + Mathf.Cos(a) * orbit, center.y + Mathf.Sin(a) * orbit, 0f);
-                s2.transform.rotation = Quaternion.Euler(0f, 0f, a * Mathf.Rad2Deg + 90f);
+                var plate = plates[i];
+                plate.transform.position = new Vector3(center.x + Mathf.Cos(a) * orbit, center.y + Mathf.Sin(a) * orbit, 0f);
+                plate.transform.rotation = Quaternion.Euler(0f, 0f, a * Mathf.Rad2Deg + 90f);
                 float size = 0.42f * scale;
-                s2.transform.localScale = new Vector3(size, size, 1f);
+                plate.transform.localScale = new Vector3(size, size, 1f);
                 // Plates dim one by one as the pool drains. At 50%, the first three stay bright.
                 bool intact = i < Mathf.CeilToInt(frac * Count);
-                s2.color = WaColors.A(Color.Lerp(WaColors.Iron, WaColors.PaleGold, 0.3f + 0.3f * Mathf.Sin(age * 6f + i)), intact ? 1f : 0.15f);
+                plate.color = WaColors.A(Color.Lerp(WaColors.Iron, WaColors.PaleGold, 0.3f + 0.3f * Mathf.Sin(age * 6f + i)), intact ? 1f : 0.15f);
             }
             sheen.transform.position = new Vector3(center.x, center.y, 0f);
-            float s3 = 2.3f * scale * (1f + 0.05f * Mathf.Sin(age * 5f));
-            sheen.transform.localScale = new Vector3(s3, s3, 1f);
+            float sheenSize = 2.3f * scale * (1f + 0.05f * Mathf.Sin(age * 5f));
+            sheen.transform.localScale = new Vector3(sheenSize, sheenSize, 1f);
             sheen.color = WaColors.A(WaColors.Iron, 0.18f + 0.22f * frac);
         }
 

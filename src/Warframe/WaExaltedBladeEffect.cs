@@ -97,14 +97,14 @@ namespace ElnoTix.Sections.Warframe
             readyAt = Time.time + Mathf.Max(0.2f, WaCfg.EbCooldown.Value);
             bool fire = GetComponent<WaChromaticBladeEffect>() != null;
             Vector2 aim = AimOwner();
-            Vector2 offset = Technique.Ahead(transform.position, aim, 0.5f);
+            Vector2 origin = Technique.Ahead(transform.position, aim, 0.5f);
             // Run locally first, then sent to the others; the RPC sets the cooldown too, so remote
             // copies stay in step.
-            WaExaltedSwing(player.playerID, offset.x, offset.y, aim.x, aim.y, fire);
+            WaExaltedSwing(player.playerID, origin.x, origin.y, aim.x, aim.y, fire);
             if (Players.Networked)
             {
                 NetworkingManager.RPC_Others(typeof(WaExaltedBladeEffect), nameof(WaExaltedSwing),
-                    player.playerID, offset.x, offset.y, aim.x, aim.y, fire);
+                    player.playerID, origin.x, origin.y, aim.x, aim.y, fire);
             }
             // Damage and launch are applied only here, on the owner; the RPC carries only visuals,
             // sound and the wave.
@@ -331,7 +331,7 @@ namespace ElnoTix.Sections.Warframe
                 aim = Vector2.right;
             }
             aim.Normalize();
-            Vector2 offset = new Vector2(ox, oy);
+            Vector2 origin = new Vector2(ox, oy);
             Color hot = fire ? WaColors.Flame : WaColors.White;
             Color edge = fire ? WaColors.Ember : WaColors.Azure;
             float mag = WaAim.Scale(p);
@@ -341,11 +341,11 @@ namespace ElnoTix.Sections.Warframe
             if (BodyVisibility.Visible(p))
             {
                 WaFx.Slash(p.transform.position, aim, Mathf.Max(0.5f, WaCfg.EbSlashRadius.Value) * mag, SlashArc, hot, edge, 0.18f);
-                Fx.Flash(offset, 2.2f * mag, WaColors.A(edge, 0.8f), 0.15f);
+                Fx.Flash(origin, 2.2f * mag, WaColors.A(edge, 0.8f), 0.15f);
             }
             Sfx.Play("wa_exalted", 0.85f, UnityEngine.Random.Range(0.95f, 1.06f));
             // The wave is spawned on every client, including the owner through the direct call.
-            WaWave.Spawn(p, offset, aim, fire);
+            WaWave.Spawn(p, origin, aim, fire);
         }
 
         [UnboundRPC]

@@ -86,11 +86,11 @@ namespace ElnoTix.Sections.Warframe
             }
             // The burst and sound play only when the count rises; a refresh at the same or lower
             // count stays silent.
-            bool firstMark = !Marks.TryGetValue(targetID, out Mark existing) || existing.Count < count;
+            bool countRose = !Marks.TryGetValue(targetID, out Mark existing) || existing.Count < count;
             Marks[targetID] = new Mark { Owner = ownerID, Count = count, Until = Time.time + seconds };
             // Everyone sees the tags; re-applied RPCs just refresh the count and expiry.
             (target.GetComponent<WaMarkFx>() ?? target.gameObject.AddComponent<WaMarkFx>()).Init(target);
-            if (firstMark && BodyVisibility.Visible(target))
+            if (countRose && BodyVisibility.Visible(target))
             {
                 Fx.Star(target.transform.position + Vector3.up * 1.1f, 1.0f, WaColors.Mark, 0.2f);
                 // Pitch climbs with the count: 1 mark gives 1.0, 3 marks give 1.2.

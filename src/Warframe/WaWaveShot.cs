@@ -182,8 +182,8 @@ namespace ElnoTix.Sections.Warframe
             }
             try
             {
-                WaWaveShot ball = __instance.GetComponent<WaWaveShot>();
-                if (ball == null || !ball.Fire)
+                WaWaveShot wave = __instance.GetComponent<WaWaveShot>();
+                if (wave == null || !wave.Fire)
                 {
                     return;
                 }
