@@ -24,7 +24,7 @@ namespace ElnoTix.Sections.Blasphemous
         }
     }
 
-    // "Mea Culpa, Mea Culpa, Mea Culpa. Ora pro nobis peccatoribus." — Beat 3 / Blood-forged Shot: a primed round reads
+    // "Mea Culpa, Mea Culpa, Mea Culpa. Ora pro nobis peccatoribus." — Blood-forged Shot: a primed round reads
     // at a glance — a pulsing crimson glow around the bullet and a trail of crimson sparks. The same sprites on every
     // client.
     public class BlBloodBullet : BlBulletFx

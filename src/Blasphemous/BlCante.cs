@@ -24,7 +24,7 @@ namespace ElnoTix.Sections.Blasphemous
         /// <summary>
         /// Regrow times are per slot; a slot whose time has passed holds a ready thorn.
         /// </summary>
-        private readonly float[] regrowAt = new float[6];
+        private readonly float[] regrowAt = new float[MaxSlots];
         private readonly UnityEngine.SpriteRenderer[] orbit = new SpriteRenderer[MaxSlots];
 
         internal int Slots
@@ -250,8 +250,7 @@ namespace ElnoTix.Sections.Blasphemous
                 float dmg = Mathf.Max(0f, BlConfig.CanteDamage.Value) * Technique.DamageScale(sharedGun);
                 if (BlNet.Deal(owner, target, vel, dmg, 6f, true)) BlLog.Once("cantehit", "A Cante Jondo thorn struck a foe.");
             }
-            // Here Life (0.9) serves as the flash alpha.
-            Fx.Flash(pos, 1.2f, BlColors.A(BlColors.Crimson, Life), 0.12f);
+            Fx.Flash(pos, 1.2f, BlColors.A(BlColors.Crimson, 0.9f), 0.12f);
             Fx.Sparks(pos, vel, 70f, 8, 4f, 10f, BlColors.Crimson, 0.25f, 0.12f);
             Destroy(gameObject);
         }

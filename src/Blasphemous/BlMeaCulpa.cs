@@ -339,8 +339,8 @@ namespace ElnoTix.Sections.Blasphemous
         /// </summary>
         static void HideHeld(Player p, float seconds)
         {
-            var gun = p ? p.GetComponent<BlMeaCulpa>() : null;
-            if (gun != null) gun.heldHiddenUntil = Time.time + seconds;
+            var sword = p ? p.GetComponent<BlMeaCulpa>() : null;
+            if (sword != null) sword.heldHiddenUntil = Time.time + seconds;
         }
 
         [UnboundRPC]
@@ -468,7 +468,7 @@ namespace ElnoTix.Sections.Blasphemous
             Sprite arc = Fx.Sprite("bl_slash", 0.5f, 0.5f);
             Sprite bladeSprite = Fx.Sprite("bl_sword", 0.08f, 0.5f);
             glow = BlFx.Make("SwingGlow", Visuals.GlowSprite, BlColors.A(accent, 0.5f), 14);
-            glow.transform.position = (Vector2)origin + new Vector2(Mathf.Cos(baseDeg * Mathf.Deg2Rad), Mathf.Sin(baseDeg * Mathf.Deg2Rad)) * reach * 0.55f;
+            glow.transform.position = origin + new Vector2(Mathf.Cos(baseDeg * Mathf.Deg2Rad), Mathf.Sin(baseDeg * Mathf.Deg2Rad)) * reach * 0.55f;
             glow.transform.localScale = Vector3.one * reach * 1.5f;
             crescent = BlFx.Make("SwingArc", arc ?? Fx.RingSprite,
                 arc ? (giant ? BlColors.A(BlColors.PaleGold, 1f) : Color.white) : accent, 15);

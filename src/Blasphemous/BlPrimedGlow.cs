@@ -64,7 +64,7 @@ namespace ElnoTix.Sections.Blasphemous
         }
     }
 
-    // Effect one, shooter side. Local guns only.
+    // Shooter side. Local guns only.
     [HarmonyPatch(typeof(Gun), "Attack")]
     internal static class BlAttackPatch
     {
@@ -105,7 +105,7 @@ namespace ElnoTix.Sections.Blasphemous
         }
     }
 
-    // Effect one, bullet setup.
+    // Bullet setup.
     [HarmonyPatch(typeof(Gun), "ApplyProjectileStats")]
     internal static class BlBulletSetupPatch
     {
@@ -117,7 +117,7 @@ namespace ElnoTix.Sections.Blasphemous
         }
     }
 
-    // Effect one, bullet hit.
+    // Bullet hit.
     [HarmonyPatch(typeof(ProjectileHit), "RPCA_DoHit")]
     internal static class BlBulletHitPatch
     {

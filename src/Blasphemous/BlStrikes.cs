@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace ElnoTix.Sections.Blasphemous
 {
-    // Beat 3 — Litany and Decree. Ranged strikes with a delay: the area is marked, then either a lightning bolt crashes
+    // Litany and Decree. Ranged strikes with a delay: the area is marked, then either a lightning bolt crashes
     // down (litany) or the Nameless Guardian's blade falls (decree). The strike is fired once and replayed by every client,
     // so owner and observer see the same thing; the owner's client deals damage to the enemies in the area when it lands.
     public static class BlStrikes

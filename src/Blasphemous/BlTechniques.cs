@@ -7,7 +7,7 @@ using UnityEngine;
 namespace ElnoTix.Sections.Blasphemous
 {
     // "How long should my tongue produce sacrilege?"
-    // Beat 3 — Taranto to My Sister: above a fervour threshold, while an enemy is near, the fervour is paid and a volley
+    // Taranto to My Sister: above a fervour threshold, while an enemy is near, the fervour is paid and a volley
     // of lightning bolts comes down, one after another. The bolts are cast at where the target was last seen (it can
     // step out of them); a copy adds more bolts to the volley.
     public class BlTaranto : Technique
@@ -81,7 +81,7 @@ namespace ElnoTix.Sections.Blasphemous
         }
     }
 
-    // Beat 4 — The Aubade of the Martyred Woman, Guardian of the Holy Sepulchre: when the holder is hurt by an enemy
+    // The Aubade of the Martyred Woman, Guardian of the Holy Sepulchre: when the holder is hurt by an enemy
     // within reach, the Guardian heaves its blade and calls down a delayed strike on whoever struck it.
     public class BlAubade : Technique
     {
@@ -221,11 +221,11 @@ namespace ElnoTix.Sections.Blasphemous
             {
                 // Each active kind multiplies in its own factor: with blood 2 and lance 1.5, a
                 // shot with both hits for 3 times the base.
-                float bd = ((kind & 1) != 0 ? Mathf.Max(0f, BlConfig.MeaBloodShot.Value) : 1f)
+                float factor = ((kind & 1) != 0 ? Mathf.Max(0f, BlConfig.MeaBloodShot.Value) : 1f)
                          * ((kind & 2) != 0 ? Mathf.Max(0f, BlConfig.DeblaDamage.Value) : 1f); // a lance hits hot
                 // Dividing by the marker undoes the marker already applied to the damage, leaving
                 // exactly the configured factor.
-                hit.damage *= bd / damageM;
+                hit.damage *= factor / damageM;
             }
 
             if ((kind & 2) != 0) // a thunder lance: its own speed, and (not with Saeta) through walls

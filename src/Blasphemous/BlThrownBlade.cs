@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace ElnoTix.Sections.Blasphemous
 {
-    // "Mea Culpa, Mea Culpa, Mea Culpa. Ora pro nobis peccatoribus." — Beat 5 / CUT & THROW: her blood-forged shot leaves
+    // "Mea Culpa, Mea Culpa, Mea Culpa. Ora pro nobis peccatoribus." — CUT & THROW: her blood-forged shot leaves
     // the gun as her sword — spinning on its own axis — and while a blade is in the air it cuts any enemy bullet it
     // crosses.
     public class BlThrownBlade : BlBulletFx

@@ -132,10 +132,10 @@ public static class BlNet
         var dist = d.magnitude;
         // Points closer than 0.05 never count as walled.
         if (dist < 0.05f) return false;
-        var uses = ElnoTix.Core.Technique.CastTerrain(a, d / dist, dist, out _);
+        var hitDist = ElnoTix.Core.Technique.CastTerrain(a, d / dist, dist, out _);
         // The 0.05 slack stops terrain touching the far point from being read as a wall in
         // between.
-        return uses < dist - 0.05f;
+        return hitDist < dist - 0.05f;
     }
 
     /// <summary>

@@ -72,21 +72,19 @@ namespace ElnoTix.Sections.Blasphemous2
             if (haze == null) haze = BtFx.Make("MiasmaHaze", Visuals.GlowSprite, BtColors.A(BtColors.Rot, 0.16f), 2);
             ring.enabled = haze.enabled = true;
             Vector2 pos = transform.position;
-            // Despite its name, this holds the radius; the ring scale doubles it so the drawn ring
-            // matches the damage reach.
-            float diameter = Radius;
+            float radius = Radius;
             float pulse = 1f + 0.03f * Mathf.Sin(Time.time * 3f);
             ring.transform.position = pos;
-            ring.transform.localScale = new Vector3(diameter * 2f * pulse, diameter * 2f * pulse, 1f);
+            ring.transform.localScale = new Vector3(radius * 2f * pulse, radius * 2f * pulse, 1f);
             ring.transform.rotation = Quaternion.Euler(0f, 0f, Time.time * 20f);
             haze.transform.position = pos;
-            haze.transform.localScale = Vector3.one * diameter * 2.2f;
+            haze.transform.localScale = Vector3.one * radius * 2.2f;
 
             moteTimer -= Time.deltaTime;
             if (moteTimer > 0f) return;
             // Spawns roughly 14 motes a second.
             moteTimer = 0.07f;
-            Vector2 at = pos + UnityEngine.Random.insideUnitCircle * diameter * 0.9f;
+            Vector2 at = pos + UnityEngine.Random.insideUnitCircle * radius * 0.9f;
             Fx.Drift(Visuals.GlowSprite, at, new Vector2(UnityEngine.Random.Range(-0.4f, 0.4f), UnityEngine.Random.Range(0.6f, 1.6f)),
                      UnityEngine.Random.Range(0.35f, 0.7f), UnityEngine.Random.value < 0.6f ? BtColors.A(BtColors.Miasma, 0.55f) : BtColors.A(BtColors.Rot, 0.6f),
                      UnityEngine.Random.Range(0.6f, 1.1f));

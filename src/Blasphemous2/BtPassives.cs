@@ -63,7 +63,7 @@ namespace ElnoTix.Sections.Blasphemous2
         {
             // Health-removal ticks have a gap of at least 1 s, so steady drains can't carve a mark
             // every frame. Direct hits use the configured gap, which may be 0.
-            float gap = tick ? Mathf.Max(1f, BtConfig.MaMinGap.Value) : Mathf.Max(0f, BtConfig.MaMinGap.Value);
+            float gap = tick ? Mathf.Max(TickGap, BtConfig.MaMinGap.Value) : Mathf.Max(0f, BtConfig.MaMinGap.Value);
             if (marks >= Max || Time.time - lastMark < gap) return;
 
             lastMark = Time.time;
@@ -150,8 +150,8 @@ namespace ElnoTix.Sections.Blasphemous2
                 // Uses the float's raw bits so identical seeds hash identically; the salt keeps
                 // this roll apart from other rolls on the same seed.
                 int x = System.BitConverter.ToInt32(System.BitConverter.GetBytes(seed), 0) ^ (int)(salt * 2654435769u);
-                x = unchecked((int)((x ^ ((uint)x >> 16)) * 0x7feb352d));
-                x = unchecked((int)((x ^ ((uint)x >> 15)) * unchecked((int)0x846ca68b)));
+                x = (int)((x ^ ((uint)x >> 16)) * 0x7feb352d);
+                x = (int)((x ^ ((uint)x >> 15)) * (int)0x846ca68b);
                 // Keeps 24 bits and divides by 2^24, so the result is always below 1.
                 return (uint)((x ^ ((uint)x >> 16)) & 0xffffff) / 16777216f;
             }

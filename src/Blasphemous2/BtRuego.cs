@@ -52,7 +52,7 @@ namespace ElnoTix.Sections.Blasphemous2
 
             if (Armed && BodyVisibility.Visible(player) && Time.frameCount % 4 == 0)
                 Fx.Spark((Vector2)transform.position + UnityEngine.Random.insideUnitCircle * Players.Radius(player),
-                    Vector2.up * UnityEngine.Random.Range(1f, 3f), ShotWindow,
+                    Vector2.up * UnityEngine.Random.Range(1f, 3f), 0.12f,
                     UnityEngine.Random.value < 0.5f ? BtColors.Crimson : BtColors.Gold, 0.3f, 18);
         }
 
@@ -91,7 +91,7 @@ namespace ElnoTix.Sections.Blasphemous2
                 var p = (Vector2)hitPos;
                 Fx.Flash(p, 2.6f, BtColors.A(BtColors.Dawn, 0.95f), 0.16f);
                 Fx.Ring(p, 0.3f, 2.4f, BtColors.Gold, 0.25f);
-                Fx.Sparks(p, -(Vector2)forward, 120f, 12, 6f, 14f, BtColors.Gold, 0.3f, ShotWindow);
+                Fx.Sparks(p, -(Vector2)forward, 120f, 12, 6f, 14f, BtColors.Gold, 0.3f, 0.12f);
                 BtLog.Once("parry", "Ruego al Alba parried a bullet: riposte armed.");
             }
             catch (Exception e) { BtLog.WarnOnce("parry", "Parry: " + e.Message); }

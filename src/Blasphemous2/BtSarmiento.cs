@@ -17,9 +17,6 @@ namespace ElnoTix.Sections.Blasphemous2
         /// <summary>Live mid-dash owners, keyed by PlayerVelocity so the Harmony tick patch can find them without a GetComponent per FixedUpdate.</summary>
         internal static readonly Dictionary<PlayerVelocity, BtSarmiento> Dashing = new Dictionary<PlayerVelocity, BtSarmiento>();
 
-        /// <summary>
-        /// StackGap also sets the pip pulse depth in DrawPips, so the pips swell by ±12%.
-        /// </summary>
         const float StackGap = 0.12f;
 
         float readyAt, lastHit;
@@ -176,15 +173,15 @@ namespace ElnoTix.Sections.Blasphemous2
                     continue;
                 }
 
-                float radius = Mathf.Max(0.8f, Mathf.Abs(transform.lossyScale.x));
+                float bodyScale = Mathf.Max(0.8f, Mathf.Abs(transform.lossyScale.x));
                 // The spread grows 26° per stack above one and tops out at 150°, centred straight
                 // above the owner. Three stacks span 52°, at 64°, 90° and 116°.
                 float arc = Mathf.Min(150f, 26f * (Stacks - 1));
                 // A single pip avoids dividing by zero by sitting at the centre, 90°.
                 float deg = (90f - arc / 2f + (Stacks > 1 ? arc * i / (Stacks - 1) : arc / 2f)) * Mathf.Deg2Rad;
-                Vector2 at = (Vector2)transform.position + new Vector2(Mathf.Cos(deg), Mathf.Sin(deg)) * (1.25f * radius);
+                Vector2 at = (Vector2)transform.position + new Vector2(Mathf.Cos(deg), Mathf.Sin(deg)) * (1.25f * bodyScale);
                 pips[i].transform.position = at;
-                float fPip = 0.32f * (1f + StackGap * Mathf.Sin(Time.time * 8f + i));
+                float fPip = 0.32f * (1f + 0.12f * Mathf.Sin(Time.time * 8f + i));
                 pips[i].transform.localScale = new Vector3(fPip, fPip, 1f);
                 pips[i].color = Stacks >= MaxStacks ? BtColors.Crimson : BtColors.Silver;
             }
@@ -359,7 +356,7 @@ namespace ElnoTix.Sections.Blasphemous2
             float speed = Mathf.Max(5f, BtConfig.ScLungeSpeed.Value);
             // Game time passed this physics step, scaled by the game's time scale, so a slowed
             // game slows the dash in step.
-            float surface = Time.fixedDeltaTime * Mathf.Max(0f, TimeHandler.timeScale);
+            float played = Time.fixedDeltaTime * Mathf.Max(0f, TimeHandler.timeScale);
             bool alive = data != null && !data.dead && data.isPlaying && !data.isStunned;
 
             if (dashLeft <= 0.001f || dashTimeLeft <= 0f || !alive)
@@ -376,36 +373,33 @@ namespace ElnoTix.Sections.Blasphemous2
                     BtNet.VelocityField.SetValue(pv, vel - dashDir * (along - maxSpeed));
                 }
 
-                // alive is saved before EndDash, which clears the dash state, so the storm
-                // decision still knows the outcome.
-                bool wasAlive = alive;
                 EndDash();
 
                 // A lunge that ends with its owner still standing opens a Silver Storm for marked owners.
-                if (wasAlive && GetComponent<BtSilverStormMarker>() != null)
+                if (alive && GetComponent<BtSilverStormMarker>() != null)
                 {
                     StartStorm();
                 }
                 return;
             }
 
-            if (surface <= 0f)
+            if (played <= 0f)
             {
                 // No game time passed this step, so the dash does not travel.
                 return;
             }
 
             // The last step is slowed so the dash ends at exactly its distance.
-            float set = speed * surface > dashLeft ? dashLeft / surface : speed;
+            float set = speed * played > dashLeft ? dashLeft / played : speed;
             BtNet.VelocityField.SetValue(pv, dashDir * set);
 
             // Contact uses the planned segment for this step, computed before the physics move
             // applies.
             Vector2 from = transform.position;
-            Vector2 to = from + dashDir * set * surface;
+            Vector2 to = from + dashDir * set * played;
             Contact(from, to);
-            dashLeft -= set * surface;
-            dashTimeLeft -= surface;
+            dashLeft -= set * played;
+            dashTimeLeft -= played;
             dashTicks++;
         }
 
@@ -480,12 +474,12 @@ namespace ElnoTix.Sections.Blasphemous2
                 return;
             }
 
-            var buddy = player.GetComponent<BtSarmiento>();
-            if (buddy != null)
+            var sarmiento = player.GetComponent<BtSarmiento>();
+            if (sarmiento != null)
             {
                 // Mirroring the cooldown keeps readyAt the same on every client, not just the
                 // owner's.
-                buddy.readyAt = Time.time + Mathf.Max(0.5f, BtConfig.ScCooldown.Value);
+                sarmiento.readyAt = Time.time + Mathf.Max(0.5f, BtConfig.ScCooldown.Value);
             }
 
             BtLungeTrail.Show(player, new Vector2(dx, dy), seconds + 0.06f, stacks);

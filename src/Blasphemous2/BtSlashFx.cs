@@ -86,10 +86,8 @@ namespace ElnoTix.Sections.Blasphemous2
             for (int i = 0; i < 9; i++)
             {
                 float deg = (baseDeg + Random.Range(-half, half)) * Mathf.Deg2Rad;
-                // This local shadows the dir field. Inside the loop it is the spark heading, not
-                // the sweep sign.
-                var dir = new Vector2(Mathf.Cos(deg), Mathf.Sin(deg));
-                Fx.Spark(origin + dir * reach * Random.Range(0.7f, 1f), dir * Random.Range(4f, 9f),
+                var heading = new Vector2(Mathf.Cos(deg), Mathf.Sin(deg));
+                Fx.Spark(origin + heading * reach * Random.Range(0.7f, 1f), heading * Random.Range(4f, 9f),
                     Random.Range(0.08f, 0.15f), i % 3 == 0 ? BtColors.Dawn : Tint, 0.25f, 17);
             }
         }

@@ -526,8 +526,8 @@ namespace ElnoTix.Sections.Blasphemous2
                 // and the body stops short of the surface. For example, a step of 0.2 casts 0.55;
                 // a hit at 0.5 moves the body 0.15 and sets hit.
                 float max = len + 0.35f;
-                Vector2 hitAt;
-                float travel = Technique.CastTerrain(pos, step / len, max, out hitAt);
+                Vector2 normal;
+                float travel = Technique.CastTerrain(pos, step / len, max, out normal);
                 // A travel shorter than the full cast length means terrain lay inside it. The
                 // small tolerance keeps a cast that reached its end from counting as a hit.
                 if (travel < max - 0.001f)

@@ -124,7 +124,7 @@ namespace ElnoTix.Sections.Crossplay
             // speed set below holds.
             dir = new Vector2(dir.x * Mathf.Cos(rot) - dir.y * Mathf.Sin(rot), dir.x * Mathf.Sin(rot) + dir.y * Mathf.Cos(rot));
             float dmg = Mathf.Max(0f, CpCfg.AdTracerDamage.Value) * CpNet.Scale(player);
-            CpBolt.Fire(player, 1, muzzle, dir * Mathf.Max(10f, CpCfg.AdTracerSpeed.Value), dmg, target, 0f);
+            CpBolt.Fire(player, CpBolt.Tracer, muzzle, dir * Mathf.Max(10f, CpCfg.AdTracerSpeed.Value), dmg, target, 0f);
             CpRpcMuzzle(muzzle.x, muzzle.y, dir.x, dir.y);
             if (Players.Networked)
             {

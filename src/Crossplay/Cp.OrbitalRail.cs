@@ -73,9 +73,9 @@ namespace ElnoTix.Sections.Crossplay
             float top = MapBounds.Top + 2f;
             // The column ends 4 units below the mark, so a target standing slightly below it is
             // still inside.
-            float groundY = mark.y - 4f;
+            float bottomY = mark.y - 4f;
             Vector2 a = new Vector2(mark.x, top);
-            Vector2 b = new Vector2(mark.x, groundY);
+            Vector2 b = new Vector2(mark.x, bottomY);
             float dmg = Mathf.Max(0f, CpCfg.OrDamage.Value) * CpNet.Scale(owner);
             int n = 0;
             foreach (Player q in CpNet.Enemies(owner))
@@ -95,10 +95,10 @@ namespace ElnoTix.Sections.Crossplay
                     CpNet.Knock(q, new Vector2(sgn * 0.5f, 1f).normalized * Mathf.Max(0f, CpCfg.OrLaunch.Value), 0.4f);
                 }
             }
-            CpRpcStrike(mark.x, top, groundY, width, mark.y);
+            CpRpcStrike(mark.x, top, bottomY, width, mark.y);
             if (Players.Networked)
             {
-                NetworkingManager.RPC_Others(typeof(CpOrbitalRailEffect), nameof(CpRpcStrike), new object[] { mark.x, top, groundY, width, mark.y });
+                NetworkingManager.RPC_Others(typeof(CpOrbitalRailEffect), nameof(CpRpcStrike), new object[] { mark.x, top, bottomY, width, mark.y });
             }
             CpLog.First("railstrike", $"Orbital Railcannon: the orbital rail landed for the first time ({n} hit, {dmg:0} damage).");
         }
@@ -117,7 +117,7 @@ namespace ElnoTix.Sections.Crossplay
         }
 
         [UnboundRPC]
-        public static void CpRpcStrike(float x, float top, float bottom, float width, float groundY)
+        public static void CpRpcStrike(float x, float top, float bottom, float width, float markY)
         {
             // The visual is wrapped so an effects failure on one client cannot break handling of
             // the RPC.
@@ -127,7 +127,7 @@ namespace ElnoTix.Sections.Crossplay
                 Vector2 b = new Vector2(x, bottom);
                 Fx.Beam(a, b, width, CpColors.A(CpColors.Red, 0.85f), 0.35f);
                 Fx.Beam(a, b, width * 0.35f, CpColors.A(Color.white, 1f), 0.25f);
-                Vector2 ground = new Vector2(x, groundY);
+                Vector2 ground = new Vector2(x, markY);
                 Fx.Flash(ground, width * 4f, CpColors.A(CpColors.Red, 0.9f), 0.25f);
                 Fx.Ring(ground, 0.3f, width * 4f, CpColors.A(CpColors.Pale, 0.9f), 0.3f);
                 Fx.Sparks(ground, Vector2.up, 160f, 18, 6f, 18f, CpColors.Red, 0.35f, 0.14f);

@@ -53,7 +53,7 @@ internal static class CpColors
     internal static readonly Color Glint = new(0.45f, 0.72f, 1f, 1f);
     internal static readonly Color Sun = new(1f, 0.9f, 0.45f, 1f);
 
-    // Equal fighters (rules.md §16)
+    // Equal fighters
     internal static readonly Color Ripple = new(1f, 0.75f, 0.2f, 1f);
     internal static readonly Color Coin = new(1f, 0.85f, 0.35f, 1f);
 }

@@ -150,7 +150,7 @@ namespace ElnoTix.Sections.Crossplay
             if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(CpDrillSlamEffect), nameof(CpRpcDrillFx), at.x, at.y, norm.x, norm.y);
             bool refilled = CpCfg.DsRefill.Value && CpNet.Reload(player);
-            CpShots.Open(player, 2, Mathf.Max(0f, CpCfg.DsVolleySeconds.Value), true);
+            CpShots.Open(player, CpShots.DrillVolley, Mathf.Max(0f, CpCfg.DsVolleySeconds.Value), true);
             CpLog.First("drillslam", "Drill N Slam: a block dash ended in a slam for the first time (dash " +
                                      travel.magnitude.ToString("0.0") + " units, refilled " + refilled + ").");
         }
@@ -175,7 +175,7 @@ namespace ElnoTix.Sections.Crossplay
             for (int i = 0; i < 8; i++)
             {
                 float a = i * 45f * Mathf.Deg2Rad;
-                Fx.Spark(at, new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * EndSpeed, 0.18f,
+                Fx.Spark(at, new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * 12f, 0.18f,
                     i % 2 == 0 ? CpColors.Orange : CpColors.Pale, 0.35f, 17);
             }
             Sfx.Play("cp_drill", 0.9f, UnityEngine.Random.Range(0.92f, 1.04f));

@@ -38,7 +38,7 @@ namespace ElnoTix.Sections.Crossplay
             // Drawn locally and sent to others so every client shows the same beam endpoints.
             CpRpcCaliburn(owner.playerID, start.x, start.y, end.x, end.y, width);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(CpExcaliburEffect), nameof(CpRpcCaliburn), owner.playerID, start.x, start.y, end.x, end.y, width);
-            CpShots.Open(owner, 1, Mathf.Max(0f, CpCfg.ExShotSeconds.Value), false);
+            CpShots.Open(owner, CpShots.Excalibur, Mathf.Max(0f, CpCfg.ExShotSeconds.Value), false);
             CpLog.First("excalibur", string.Format("Exalted Excalibur: the swing fired its golden beam for the first time ({0} hit).", hit));
         }
 

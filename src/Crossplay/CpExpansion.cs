@@ -36,9 +36,9 @@ namespace ElnoTix.Sections.Crossplay
 
         internal int MaxCharges()
         {
-            int fromLegacy = 0, fromDark = 0;
+            int fromBile = 0, fromDark = 0;
             var bl = GetComponent<BlFlask>();
-            if (bl != null) fromLegacy = bl.MaxCharges();
+            if (bl != null) fromBile = bl.MaxCharges();
             // Royal Estus in the same pile adds its own block of charges.
             if (GetComponent<DkEstus>() != null)
             {
@@ -52,7 +52,7 @@ namespace ElnoTix.Sections.Crossplay
             }
             // Result is always at least 1 swig and never above the configured ceiling, even if
             // both ceiling settings are zero or negative.
-            return Mathf.Clamp(fromLegacy + fromDark + Mathf.Max(0, CpCfg.AfBonusSwigs.Value), 1, Mathf.Max(1, CpCfg.AfMaxSwigs.Value));
+            return Mathf.Clamp(fromBile + fromDark + Mathf.Max(0, CpCfg.AfBonusSwigs.Value), 1, Mathf.Max(1, CpCfg.AfMaxSwigs.Value));
         }
 
         private void Update()
@@ -80,14 +80,14 @@ namespace ElnoTix.Sections.Crossplay
 
         private bool CanSip(float hp)
         {
-            var GI = data.input;
+            var input = data.input;
             // Standing-still sips are only allowed below their own health line; at or above it the
             // meter stays empty.
-            if (GI == null || hp >= Mathf.Clamp01(CpCfg.AfStillBelow.Value)) return false;
-            if (!data.isGrounded || data.isStunned || GI.stunnedInput) return false;
+            if (input == null || hp >= Mathf.Clamp01(CpCfg.AfStillBelow.Value)) return false;
+            if (!data.isGrounded || data.isStunned || input.stunnedInput) return false;
             // Any horizontal input beyond 0.1, a held jump or a held shot counts as moving and
             // resets the wait.
-            return Mathf.Abs(GI.direction.x) <= 0.1f && !GI.jumpIsPressed && !GI.shootIsPressed;
+            return Mathf.Abs(input.direction.x) <= 0.1f && !input.jumpIsPressed && !input.shootIsPressed;
         }
 
         private void Drink(string how)
@@ -102,7 +102,7 @@ namespace ElnoTix.Sections.Crossplay
             CpRpcFlask(player.playerID, heal, charges);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(CpFlaskEffect), nameof(CpRpcFlask), player.playerID, heal, charges);
             bool reloaded = CpNet.Reload(player);
-            CpShots.Open(player, 3, Mathf.Max(0f, CpCfg.AfFrenzySeconds.Value), false);
+            CpShots.Open(player, CpShots.Frenzy, Mathf.Max(0f, CpCfg.AfFrenzySeconds.Value), false);
             CpLog.First("flask", $"Ashen Bile Flask drunk for the first time ({how}, healed {heal:0}, reloaded {reloaded}, {charges} swigs left).");
         }
 
@@ -347,7 +347,7 @@ namespace ElnoTix.Sections.Crossplay
             float radius = Mathf.Max(0.2f, ElConfig.MoonRadius.Value);
             float dmg = Mathf.Max(0f, ElConfig.MoonDamage.Value) * ElNet.Power(player) * wMult;
             // the wave itself
-            ElBolt.Fire(player, 0, origin, aim * speed, dmg, radius * wMult, 1f, 0f);
+            ElBolt.Fire(player, ElBolt.Moon, origin, aim * speed, dmg, radius * wMult, 1f, 0f);
             // two smaller crescents flanking, each fanned out to its own side
             float spread = Mathf.Clamp(CpCfg.CmSpread.Value, 0f, 60f) * Mathf.Deg2Rad;
             float share = Mathf.Clamp01(CpCfg.CmCrescentShare.Value);
@@ -357,7 +357,7 @@ namespace ElnoTix.Sections.Crossplay
                 // Aim rotated by plus or minus spread, up to 60 degrees, one crescent per side.
                 Vector2 d = new Vector2(aim.x * Mathf.Cos(a) - aim.y * Mathf.Sin(a), aim.x * Mathf.Sin(a) + aim.y * Mathf.Cos(a));
                 // Crescents fly 10% faster than the wave at 60% of its radius.
-                ElBolt.Fire(player, 0, origin, d * speed * 1.1f, dmg * share, radius * 0.6f, 0.5f, 0.05f);
+                ElBolt.Fire(player, ElBolt.Moon, origin, d * speed * 1.1f, dmg * share, radius * 0.6f, 0.5f, 0.05f);
             }
             CpRpcCrescents(player.playerID, origin.x, origin.y, aim.x, aim.y);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(CpMoonEffect), nameof(CpRpcCrescents), player.playerID, origin.x, origin.y, aim.x, aim.y);
@@ -416,7 +416,7 @@ namespace ElnoTix.Sections.Crossplay
                     // a short sideways stagger and a small staircase of heights
                     Vector2 from = tPos + new Vector2(UnityEngine.Random.Range(-1.4f, 1.4f), 7f + 0.4f * idx);
                     Vector2 dir = (tPos - from).normalized * 30f;
-                    CpBolt.Fire(p, 5, from, dir, dmg, target, 0.6f);
+                    CpBolt.Fire(p, CpBolt.Sword, from, dir, dmg, target, 0.6f);
                 });
             }
             CpLog.First("swordrain", $"Glintblade Works rained {n} traced sword(s) for the first time ({dmg:0} each).");

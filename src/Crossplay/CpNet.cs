@@ -14,7 +14,7 @@ namespace ElnoTix.Sections.Crossplay;
 
 // Shared combat plumbing. Every modded player in a Crossplay match applies its realm's effect to its
 // own actions on itself, so damage and control of the hostile player is relayed to that player's own
-// client as an RPC: exactly the pattern Marvel and One Piece use. Cosmetics stay local (rules.md §9).
+// client as an RPC: exactly the pattern Marvel and One Piece use. Cosmetics stay local.
 [SuppressMessage("Blocker", "RPC003:RegisterRPCs", Justification = "handlers are found by method name")]
 public static class CpNet
 {
@@ -38,7 +38,7 @@ public static class CpNet
     internal static bool IsEnemy(Player me, Player other) =>
         me != null && Alive(other) && other != me && other.teamID != me.teamID;
 
-    // A blocking target is immune (rules.md §11): Parry, Crossguard, Shield Saw and the One Piece
+    // A blocking target is immune: Parry, Crossguard, Shield Saw and the One Piece
     // guard all route through Blocking(), and one branch means a friendly block never eats damage.
     internal static bool Blocking(Player p) => p != null && p.data != null && p.data.block != null && p.data.block.IsBlocking();
 
@@ -80,10 +80,10 @@ public static class CpNet
         {
             return true;
         }
-        Vector2 hit;
+        Vector2 normal;
         // Allows 0.05 units of slack so a target touching a wall surface still counts as in the
         // clear.
-        return Technique.CastTerrain(a, d / dist, dist, out hit) >= dist - 0.05f;
+        return Technique.CastTerrain(a, d / dist, dist, out normal) >= dist - 0.05f;
     }
 
     internal static Player Nearest(Player me, Vector2 from, float range, bool needSight)
@@ -95,7 +95,7 @@ public static class CpNet
         foreach (Player p in Enemies(me))
         {
             // Only what this client can actually see. A foe standing in the fog of Nox's heart is not
-            // standing near you, and you cannot know it is there (rules.md §11).
+            // standing near you, and you cannot know it is there.
             if (!BodyVisibility.Visible(p))
             {
                 continue;
@@ -128,7 +128,7 @@ public static class CpNet
             return Vector2.right;
         }
         Vector2 d = data.input != null ? data.input.aimDirection : Vector2.zero;
-        // Sprinting zeroes the live input (rules.md §9); what you are aiming resumes when you stop.
+        // Sprinting zeroes the live input; what you are aiming resumes when you stop.
         if (d.sqrMagnitude < 0.01f && data.input != null)
         {
             d = data.input.lastAimDirection;
@@ -147,7 +147,7 @@ public static class CpNet
     internal static Gun GunOf(Player p) =>
         p != null && p.data != null && p.data.weaponHandler != null ? p.data.weaponHandler.gun : null;
 
-    // How much this round's gun amplifies what that player deals (rules.md §16 for why that matters):
+    // How much this round's gun amplifies what that player deals:
     // a Marvel or Dark Souls card in one hand multiplies every slam, bolt, blast and kunai this
     // player throws, locally and on the foe's screen alike. Clamped so a stack of DmgMult cards
     // cannot make a blast one-shot the world.
@@ -155,8 +155,8 @@ public static class CpNet
 
     // --- sending --------------------------------------------------------------------------------
 
-    /// <summary>Hurt a foe. Returns whether the blow landed. A blocking target is immune
-    /// (rules.md §11): Parry, Crossguard and Shield Saw all block here.</summary>
+    /// <summary>Hurt a foe. Returns whether the blow landed. A blocking target is immune:
+    /// Parry, Crossguard and Shield Saw all block here.</summary>
     internal static bool Damage(Player dealer, Player target, Vector2 dir, float amount)
     {
         if (!Alive(target) || amount <= 0f || target.data.healthHandler == null)
@@ -169,7 +169,7 @@ public static class CpNet
         }
         // A zero direction becomes straight up so the damage vector is never zero length.
         Vector2 d = dir.sqrMagnitude > 0.0001f ? dir.normalized : Vector2.up;
-        ((Damagable)target.data.healthHandler).CallTakeDamage(d * amount, (Vector2)target.transform.position, null, dealer, true);
+        target.data.healthHandler.CallTakeDamage(d * amount, (Vector2)target.transform.position, null, dealer, true);
         return true;
     }
 
@@ -211,8 +211,8 @@ public static class CpNet
                 Vector2 cur = (Vector2)VelocityField.GetValue(pv);
                 Vector2 push = new(vx, vy);
                 // Keep the part of the body's own motion that runs with the blow, capped at 8 units.
-                float against = Mathf.Max(0f, Vector2.Dot(cur, push.normalized));
-                VelocityField.SetValue(pv, push + push.normalized * Mathf.Min(against, 8f));
+                float along = Mathf.Max(0f, Vector2.Dot(cur, push.normalized));
+                VelocityField.SetValue(pv, push + push.normalized * Mathf.Min(along, 8f));
             }
             if (target.data.healthHandler != null)
             {
@@ -285,7 +285,7 @@ public static class CpNet
         }
     }
 
-    /// <summary>Heal a player by an absolute amount, on its own client (rules.md §9: enemies have no
+    /// <summary>Heal a player by an absolute amount, on its own client (enemies have no
     /// networked health — the victim's own client heals itself).</summary>
     internal static void Heal(Player p, float amount)
     {

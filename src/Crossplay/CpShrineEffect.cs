@@ -36,10 +36,10 @@ namespace ElnoTix.Sections.Crossplay
 
                 // Spawned just past the body radius so cuts do not start inside the owner.
                 Vector2 start = Technique.Ahead(root, dir, Players.Radius(owner) + 0.35f);
-                CpBolt.Fire(owner, 0, start, dir * speed * UnityEngine.Random.Range(0.92f, 1.08f), damage, null, life);
+                CpBolt.Fire(owner, CpBolt.Dismantle, start, dir * speed * UnityEngine.Random.Range(0.92f, 1.08f), damage, null, life);
             }
 
-            CpShots.Open(owner, 0, Mathf.Max(0f, CpCfg.SpShotSeconds.Value), false);
+            CpShots.Open(owner, CpShots.Shrine, Mathf.Max(0f, CpCfg.SpShotSeconds.Value), false);
             CpRpcShrine(owner.playerID, aim.x, aim.y);
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(CpShrineEffect), nameof(CpRpcShrine), owner.playerID, aim.x, aim.y);
             CpLog.First("shrine", string.Format("Shrine of Penitence: a Mea Culpa swing loosed {0} Dismantle cuts and opened the cleave window.", cuts));
@@ -85,7 +85,7 @@ namespace ElnoTix.Sections.Crossplay
             // Flare and log happen only if the damage actually applied.
             if (!CpNet.Damage(shooter, target, vel, damage)) return;
             Vector2 impact = target.transform.position;
-            CpBolt.CpRpcBoltHit(target.playerID, impact.x, impact.y, 0); // the kind-0 hit flare on the cleaved body
+            CpBolt.CpRpcBoltHit(target.playerID, impact.x, impact.y, CpBolt.Dismantle); // the kind-0 hit flare on the cleaved body
             if (Players.Networked) NetworkingManager.RPC_Others(typeof(CpBolt), nameof(CpBolt.CpRpcBoltHit), target.playerID, impact.x, impact.y, 0);
             CpLog.First("cleave", string.Format("Shrine of Penitence: a bullet hit cleaved player {0} for {1:0}.", target.playerID, damage));
         }

@@ -58,7 +58,7 @@ public class CpVibSawEffect : CpShotTechnique
         // Spawned clear of the owner's own body so the saw does not start inside it.
         Vector2 spawn = Technique.Ahead(from, dir, Players.Radius(player) + 0.6f);
         float damage = Mathf.Max(0f, CpCfg.VsSawDamage.Value) * CpNet.Scale(player);
-        CpBolt.Fire(player, 2, spawn, dir * Mathf.Max(8f, CpCfg.VsSawSpeed.Value), damage, shooter, 0f);
+        CpBolt.Fire(player, CpBolt.Saw, spawn, dir * Mathf.Max(8f, CpCfg.VsSawSpeed.Value), damage, shooter, 0f);
         // The saw itself comes from CpBolt.Fire; this RPC only plays the throw flash and sound on
         // each client.
         CpRpcSawThrow(spawn.x, spawn.y, true);
@@ -79,7 +79,7 @@ public class CpVibSawEffect : CpShotTechnique
         }
         Vector2 spawn = Technique.Ahead(transform.position, aim, Players.Radius(player) + 0.5f);
         float damage = Mathf.Max(0f, CpCfg.VsShotDamage.Value) * CpNet.Scale(player);
-        CpBolt.Fire(player, 3, spawn, aim * Mathf.Max(8f, CpCfg.VsShotSpeed.Value), damage, null, 0f);
+        CpBolt.Fire(player, CpBolt.ShotSaw, spawn, aim * Mathf.Max(8f, CpCfg.VsShotSpeed.Value), damage, null, 0f);
         CpRpcSawThrow(spawn.x, spawn.y, false);
         if (Players.Networked)
         {

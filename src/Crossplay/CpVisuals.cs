@@ -84,7 +84,7 @@ internal static class CpFx
 
 // --- the void -------------------------------------------------------------
 
-/// <summary>Unlimited BFG's finale (rules.md §16): its burst opens a sphere of the Void, hurting and
+/// <summary>Unlimited BFG's finale: its burst opens a sphere of the Void, hurting and
 /// freezing every foe caught in it. Riding the caster's own burst relay keeps this
 /// networking-neutral: the burst point already arrives on every client, and the damage runs on the
 /// caster's own client only.</summary>
@@ -302,7 +302,7 @@ public class CpRunner : MonoBehaviour
 }
 
 /// <summary>Holds a player's input stunned for a while, on that player's own client only. Input is
-/// transport-neutral (rules.md §9's PUN rule), so this writes nothing but the local input surface.</summary>
+/// transport-neutral, so this writes nothing but the local input surface.</summary>
 public class CpInputLock : MonoBehaviour
 {
     private CharacterData data;

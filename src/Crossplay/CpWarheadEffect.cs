@@ -37,7 +37,7 @@ namespace ElnoTix.Sections.Crossplay
                               + Vector2.up * 3f;
                 // Shots start 0.5 units out along their own heading, and the last argument steps
                 // by 0.06 per shot (0.45, 0.51, ...).
-                CpBolt.Fire(p, 4, at + fan.normalized * 0.5f, fan, dmg, null, 0.45f + 0.06f * i);
+                CpBolt.Fire(p, CpBolt.Bomblet, at + fan.normalized * 0.5f, fan, dmg, null, 0.45f + 0.06f * i);
             }
             CpLog.First("warhead", "Devil Warhead: an RPG-7 blast scattered " + n + " bomblets for the first time.");
         }
